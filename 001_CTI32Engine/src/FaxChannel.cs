@@ -1,0 +1,5 @@
+using SRLLib;
+
+namespace CTI32Engine
+{
+}
