@@ -244,12 +244,6 @@ namespace CTI32NetLib
             return retVal;
         }
 
-        /// <summary>
-        /// The numeric values are part of the native contract. Values returned outside 0 to 3 are
-        /// cast through unchanged and match no named member.
-        /// </summary>
-        public enum ISDNState : int { ISDN_BUSY = 0, ISDN_IDLE = 1, ISDN_BLOCK = 2, ISDN_BLOCKDISABLED = 3 };
-
         [DllImport("Cti32.dll", EntryPoint = "ISDN_GetState", CallingConvention = CallingConvention.StdCall)]
         private static extern cti.ISDNState CTI_ISDN_GetState(int chdev);
 
@@ -609,13 +603,13 @@ namespace CTI32NetLib
         /// Only the managed parameter type differs.
         /// </summary>
         [DllImport("Cti32.dll", EntryPoint = "Play" /*This is for speed - avoid marshalling strings*/, CallingConvention = CallingConvention.StdCall)]
-        private static extern cti.TermCode CTIPlayEx(int chdev, cti.Source source, cti.DataFormat dataFormat, cti.Codec codec, string FileName,
+        private static extern cti.TermCode CTIPlayEx(int chdev, cti.Source source, DataFormat dataFormat, Codec codec, string FileName,
             int Fhandle, string prompt_to_play, string digmask, int ClearDigitBuffer);
 
         /// <summary>
         /// This is the file or handle variant, where FileName is marshalled as a string.
         /// </summary>
-        public static cti.TermCode PlayEx(int chdev, cti.Source source, cti.DataFormat dataFormat, cti.Codec codec, string FileName,
+        public static cti.TermCode PlayEx(int chdev, cti.Source source, DataFormat dataFormat, Codec codec, string FileName,
             int Fhandle, string prompt_to_play, string digmask, int ClearDigitBuffer)
         {
             cti.TermCode PlayTerm = cti.TermCode.TM_ERROR;
@@ -638,14 +632,14 @@ namespace CTI32NetLib
         }
 
         [DllImport("Cti32.dll", EntryPoint = "Play" /*This is for speed - avoid marshalling strings*/, CallingConvention = CallingConvention.StdCall)]
-        private static extern cti.TermCode CTIPlayEx(int chdev, cti.Source source, cti.DataFormat dataFormat, cti.Codec codec, System.IntPtr buffer,
+        private static extern cti.TermCode CTIPlayEx(int chdev, cti.Source source, DataFormat dataFormat, Codec codec, System.IntPtr buffer,
             int Fhandle, string prompt_to_play, string digmask, int ClearDigitBuffer);
 
         /// <summary>
         /// This is the buffer variant. On the native path the array's address, not a copy, is
         /// passed to Play.
         /// </summary>
-        public static cti.TermCode PlayEx(int chdev, cti.Source source, cti.DataFormat dataFormat, cti.Codec codec, byte[] buffer,
+        public static cti.TermCode PlayEx(int chdev, cti.Source source, DataFormat dataFormat, Codec codec, byte[] buffer,
             int Fhandle, string prompt_to_play, string digmask, int ClearDigitBuffer)
         {
             cti.TermCode PlayTerm;
@@ -680,13 +674,13 @@ namespace CTI32NetLib
         }
 
         [DllImport("Cti32.dll", EntryPoint = "PlayToPotentialMachineEx", CallingConvention = CallingConvention.StdCall)]
-        private static extern cti.TermCode CTIPlayToPotentialMachineEx(int chdev, cti.Source source, cti.DataFormat dataFormat, cti.Codec codec, 
+        private static extern cti.TermCode CTIPlayToPotentialMachineEx(int chdev, cti.Source source, DataFormat dataFormat, Codec codec, 
             string FileName, int Fhandle, string prompt_to_play, string digmask, int ClearDigitBuffer, int bargeInKillTime);
 
         /// <summary>
         /// The file variant is not supported on HMP.
         /// </summary>
-        public static cti.TermCode PlayToPotentialMachineEx(int chdev, cti.Source source, cti.DataFormat dataFormat, cti.Codec codec,
+        public static cti.TermCode PlayToPotentialMachineEx(int chdev, cti.Source source, DataFormat dataFormat, Codec codec,
             string FileName, int Fhandle, string prompt_to_play, string digmask, int ClearDigitBuffer, int bargeInKillTime)
         {
             if (cti.Library == CTI32NetLib.Library.HmpElements)
@@ -707,13 +701,13 @@ namespace CTI32NetLib
         }
 
         [DllImport("Cti32.dll", EntryPoint = "PlayToPotentialMachineEx", CallingConvention = CallingConvention.StdCall)]
-        private static extern cti.TermCode CTIPlayToPotentialMachineEx(int chdev, cti.Source source, cti.DataFormat dataFormat, cti.Codec codec,
+        private static extern cti.TermCode CTIPlayToPotentialMachineEx(int chdev, cti.Source source, DataFormat dataFormat, Codec codec,
             System.IntPtr buffer, int Fhandle, string prompt_to_play, string digmask, int ClearDigitBuffer, int bargeInKillTime);
 
         /// <summary>
         /// Unlike the file variant, this buffer variant is supported on HMP.
         /// </summary>
-        public static cti.TermCode PlayToPotentialMachineEx(int chdev, cti.Source source, cti.DataFormat dataFormat, cti.Codec codec,
+        public static cti.TermCode PlayToPotentialMachineEx(int chdev, cti.Source source, DataFormat dataFormat, Codec codec,
             byte[] buffer, int Fhandle, string prompt_to_play, string digmask, int ClearDigitBuffer, int bargeInKillTime)
         {
             cti.TermCode PlayTerm;
@@ -747,14 +741,14 @@ namespace CTI32NetLib
 
 
         [DllImport("Cti32.dll", EntryPoint = "Record" /*This is for speed - avoid marshalling strings*/, CallingConvention = CallingConvention.StdCall)]
-        private static extern cti.TermCode CTIRecordEx(int chdev, cti.Source source, cti.DataFormat dataFormat, cti.Codec codec, string FileName,
+        private static extern cti.TermCode CTIRecordEx(int chdev, cti.Source source, DataFormat dataFormat, Codec codec, string FileName,
             int Fhandle, int prompt, int MaxTime, int MaxSilence, string digmask, int ClearDigitBuffer, int beep, ref int bytes_recorded, ref int talk_time);
 
         /// <summary>
         /// MaxTime is rounded with Convert.ToInt32, while MaxSilence goes through
         /// ConvertToCTI32MilliSecondsParam. The two limits are therefore converted differently.
         /// </summary>
-        public static cti.TermCode RecordEx(int chdev, cti.Source source, cti.DataFormat dataFormat, cti.Codec codec, string FileName,
+        public static cti.TermCode RecordEx(int chdev, cti.Source source, DataFormat dataFormat, Codec codec, string FileName,
             int Fhandle, int prompt, decimal MaxTime, decimal MaxSilence, string digmask, int ClearDigitBuffer, int beep, ref int bytes_recorded, ref int talk_time)
         {
             cti.TermCode RecordTerm = cti.TermCode.TM_ERROR;
@@ -778,13 +772,13 @@ namespace CTI32NetLib
         }
 
         [DllImport("Cti32.dll", EntryPoint = "Record" /*This is for speed - avoid marshalling strings*/, CallingConvention = CallingConvention.StdCall)]
-        private static extern cti.TermCode CTIRecordEx(int chdev, cti.Source source, cti.DataFormat dataFormat, cti.Codec codec, System.IntPtr buffer,
+        private static extern cti.TermCode CTIRecordEx(int chdev, cti.Source source, DataFormat dataFormat, Codec codec, System.IntPtr buffer,
             int Fhandle, int prompt, int MaxTime, int MaxSilence, string digmask, int ClearDigitBuffer, int beep, ref int bytes_recorded, ref int talk_time);
 
         /// <summary>
         /// In this overload MaxTime is already an int, and only MaxSilence is converted.
         /// </summary>
-        public static cti.TermCode RecordEx(int chdev, cti.Source source, cti.DataFormat dataFormat, cti.Codec codec, byte[] buffer,
+        public static cti.TermCode RecordEx(int chdev, cti.Source source, DataFormat dataFormat, Codec codec, byte[] buffer,
             int Fhandle, int prompt, int MaxTime, decimal MaxSilence, string digmask, int ClearDigitBuffer, int beep, ref int bytes_recorded, ref int talk_time)
         {
             cti.TermCode RecordTerm;
@@ -826,11 +820,11 @@ namespace CTI32NetLib
         /// </summary>
         [DllImport("Cti32.dll", EntryPoint = "RecordWithTermination" /*This is for speed - avoid marshalling strings*/, CallingConvention = CallingConvention.StdCall)]
         private static extern cti.TermCode CTIRecordConversationEx(int chdev, int dev1, cti.DevType type1,  int dev2,  cti.DevType type2,
-            cti.Source source, cti.DataFormat dataFormat, cti.Codec codec, string FileName,
+            cti.Source source, DataFormat dataFormat, Codec codec, string FileName,
             int Fhandle, int prompt, int MaxTime, int MaxSilence, string digmask, int ClearDigitBuffer, int beep, ref int bytes_recorded, ref int talk_time);
 
         public static cti.TermCode RecordConversationEx(int chdev, int dev1, cti.DevType type1, int dev2, cti.DevType type2,
-            cti.Source source, cti.DataFormat dataFormat, cti.Codec codec, string FileName,
+            cti.Source source, DataFormat dataFormat, Codec codec, string FileName,
             int Fhandle, int prompt, decimal MaxTime, decimal MaxSilence, string digmask, int ClearDigitBuffer, int beep, ref int bytes_recorded, ref int talk_time)
         {
             cti.TermCode RecordTerm = cti.TermCode.TM_ERROR;
@@ -854,11 +848,11 @@ namespace CTI32NetLib
 
         [DllImport("Cti32.dll", EntryPoint = "RecordWithTermination", CallingConvention = CallingConvention.StdCall)]
         private static extern cti.TermCode CTIRecordConversationEx(int chdev, int dev1, cti.DevType type1, int dev2, cti.DevType type2,
-            cti.Source source, cti.DataFormat dataFormat, cti.Codec codec, System.IntPtr buffer,
+            cti.Source source, DataFormat dataFormat, Codec codec, System.IntPtr buffer,
             int Fhandle, int prompt, int MaxTime, int MaxSilence, string digmask, int ClearDigitBuffer, int beep, ref int bytes_recorded, ref int talk_time);
 
         public static cti.TermCode RecordConversationEx(int chdev, int dev1, cti.DevType type1, int dev2, cti.DevType type2,
-            cti.Source source, cti.DataFormat dataFormat, cti.Codec codec, byte[] buffer,
+            cti.Source source, DataFormat dataFormat, Codec codec, byte[] buffer,
             int Fhandle, int prompt, decimal MaxTime, decimal MaxSilence, string digmask, int ClearDigitBuffer, int beep, ref int bytes_recorded, ref int talk_time)
         {
             cti.TermCode RecordTerm;

@@ -20,21 +20,21 @@ namespace CTI32NetLib
             /// Otherwise the garbage collector can reclaim the delegate while the pointer is still
             /// in use.
             /// </summary>
-            static LogMessageEvent ev;
+            static LogMessageEvent logMessageHandlers;
             /// <summary>
             /// This field follows the same static, shared lifetime rule as the one above.
             /// Overwriting it drops the only managed reference this class holds to the earlier
             /// value. Any native code still holding a pointer to that earlier value is then left
             /// without a managed owner.
             /// </summary>
-            static OnCtiRoute onCtiRoute;
+            static OnCtiRoute ctiRouteHandlers;
             /// <summary>
             /// This field follows the same rule as the two fields above: one shared value per
             /// application domain, reachable until reassigned. Nothing in this class synchronises
             /// access to it, so concurrent writers from different threads race on which value
             /// remains.
             /// </summary>
-            static OnCtiHalfRoute onCtiHalfRoute;
+            static OnCtiHalfRoute ctiHalfRouteHandlers;
 
             #endregion
 
@@ -353,132 +353,10 @@ namespace CTI32NetLib
                 [MarshalAs(UnmanagedType.LPStr)] string outputFile,
                  [MarshalAs(UnmanagedType.LPStr)] string voice);
 
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIPlayTTSW.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIPlayTTSW")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern TermCode CTIPlayTTSW(int chdev, [MarshalAs(UnmanagedType.LPWStr)] string str,
-              [MarshalAs(UnmanagedType.LPStr)] string TermDigits, int ClearDigitBuffer,
-               [MarshalAs(UnmanagedType.LPStr)] string error_file);
-
             /// <summary><see href="Content/html/CTIFUNC.HLP_CTIFileTTSW.htm"/></summary>
             [DllImport("cti32.dll", EntryPoint = "CTIFileTTSW")]
             [System.Security.SuppressUnmanagedCodeSecurity]
             private static extern int CTIFileTTSW([MarshalAs(UnmanagedType.LPWStr)] string str, [MarshalAs(UnmanagedType.LPStr)] string outputFile, [MarshalAs(UnmanagedType.LPStr)] string voice);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIPlayTTSwVoice.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIPlayTTSwVoice")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern TermCode CTIPlayTTSwVoice(int chdev, [MarshalAs(UnmanagedType.LPStr)] string str,
-              [MarshalAs(UnmanagedType.LPStr)] string TermDigits, int ClearDigitBuffer,
-               [MarshalAs(UnmanagedType.LPStr)] string error_file, [MarshalAs(UnmanagedType.LPStr)] string szVoice);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIPlayTTSwVoiceW.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIPlayTTSwVoiceW")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern TermCode CTIPlayTTSwVoiceW(int chdev, [MarshalAs(UnmanagedType.LPWStr)] string str,
-              [MarshalAs(UnmanagedType.LPStr)] string TermDigits, int ClearDigitBuffer,
-              [MarshalAs(UnmanagedType.LPStr)] string error_file, [MarshalAs(UnmanagedType.LPStr)] string szVoice);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIGetVoices.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIGetVoices")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTIGetVoices(StringBuilder szVoices, int iBufferSize);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIPbxCallInfo.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIPbxCallInfo")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTIPbxCallInfo(int chdev, StringBuilder sbCallInfo);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIPbxDisplay.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIPbxDisplay")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTIPbxDisplay(int chdev, StringBuilder sbCallInfo);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTI_ISDN_AcceptCall.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTI_ISDN_AcceptCall")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTI_ISDN_AcceptCall(int chdev);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTI_ISDN_GetState.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTI_ISDN_GetState")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTI_ISDN_GetState(int chdev);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIGetComfortCSP.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIGetComfortCSP")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTIGetComfortCSP(int chdev, ref int is_set, ref int milliseconds);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTISetComfortCSP.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTISetComfortCSP")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTISetComfortCSP(int chdev,
-                int milliseconds,
-                Source source,
-                VoiceFormat voice_format,
-                [MarshalAs(UnmanagedType.LPStr)] string FileName, int Fhandle,
-                [MarshalAs(UnmanagedType.LPStr)] string prompt_to_play);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIGetEosDelay.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIGetEosDelay")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTIGetEosDelay(int chdev, ref ulong milliseconds);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTISetEosDelay.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTISetEosDelay")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTISetEosDelay(int chdev, ulong milliseconds);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIGetLastCauseCodes.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIGetLastCauseCodes")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTIGetLastCauseCodes(int chdev,
-                ref int cause,
-                StringBuilder sbCauseMessage,
-                ref int gc,
-                StringBuilder sbGcMessage,
-                ref int dropError);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIGetSilence.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIGetSilence")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern TermCode CTIGetSilence(int chdev, int timeout);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIGetSilenceEx.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIGetSilenceEx")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern TermCode CTIGetSilenceEx(int chdev, int timeout, int maxtime);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIMonitorSilence.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIMonitorSilence")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTIMonitorSilence(int chdev, int cmd, int maxtime);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIBlindTransfer.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIBlindTransfer")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTIBlindTransfer(int dev, [MarshalAs(UnmanagedType.LPStr)] string szTo);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTISoftPhoneInitialize.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTISoftPhoneInitialize")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTISoftPhoneInitialize();
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTISoftPhoneDestroy.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTISoftPhoneDestroy")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTISoftPhoneDestroy();
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTISoftPhoneStart.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTISoftPhoneStart")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTISoftPhoneStart(int chdev1,
-                int chdev2);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTISoftPhoneStop.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTISoftPhoneStop")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTISoftPhoneStop();
 
             /// <summary><see href="Content/html/CTIFUNC.HLP_CTISendEmail.htm"/></summary>
             [DllImport("cti32.dll", EntryPoint = "CTISendEmail")]
@@ -1442,16 +1320,6 @@ namespace CTI32NetLib
                [MarshalAs(UnmanagedType.LPStr)] string error_file);
             #endregion
 
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTISetStdUio.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTISetStdUio")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTISetStdUio(int chdev, u_read r, u_write w, u_seek s);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTISetStdCspCallBack.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTISetStdCspCallBack")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            private static extern int CTISetStdCspCallBack(int chdev, CSPCB cb);
-
             /// <summary><see href="Content/html/CTIFUNC.HLP_CTIRegisterIPMediaChannelIvl.htm"/></summary>
             [DllImport("cti32.dll", EntryPoint = "CTIRegisterIPMediaChannelIvl")]
             [System.Security.SuppressUnmanagedCodeSecurity]
@@ -1459,12 +1327,6 @@ namespace CTI32NetLib
                 int portId,
                 [MarshalAs(UnmanagedType.LPStr)] string mediaHost,
                 int mediaPort);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTISetIPMediaChannelMode.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTISetIPMediaChannelMode")]
-            [System.Security.SuppressUnmanagedCodeSecurity]
-            internal static extern int CTISetIPMediaChannelMode(int dev,
-                int mode);
 
             /// <summary><see href="Content/html/CTIFUNC.HLP_CTISetIPMCIvlCallback.htm"/></summary>
             [DllImport("cti32.dll", EntryPoint = "CTISetIPMCIvlCallback")]
@@ -1482,173 +1344,7 @@ namespace CTI32NetLib
             private static extern int CTIGetLineDev(int dev);
 
 
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIRecordConversation.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIRecordConversationEx")]
-            private static extern TermCode CTIRecordConversationEx(
-                int chdev,
-                int dev1,
-                DevType type1,
-                int dev2,
-                DevType type2,
-                Source source,
-                DataFormat dataFormat,
-                Codec codec,
-                [MarshalAs(UnmanagedType.LPStr)] string FileName,
-                int Fhandle,
-                int prompt,
-                int MaxTime,
-                int MaxSilence,
-                [MarshalAs(UnmanagedType.LPStr)] string digmask,
-                int ClearDigitBuffer,
-                int beep,
-                ref int bytes_recorded,
-                ref int talk_time
-            );
 
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIRecordConversation.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIRecordConversationEx")]
-            private static extern TermCode CTIRecordConversationEx(
-                int chdev,
-                int dev1,
-                DevType type1,
-                int dev2,
-                DevType type2,
-                Source source,
-                DataFormat dataFormat,
-                Codec codec,
-                IntPtr buffer,
-                int Fhandle,
-                int prompt,
-                int MaxTime,
-                int MaxSilence,
-                [MarshalAs(UnmanagedType.LPStr)] string digmask,
-                int ClearDigitBuffer,
-                int beep,
-                ref int bytes_recorded,
-                ref int talk_time
-            );
-
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIRecord.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIRecordEx")]
-            private static extern TermCode CTIRecordEx(int chdev,
-                Source source,
-                DataFormat dataFormat,
-                Codec codec,
-                [MarshalAs(UnmanagedType.LPStr)] string FileName,
-                int Fhandle,
-                int prompt,
-                int MaxTime,
-                int MaxSilence,
-                [MarshalAs(UnmanagedType.LPStr)] string digmask,
-                int ClearDigitBuffer,
-                int beep,
-                ref int bytes_recorded,
-                ref int talk_time);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIRecord.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIRecordEx")]
-            private static extern TermCode CTIRecordEx(int chdev,
-                Source source,
-                DataFormat dataFormat,
-                Codec codec,
-                IntPtr buffer,
-                int Fhandle,
-                int prompt,
-                int MaxTime,
-                int MaxSilence,
-                [MarshalAs(UnmanagedType.LPStr)] string digmask,
-                int ClearDigitBuffer,
-                int beep,
-                ref int bytes_recorded,
-                ref int talk_time);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIPlay.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIPlayEx")]
-            private static extern TermCode CTIPlayEx(int chdev,
-                Source source,
-                DataFormat dataFormat,
-                Codec codec,
-                [MarshalAs(UnmanagedType.LPStr)] string FileName,
-                int Fhandle,
-                [MarshalAs(UnmanagedType.LPStr)] string prompt_to_play,
-                [MarshalAs(UnmanagedType.LPStr)] string digmask,
-                int ClearDigitBuffer);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIPlay.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIPlayEx")]
-            private static extern TermCode CTIPlayEx(int chdev,
-                Source source,
-                DataFormat dataFormat,
-                Codec codec,
-                IntPtr buffer,
-                int Fhandle,
-                [MarshalAs(UnmanagedType.LPStr)] string prompt_to_play,
-                [MarshalAs(UnmanagedType.LPStr)] string digmask,
-                int ClearDigitBuffer);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIPlayToPotentialMachine.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIPlayToPotentialMachineEx")]
-            private static extern TermCode CTIPlayToPotentialMachineEx(int chdev,
-                Source source,
-                DataFormat dataFormat,
-                Codec codec,
-                [MarshalAs(UnmanagedType.LPStr)] string FileName,
-                int Fhandle,
-                [MarshalAs(UnmanagedType.LPStr)] string prompt_to_play,
-                [MarshalAs(UnmanagedType.LPStr)] string digmask,
-                int ClearDigitBuffer,
-                int bargeInKillTime);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIPlayToPotentialMachine.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIPlayToPotentialMachineEx")]
-            private static extern TermCode CTIPlayToPotentialMachineEx(int chdev,
-                Source source,
-                DataFormat dataFormat,
-                Codec codec,
-                IntPtr buffer,
-                int Fhandle,
-                [MarshalAs(UnmanagedType.LPStr)] string prompt_to_play,
-                [MarshalAs(UnmanagedType.LPStr)] string digmask,
-                int ClearDigitBuffer,
-                int bargeInKillTime);
-
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIGetFaxResourceInfo.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIGetFaxResourceInfo")]
-            private static extern int CTIGetFaxResourceInfo(
-                int faxdev,
-                ref int dialogicDev,
-                StringBuilder deviceName,
-                ref int devBusy,
-                ref int disabled
-                );
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CT_Speech_Start_Async_Recognize_GrammarFile.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTISpeechRecognitionStartAsync")]
-            private static extern int CTISpeechRecognitionStartAsync(
-                [MarshalAs(UnmanagedType.LPStr)] string GrammerFile,
-                int chdev,
-                int voice_format,
-                int EnableBargeIn
-                );
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CT_Speech_Recognition_Wait_For_Result.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTISpeechRecognitionWaitForResult")]
-            private static extern int CTISpeechRecognitionWaitForResult(
-                int chdev,
-                int Timeout,
-                StringBuilder RecognizedWord,
-                ref int Score
-                );
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTISetGlobalToneMode.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTISetGlobalToneMode")]
-            private static extern int CTISetGlobalToneMode(int chdev, int mode);
-
-            /// <summary><see href="Content/html/CTIFUNC.HLP_CTIGetFacilityMessages.htm"/></summary>
-            [DllImport("cti32.dll", EntryPoint = "CTIGetFacilityMessages")]
-            private static extern int CTIGetFacilityMessages(int dev, IntPtr setupMessage, ref int setupLength, IntPtr facilityMessage, ref int facilityLength);
 
 
             /// <summary><see href="Content/html/CTIFUNC.HLP_CTISetCapOverride.htm"/></summary>

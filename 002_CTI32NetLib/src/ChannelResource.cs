@@ -659,7 +659,7 @@ namespace CTI32NetLib
         }
 
         /// <summary>
-        /// DX_ONHOOK disconnects with causeCode; any other state answers the call. Returns -1 only
+        /// ONHOOK disconnects with causeCode; any other state answers the call. Returns -1 only
         /// when the channel is busy with another operation.
         /// </summary>
         public int SetHook(cti.HookState hook, int causeCode)
@@ -667,7 +667,7 @@ namespace CTI32NetLib
             if (m_OnSetHook != null)
                 m_OnSetHook( Handle, hook );
 
-            if (hook == cti.HookState.DX_ONHOOK)
+            if (hook == cti.HookState.ONHOOK)
             {
                 HmpElements.Interface.MSipDisconnectInvoke disconnectInvoke = new HmpElements.Interface.MSipDisconnectInvoke();
                 disconnectInvoke.Handle = this.HmpElementsHandle;

@@ -538,8 +538,8 @@ namespace CTI32NetLib
             {
                 LogWithId(DeviceName, "FaxResource::PostFaxEvent - {0}:{1}:{2}:{3}",
                             mFaxEvent.FaxEventType.ToString(),
-                            mFaxEvent.FaxEventStats.TxIdent,
-                            mFaxEvent.FaxEventStats.RxIdent,
+                            mFaxEvent.FaxEventStats.TxSenderIdent,
+                            mFaxEvent.FaxEventStats.RxSenderIdent,
                             mFaxEvent.FaxEventStats.PagesReceived +
                                 mFaxEvent.FaxEventStats.PagesTransmitted);
             }
@@ -614,14 +614,14 @@ namespace CTI32NetLib
                 // missing it stays empty.
                 if (m_FaxState == FaxState.SendingFax)
                 {
-                    if (mFaxEvent.FaxEventStats.TxIdent != null)
+                    if (mFaxEvent.FaxEventStats.TxSenderIdent != null)
                     {
-                        stationId = mFaxEvent.FaxEventStats.TxIdent;
+                        stationId = mFaxEvent.FaxEventStats.TxSenderIdent;
                     }
                 }
-                else if (mFaxEvent.FaxEventStats.RxIdent != null)
+                else if (mFaxEvent.FaxEventStats.RxSenderIdent != null)
                 {
-                    stationId = mFaxEvent.FaxEventStats.RxIdent;
+                    stationId = mFaxEvent.FaxEventStats.RxSenderIdent;
                 }
             }
 

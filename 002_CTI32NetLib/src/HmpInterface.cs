@@ -343,9 +343,9 @@ namespace CTI32NetLib
                 d2 = Device.FromHandle(dev2);
             }
 
-            // IO_CONNECT sends a full route between the two devices. Any other value of route
+            // DOROUTE sends a full route between the two devices. Any other value of route
             // sends a single unroute that lists both server handles.
-            if (route == cti.RouteEnum.IO_CONNECT)
+            if (route == cti.RouteEnum.DOROUTE)
             {
                 MRouteInvoke routeMsg = new MRouteInvoke();
 
@@ -377,7 +377,7 @@ namespace CTI32NetLib
         /// </summary>
         public static int HalfRoute(cti.RouteEnum route, int dev1, cti.DevType type1, int timeslot)
         {
-            if (route == cti.RouteEnum.IO_CONNECT)
+            if (route == cti.RouteEnum.DOROUTE)
             {
                 Device d1 = null;
                 if (type1 == cti.DevType.SC_FAX)

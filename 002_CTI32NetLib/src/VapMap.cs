@@ -187,14 +187,14 @@ namespace CTI32NetLib
             }
         }
 
-        // FormatSpoken.SpokenDigits
+        // FormatSpoken.Standard (spoken digits: 3745.56 = three seven four five point five six)
         // FormatSpoken.Currency (4453.50 = four thousand four hundred fifty-three dollars and fifty cents)
         // FormatSpoken.Intelligently (3745.56 = three thousand seven hundred and forty-five point five six)
 
         public string MapNumber(string numberToMap, FormatSpoken formatSpoken)
         {
             StringBuilder sb = new StringBuilder();
-            if (formatSpoken == FormatSpoken.SpokenDigits)
+            if (formatSpoken == FormatSpoken.Standard)
             {
                 bool first = true;
                 foreach (char c in numberToMap)

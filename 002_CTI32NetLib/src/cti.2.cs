@@ -1668,9 +1668,9 @@ namespace CTI32NetLib
             // The broadcast fires after the route attempt whether or not it succeeded, and before
             // any exception. Listeners therefore see every attempt, including one that is about to
             // throw.
-            if (RouteBroadcast != null)
+            if (ctiRouteHandlers != null)
             {
-                RouteBroadcast(route, dev1, type1, dev2, type2);
+                ctiRouteHandlers(route, dev1, type1, dev2, type2);
             }
             // Any nonzero result throws, but only after the broadcast has run.
             if (retval != 0 && throwExceptions)
@@ -1703,9 +1703,9 @@ namespace CTI32NetLib
             }
 
             // As in Route, listeners are told about the attempt before the result is checked.
-            if (halfRouteBroadcast != null)
+            if (ctiHalfRouteHandlers != null)
             {
-                halfRouteBroadcast(route, dev1, type1, timeslot);
+                ctiHalfRouteHandlers(route, dev1, type1, timeslot);
             }
             if (retval != 0 && throwExceptions)
                 throw new CTIException("HalfRoute");

@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using System.Text;
+using CTI32NetLib;
+using Xunit;
+
+namespace CTI32Tests
+{
+    public class WaveUtilityTests
+    {
+        /// <summary>Writes a PCM WAV file with the given samples.</summary>
+        internal static void WriteWave(string path, int sampleRate, byte[] samples)
+        {
+            using (BinaryWriter w = new BinaryWriter(File.Create(path)))
+            {
+                w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + samples.Length); w.Write(Encoding.ASCII.GetBytes("WAVE"));
+                w.Write(Encoding.ASCII.GetBytes("fmt ")); w.Write(16); w.Write((short)1); w.Write((short)1);
+                w.Write(sampleRate); w.Write(sampleRate); w.Write((short)1); w.Write((short)8);
+                w.Write(Encoding.ASCII.GetBytes("data")); w.Write(samples.Length); w.Write(samples);
+            }
+        }
+
+        [Fact]
+        public void AppendJoinsTheDataAndRejectsAnotherFormat()
+        {
+            string dir = Directory.CreateTempSubdirectory().FullName;
+            string a = Path.Combine(dir, "a.wav"), b = Path.Combine(dir, "b.wav"), c = Path.Combine(dir, "c.wav");
+            WriteWave(a, 8000, new byte[] { 1, 2, 3 });
+            WriteWave(b, 8000, new byte[] { 4, 5 });
+            WriteWave(c, 11025, new byte[] { 6 });
+
+            WaveUtility.Append(a, b);
+
+            byte[] joined = File.ReadAllBytes(a);
+            Assert.Equal(36 + 5, BitConverter.ToInt32(joined, 4));
+            Assert.Equal(5, BitConverter.ToInt32(joined, 40));
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, joined[44..]);
+
+            ApplicationException ex = Assert.Throws<ApplicationException>(() => WaveUtility.Append(a, c));
+            Assert.Contains("not the same", ex.Message);
+            Assert.Equal(joined, File.ReadAllBytes(a));
+        }
+    }
+}
