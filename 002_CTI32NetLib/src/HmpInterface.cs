@@ -2013,6 +2013,14 @@ namespace CTI32NetLib
             msg.Handle = dev1;
             msg.ConfAttributes = ConfAttrib;
             MConferenceReply reply = (MConferenceReply)ClientConnection.SendMessageAsync(msg);
+            // The other members (zero when unused) join the new conference one by one.
+            foreach (int dev in new int[] { dev2, dev3, dev4 })
+            {
+                if (reply.Result > 0 && dev != 0 && AddToConf(msidev, reply.Result, dev) != 0)
+                {
+                    return -1;
+                }
+            }
             return reply.Result;
         }
         /// <summary>

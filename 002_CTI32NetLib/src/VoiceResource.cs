@@ -495,9 +495,9 @@ namespace CTI32NetLib
                 LogWithId(DeviceName, "VoiceResource::GetSilence");
                 MDspGetSilenceInvoke mDspGetSilenceInvoke = new MDspGetSilenceInvoke();
                 mDspGetSilenceInvoke.Handle = HmpElementsHandle;
-                // The decimal is scaled by 100 before rounding. For example, 5 becomes 500.
-                mDspGetSilenceInvoke.MaximumSilenceMs = Convert.ToInt32(timeout * 100);
-                mDspGetSilenceInvoke.MaximumTimeMs = Convert.ToInt32(maxtime * 100);
+                // Seconds are turned into milliseconds. For example, 5 becomes 5000.
+                mDspGetSilenceInvoke.MaximumSilenceMs = Convert.ToInt32(timeout * 1000);
+                mDspGetSilenceInvoke.MaximumTimeMs = Convert.ToInt32(maxtime * 1000);
                 return SendAndWait(mDspGetSilenceInvoke);
             }
             catch (HangupException)

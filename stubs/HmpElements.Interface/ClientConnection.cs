@@ -1,5 +1,6 @@
 // Stand-in for the HmpElements.Interface client: the connection through which CTI32NetLib sends
-// its requests and receives the server's events.
+// its requests and receives the server's events. Behind it runs the in-process stand-in server
+// (StandInServer.cs); no network server is involved.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -34,25 +35,90 @@ namespace HmpElements.Interface
 
     public static class ClientConnection
     {
+        static StandInServer server;
+        static readonly Dictionary<int, Queue<Message>> queues = new Dictionary<int, Queue<Message>>();
+        static readonly HashSet<int> draining = new HashSet<int>();
+
         public static Version Version { get; private set; }
 
         public static void Initialize()
         {
         }
 
+        /// <summary>Starts the stand-in server behind this connection, once.</summary>
         public static void Connect()
         {
-            throw new InvalidOperationException("No HmpElements server is running.");
+            lock (queues)
+            {
+                if (server == null)
+                {
+                    server = new StandInServer(BaseConnection._ShutdownEvent);
+                    Version = typeof(ClientConnection).Assembly.GetName().Version;
+                }
+            }
         }
 
         public static Message SendMessageAsync(Message message)
         {
-            throw new InvalidOperationException("No HmpElements server is running.");
+            StandInServer s = server;
+            if (s == null)
+            {
+                throw new InvalidOperationException("Not connected to HmpElements: call Connect first.");
+            }
+            return s.Handle(message);
         }
 
         public static Message SendMessage(Message message)
         {
             return SendMessageAsync(message);
+        }
+
+        /// <summary>
+        /// Queues a message for the client's dispatch handlers. Messages with the same key (the
+        /// client handle they name) are delivered in order, on a pool thread, one at a time.
+        /// </summary>
+        internal static void Push(int key, Message message)
+        {
+            lock (queues)
+            {
+                Queue<Message> queue;
+                if (!queues.TryGetValue(key, out queue))
+                {
+                    queues[key] = queue = new Queue<Message>();
+                }
+                queue.Enqueue(message);
+                if (draining.Add(key))
+                {
+                    ThreadPool.QueueUserWorkItem(_ => Drain(key));
+                }
+            }
+        }
+
+        static void Drain(int key)
+        {
+            while (true)
+            {
+                Message message;
+                lock (queues)
+                {
+                    Queue<Message> queue = queues[key];
+                    if (queue.Count == 0)
+                    {
+                        draining.Remove(key);
+                        return;
+                    }
+                    message = queue.Dequeue();
+                }
+                Func<Message, MOkReply> handler;
+                lock (MessageDispatch.Handlers)
+                {
+                    MessageDispatch.Handlers.TryGetValue(message.GetType(), out handler);
+                }
+                if (handler != null)
+                {
+                    handler(message);
+                }
+            }
         }
     }
 }
