@@ -1233,9 +1233,7 @@ namespace CTI32NetLib
                     Process[] processlist = Process.GetProcessesByName("HmpElementsTTS.exe");
                     foreach (Process item in processlist)
                     {
-                        // The format string "{0]" is malformed, so this call throws
-                        // FormatException whenever the list has entries.
-                        Log("Process ID: {0]", item.Id);
+                        Log("Process ID: {0}", item.Id);
                     }
 
                     if (processlist.Length > 0)
@@ -1254,8 +1252,8 @@ namespace CTI32NetLib
                         pi.UseShellExecute = false;
                         Log("Opening HmpElementsTTS: {0}", ipPort);
                         TTSProcess = Process.Start(pi);
-                        // Process.Exited is raised only when EnableRaisingEvents is true, and it
-                        // is not set here.
+                        // Process.Exited is raised only when EnableRaisingEvents is true.
+                        TTSProcess.EnableRaisingEvents = true;
                         TTSProcess.Exited += new EventHandler(TTSProcess_Exited);
                         Log("Started HmpElementsTTS: {0}. ProcessID: {1}", ipPort, TTSProcess.Id);
                         // The process is given half a second to start listening before the first
@@ -1469,7 +1467,8 @@ namespace CTI32NetLib
                         spfilestream.Close();
                         // The COM voice is released, but the file stream is only closed and not
                         // released.
-                        Marshal.ReleaseComObject(tts);
+                        if (Marshal.IsComObject(tts))
+                            Marshal.ReleaseComObject(tts);
                     } // try
                 }
                 else
@@ -1553,7 +1552,8 @@ namespace CTI32NetLib
                     finally
                     {
                         spfilestream.Close();
-                        Marshal.ReleaseComObject(tts);
+                        if (Marshal.IsComObject(tts))
+                            Marshal.ReleaseComObject(tts);
                     } // try
                 }
                 else
@@ -1633,7 +1633,8 @@ namespace CTI32NetLib
                     finally
                     {
                         spfilestream.Close();
-                        Marshal.ReleaseComObject(tts);
+                        if (Marshal.IsComObject(tts))
+                            Marshal.ReleaseComObject(tts);
                     } // try
                 }
                 else
