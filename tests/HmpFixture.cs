@@ -49,7 +49,12 @@ namespace CTI32Tests
         /// <summary>Sends one command to the stand-in's control port and returns its answer.</summary>
         public static string Far(string command)
         {
-            using (TcpClient client = new TcpClient("127.0.0.1", controlPort))
+            return Far(controlPort, command);
+        }
+
+        public static string Far(int port, string command)
+        {
+            using (TcpClient client = new TcpClient("127.0.0.1", port))
             using (StreamReader reader = new StreamReader(client.GetStream()))
             using (StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true })
             {

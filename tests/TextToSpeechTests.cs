@@ -86,7 +86,7 @@ namespace CTI32Tests
             Assert.Contains("English_(America)", voices.Split("\r\n"));
 
             // A listener left running on the configured ports is used, not started again.
-            Process left = StartProgram("127.0.0.1 54332 127.0.0.1 54333");
+            Process left = StartProgram("127.0.0.1 54342 127.0.0.1 54343");
             System.Threading.Thread.Sleep(1000);
             HmpInterface.HasCommandLineTTS = 0;
             Assert.Equal(0, cti.FileTTS("Speaking through the program.", Path.Combine(dir, "out.wav"), "English_(America)"));

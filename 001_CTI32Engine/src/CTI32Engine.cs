@@ -15,6 +15,18 @@ namespace CTI32Engine
 		StoppingControlled = 3,
 		StoppingImmediate = 4,
 	}
+	/// <summary>
+	/// Board and port line types, with the values of cti.LineType.
+	/// </summary>
+	public enum CtiLineTypes
+	{
+		Analog = cti.LineType.ANALOG,
+		T1 = cti.LineType.T1,
+		PRI = cti.LineType.PRI,
+		MSI = cti.LineType.MSI,
+		PBX = cti.LineType.PBX,
+	}
+
 	public delegate void EngineStateChange(CtiEngineState newState);
 	public delegate void StartDispatch();
 	public delegate void StopDispatch();

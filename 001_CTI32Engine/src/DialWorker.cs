@@ -316,7 +316,7 @@ namespace CTI32Engine
 				// are left as they are.
 				if (m_ChannelData.lineType == 0 || m_ChannelData.lineType == 1) // Analog or E1 R2
 				{
-					CTI32NetLib.cti.SetHook(m_ChannelData.t1dev, CTI32NetLib.cti.HookState.OffHook);
+					CTI32NetLib.cti.SetHook(m_ChannelData.t1dev, CTI32NetLib.cti.HookState.OFFHOOK);
 				}
 
 				// Wait for wink				
@@ -383,9 +383,9 @@ namespace CTI32Engine
                 // of 0, the board's result is kept.
                 if (m_CallProgress == (int)CTI32NetLib.cti.CallProgressAnalysis.On && m_UseAnswerLength)
                     {
-                        if ((m_DialResult == CTI32NetLib.cti.DialResult.Human) ||
-                            (m_DialResult == CTI32NetLib.cti.DialResult.Machine) ||
-                            (m_DialResult == CTI32NetLib.cti.DialResult.Voice) ||
+                        if ((m_DialResult == CTI32NetLib.cti.DialResult.CON_PVD) ||
+                            (m_DialResult == CTI32NetLib.cti.DialResult.CON_PAMD) ||
+                            (m_DialResult == CTI32NetLib.cti.DialResult.CON_CAD) ||
                             (m_DialResult == CTI32NetLib.cti.DialResult.NetworkError) ||
                             (m_DialResult == CTI32NetLib.cti.DialResult.Rings))
                         {
@@ -401,19 +401,19 @@ namespace CTI32Engine
                             {
                                 if (m_AnswerLength < m_AnswerLengthLessThanIsHuman)
                                 {
-                                    if (m_DialResult != CTI32NetLib.cti.DialResult.Human)
+                                    if (m_DialResult != CTI32NetLib.cti.DialResult.CON_PVD)
                                     {
                                         log.WritePort(m_ChannelData.port, "**** HUMAN - Change from PerfectCall result. ****");
                                     }
-                                    m_DialResult = CTI32NetLib.cti.DialResult.Human;
+                                    m_DialResult = CTI32NetLib.cti.DialResult.CON_PVD;
                                 }
                                 else
                                 {
-                                    if (m_DialResult != CTI32NetLib.cti.DialResult.Machine)
+                                    if (m_DialResult != CTI32NetLib.cti.DialResult.CON_PAMD)
                                     {
                                         log.WritePort(m_ChannelData.port, "**** MACHINE - Change from PerfectCall result. ****");
                                     }
-                                    m_DialResult = CTI32NetLib.cti.DialResult.Machine;
+                                    m_DialResult = CTI32NetLib.cti.DialResult.CON_PAMD;
                                 }
                             }
                         }
@@ -429,8 +429,8 @@ namespace CTI32Engine
 				OnPostDial();
 				switch (m_DialResult) 
 				{
-					case CTI32NetLib.cti.DialResult.Connect:
-					case CTI32NetLib.cti.DialResult.Voice:
+					case CTI32NetLib.cti.DialResult.CR_CNCT:
+					case CTI32NetLib.cti.DialResult.CON_CAD:
 						#region Connected
 						
 						log.StatusSetValue(m_ChannelData.port, "PortStatus", "Connected", false);
@@ -439,7 +439,7 @@ namespace CTI32Engine
 						break;
 						#endregion
 
-					case CTI32NetLib.cti.DialResult.Human:
+					case CTI32NetLib.cti.DialResult.CON_PVD:
 						#region Human
 						log.StatusSetValue(m_ChannelData.port, "PortStatus", "Human", false);
 						// With call progress off, a Human result is handled as a plain connect.
@@ -454,7 +454,7 @@ namespace CTI32Engine
 						break;
 						#endregion
 
-					case CTI32NetLib.cti.DialResult.Machine:
+					case CTI32NetLib.cti.DialResult.CON_PAMD:
 						#region Machine
 						log.StatusSetValue(m_ChannelData.port, "PortStatus", "Machine", false);
 						
@@ -462,7 +462,7 @@ namespace CTI32Engine
 						break;
 						#endregion
 
-					case CTI32NetLib.cti.DialResult.Fax:
+					case CTI32NetLib.cti.DialResult.CR_FAXTONE:
 						#region Fax
 						log.StatusSetValue(m_ChannelData.port, "PortStatus", "Fax", false);
 						
@@ -470,7 +470,7 @@ namespace CTI32Engine
 						break;
 						#endregion
 
-					case CTI32NetLib.cti.DialResult.Busy:
+					case CTI32NetLib.cti.DialResult.CR_BUSY:
 						#region Busy
 						log.StatusSetValue(m_ChannelData.port, "PortStatus", "Busy", false);
 						
@@ -478,7 +478,7 @@ namespace CTI32Engine
 						break;
 						#endregion
 
-					case CTI32NetLib.cti.DialResult.NoAnswer:
+					case CTI32NetLib.cti.DialResult.CR_NOANS:
 						#region No Answer
 						log.StatusSetValue(m_ChannelData.port, "PortStatus", "No Answer", false);
 						
@@ -503,7 +503,7 @@ namespace CTI32Engine
 						#endregion
 
 
-					case CTI32NetLib.cti.DialResult.NoAnswerBack:
+					case CTI32NetLib.cti.DialResult.CR_NORB:
 						#region No Answer Back
 						log.StatusSetValue(m_ChannelData.port, "PortStatus", "No Answer", false);
 						
@@ -511,7 +511,7 @@ namespace CTI32Engine
 						break;
 						#endregion
 
-					case CTI32NetLib.cti.DialResult.NoDialTone:
+					case CTI32NetLib.cti.DialResult.CR_NODIALTONE:
 						#region No Dial Tone
 						log.StatusSetValue(m_ChannelData.port, "PortStatus", "No Dialtone", false);
 						
@@ -523,7 +523,7 @@ namespace CTI32Engine
 						#region Hangup
                         // m_ISDNCategory is only refreshed on ISDN lines; on other lines it keeps
                         // its earlier value, which is None unless it was set from outside.
-                        if (m_ChannelData.lineType == (int)CTI32NetLib.LineType.ISDN)
+                        if (m_ChannelData.lineType == (int)cti.LineType.PRI)
                         {
                             AnalyzeISDNCodes();
                         }
@@ -553,7 +553,7 @@ namespace CTI32Engine
 					// Unlike every other failure case, Hangup does not call OnNonConnect.
 					case CTI32NetLib.cti.DialResult.Hangup:
 						#region 
-						if (m_ChannelData.lineType == (int)CTI32NetLib.LineType.ISDN)
+						if (m_ChannelData.lineType == (int)cti.LineType.PRI)
 						{
 							AnalyzeISDNCodes();
 						}
@@ -580,7 +580,7 @@ namespace CTI32Engine
 
 					default:
 						#region Unknown
-                        if (m_ChannelData.lineType == (int)CTI32NetLib.LineType.ISDN)
+                        if (m_ChannelData.lineType == (int)cti.LineType.PRI)
                         {
                             AnalyzeISDNCodes();
                         }
@@ -609,7 +609,7 @@ namespace CTI32Engine
 				}
 			}
 			#region Catches
-			catch (CTI32NetLib.HangupException)
+			catch (cti.HangupException)
 			{
 				log.WritePort(m_ChannelData.port,"Line was hung up.");
 
@@ -664,30 +664,30 @@ namespace CTI32Engine
 					{
 						switch (m_DialResult) 
 						{
-							case CTI32NetLib.cti.DialResult.Connect:
-							case CTI32NetLib.cti.DialResult.Voice:
+							case CTI32NetLib.cti.DialResult.CR_CNCT:
+							case CTI32NetLib.cti.DialResult.CON_CAD:
 								m_DialerStats.Connected(m_ChannelData.port);
 								break;
-							case CTI32NetLib.cti.DialResult.Human:
+							case CTI32NetLib.cti.DialResult.CON_PVD:
 								m_DialerStats.Human(m_ChannelData.port);
 								break;
-							case CTI32NetLib.cti.DialResult.Machine:
+							case CTI32NetLib.cti.DialResult.CON_PAMD:
 								m_DialerStats.Machine(m_ChannelData.port);
 								break;
-							case CTI32NetLib.cti.DialResult.Fax:
+							case CTI32NetLib.cti.DialResult.CR_FAXTONE:
 								m_DialerStats.Fax(m_ChannelData.port);
 								break;
-							case CTI32NetLib.cti.DialResult.Busy:
+							case CTI32NetLib.cti.DialResult.CR_BUSY:
 								m_DialerStats.Busy(m_ChannelData.port);
 								break;
-							case CTI32NetLib.cti.DialResult.NoAnswer:
+							case CTI32NetLib.cti.DialResult.CR_NOANS:
 								m_DialerStats.NoAnswer(m_ChannelData.port);
 								break;
 							case CTI32NetLib.cti.DialResult.Rings:
 								m_DialerStats.NoAnswer(m_ChannelData.port);
 								break;
 							case CTI32NetLib.cti.DialResult.NetworkError:
-								if (m_ChannelData.lineType == (int)CTI32NetLib.LineType.ISDN)
+								if (m_ChannelData.lineType == (int)cti.LineType.PRI)
 								{
 									switch (m_ISDNCategory)
 									{
@@ -719,7 +719,7 @@ namespace CTI32Engine
 								break;
 							case CTI32NetLib.cti.DialResult.Hangup:
 								#region 
-								if (m_ChannelData.lineType == (int)CTI32NetLib.LineType.ISDN)
+								if (m_ChannelData.lineType == (int)cti.LineType.PRI)
 								{
 									// Hangup and unknown results on ISDN only refresh the category
 									// here; no statistics counter is bumped for them.
@@ -734,14 +734,14 @@ namespace CTI32Engine
 							case CTI32NetLib.cti.DialResult.Disconnect:
 								m_DialerStats.Disconnect(m_ChannelData.port);
 								break;
-							case CTI32NetLib.cti.DialResult.NoAnswerBack:
+							case CTI32NetLib.cti.DialResult.CR_NORB:
 								m_DialerStats.NoRingBack(m_ChannelData.port);
 								break;
-							case CTI32NetLib.cti.DialResult.NoDialTone:
+							case CTI32NetLib.cti.DialResult.CR_NODIALTONE:
 								m_DialerStats.NoDialTone(m_ChannelData.port);
 								break;
 							default:
-								if (m_ChannelData.lineType == (int)CTI32NetLib.LineType.ISDN)
+								if (m_ChannelData.lineType == (int)cti.LineType.PRI)
 								{
 									AnalyzeISDNCodes();
 								}

@@ -54,11 +54,11 @@ namespace CTI32Engine
 		/// </summary>
 		private void cti_OnCtiRoute(cti.RouteEnum route, int dev1, cti.DevType type1, int dev2, cti.DevType type2)
 		{
-			if (route==cti.RouteEnum.RouteFull)
+			if (route==cti.RouteEnum.DOROUTE)
 			{
-				if (type1==cti.DevType.GCTYPE_IPMVX || type1==cti.DevType.GCTYPE_ANALOG)
+				if (type1==cti.DevType.SC_SIP_NATIVE || type1==cti.DevType.SC_LSI)
 				{
-					if (type2==cti.DevType.GCTYPE_IPMVX || type2==cti.DevType.GCTYPE_ANALOG)
+					if (type2==cti.DevType.SC_SIP_NATIVE || type2==cti.DevType.SC_LSI)
 					{
 						//we have a full Vox route.
 						foreach (ChannelData cd in gCfg.channelData)
@@ -110,7 +110,7 @@ namespace CTI32Engine
                 if (cfg.useHmpElements == true)
                 {
                     log.Write("*** SYSTEM CONFIGURED FOR HMP ELEMENTS ***");
-                    cti.Library = Library.Elements;
+                    cti.Library = Library.HmpElements;
                     cti.LogMessageEvent += new LogMessageEvent(cti_LogMessageEvent);
                 }
 
@@ -174,9 +174,8 @@ namespace CTI32Engine
 		/// <summary>
 		/// Runs on its own thread. It connects the database, starts CTI, opens boards, then ports,
 		/// then MSI devices and then pooled resources, and checks the combined open errors before
-		/// starting fax and line threads. Any exception sends ShuttingDown. Under Elements the
-		/// state returns to Stopped so the engine can be restarted. Otherwise the state still ends
-		/// as Running.
+		/// starting fax and line threads. Any exception sends ShuttingDown, and the state returns
+		/// to Stopped so the engine can be restarted.
 		/// </summary>
 		public void StartSystem()
 		{
@@ -262,7 +261,7 @@ namespace CTI32Engine
 
                 //Enable Stats
                 if (cfg.sendStatsReport)
-                    cti.SetStatistic(cti.StatCommand.SetDefaultStatsDevice, -1, "");
+                    cti.SetStatistic(cti.StatCommand.CTIENABLESTATS, -1, "");
 
                 if (cfg.dialMethod.Length > 0)
                     cti.SetDialOption(cfg.dialMethod);
@@ -289,7 +288,7 @@ namespace CTI32Engine
                         {
                             log.Write("Opening Analog Board {0}.", cfg.boardData[i].boardName);
                             cfg.boardData[i].dev = cti.OpenVoicePort(cfg.boardData[i].boardName, 1, 0);
-							cti.SetParmInt(cfg.boardData[i].dev,cti.Parm.DXBD_CURRENTINTERDIGITTIME,10);
+							cti.SetParmInt(cfg.boardData[i].dev,cti.Parm.DXBD_T_IDD,10);
 							if (cfg.useQualificationTemplates > 0)
 							{
 								VoiceResourceBoardEntry vrbe = new VoiceResourceBoardEntry();
@@ -306,8 +305,8 @@ namespace CTI32Engine
                         {
                             log.Write("Opening T1 Board {0}.", cfg.boardData[i].boardName);
                             cfg.boardData[i].dev = cti.OpenT1Port(cfg.boardData[i].boardName, 1);
-							cti.SetParmInt(cfg.boardData[i].dev,cti.Parm.DTIP_LINECONFIG,25);
-							cti.SetParmInt(cfg.boardData[i].dev,cti.Parm.DTIP_IDLETYPE,10);
+							cti.SetParmInt(cfg.boardData[i].dev,cti.Parm.DTG_SETBDMD,25);
+							cti.SetParmInt(cfg.boardData[i].dev,cti.Parm.DTG_IDLTYP,10);
                         }
 
                         if (cfg.boardData[i].boardLineType == 2)
@@ -334,19 +333,19 @@ namespace CTI32Engine
                     {
                         if (cfg.timeBetweenTouchTones > 0)
                         {
-                            cti.SetParmInt(cfg.boardData[i].dev, cti.Parm.DXBD_DIGINTER, cfg.timeBetweenTouchTones);
+                            cti.SetParmInt(cfg.boardData[i].dev, cti.Parm.DXBD_T_IDD, cfg.timeBetweenTouchTones);
                             this.log.Write("Time between Touchtones set to: {0}", cfg.timeBetweenTouchTones);
                         }
 
                         if (cfg.lengthOfTouchTone > 0)
                         {
-                            cti.SetParmInt(cfg.boardData[i].dev, cti.Parm.DXBD_DIGOFF, cfg.lengthOfTouchTone);
+                            cti.SetParmInt(cfg.boardData[i].dev, cti.Parm.DXBD_TTDATA, cfg.lengthOfTouchTone);
                             this.log.Write("Length of Touchtone set to: {0}", cfg.lengthOfTouchTone);
                         }
 
                         if (cfg.flashTime > 0)
                         {
-                            cti.SetParmInt(cfg.boardData[i].dev, cti.Parm.DXBD_FLASHDUR, cfg.flashTime);
+                            cti.SetParmInt(cfg.boardData[i].dev, cti.Parm.DXBD_FLASHTM, cfg.flashTime);
                             this.log.Write("Flash Time set to: {0}", cfg.flashTime);
                         }
                     }
@@ -363,11 +362,11 @@ namespace CTI32Engine
 							object[] setupArgs=new object[1];
 							setupArgs[0]=cfg;
 
-							CTI32BaseLibrary.DllManager.InvokeCTIDllMethod(this.cfg.defaultDLL,
+							DllManager.InvokeCTIDllMethod(this.cfg.defaultDLL,
 								this.cfg.defaultType,
 								"BoardSetup",
 								setupArgs,
-								CTI32BaseLibrary.DllManager.CallType.Normal);
+								DllManager.CallType.Normal);
 						}
 						else
 						{
@@ -488,10 +487,10 @@ namespace CTI32Engine
 						if (false==cfg.useResourcePooling)
 						{
 							if (cfg.channelData[i].openName.Length>0)
-								cti.Route(cti.RouteEnum.RouteFull, cfg.channelData[i].chdev, cti.DevType.GCTYPE_VOX, cfg.channelData[i].t1dev, cti.DevType.GCTYPE_IPMVX);
+								cti.Route(cti.RouteEnum.DOROUTE, cfg.channelData[i].chdev, cti.DevType.SC_VOX, cfg.channelData[i].t1dev, cti.DevType.SC_SIP_NATIVE);
 						}
 						
-                        cti.SetStatistic(cti.StatCommand.AddDeviceToStats, cfg.channelData[i].t1dev, cfg.channelData[i].port.ToString());
+                        cti.SetStatistic(cti.StatCommand.CTISTATSCHANNEL, cfg.channelData[i].t1dev, cfg.channelData[i].port.ToString());
 
                         //set cap only on callcontrol for outbound_only               
                         if (cfg.channelData[i].twoWay == 1)
@@ -508,10 +507,10 @@ namespace CTI32Engine
                                 AtLeastOneError = true;
 
 							if (cfg.channelData[i].openName.Length>0)
-								cti.Route(cti.RouteEnum.RouteFull, cfg.channelData[i].chdev, cti.DevType.GCTYPE_VOX, cfg.channelData[i].t1dev, cti.DevType.GCTYPE_IPMVX);
+								cti.Route(cti.RouteEnum.DOROUTE, cfg.channelData[i].chdev, cti.DevType.SC_VOX, cfg.channelData[i].t1dev, cti.DevType.SC_SIP_NATIVE);
 
-                            cti.SetHook(cfg.channelData[i].t1dev, cti.HookState.OnHook);
-                            cti.SetStatistic(cti.StatCommand.AddDeviceToStats, cfg.channelData[i].t1dev, cfg.channelData[i].port.ToString());
+                            cti.SetHook(cfg.channelData[i].t1dev, cti.HookState.ONHOOK);
+                            cti.SetStatistic(cti.StatCommand.CTISTATSCHANNEL, cfg.channelData[i].t1dev, cfg.channelData[i].port.ToString());
 
                             //set cap only on trunk for outbound_only               
                             if (cfg.channelData[i].twoWay == 1)
@@ -527,9 +526,9 @@ namespace CTI32Engine
                                 AtLeastOneError = true;
 
 							if (cfg.channelData[i].openName.Length>0)
-								cti.Route(cti.RouteEnum.RouteFull, cfg.channelData[i].chdev, cti.DevType.GCTYPE_VOX, cfg.channelData[i].t1dev, cti.DevType.GCTYPE_IPMVX);
+								cti.Route(cti.RouteEnum.DOROUTE, cfg.channelData[i].chdev, cti.DevType.SC_VOX, cfg.channelData[i].t1dev, cti.DevType.SC_SIP_NATIVE);
 
-                            cti.SetStatistic(cti.StatCommand.AddDeviceToStats, cfg.channelData[i].t1dev, cfg.channelData[i].port.ToString());
+                            cti.SetStatistic(cti.StatCommand.CTISTATSCHANNEL, cfg.channelData[i].t1dev, cfg.channelData[i].port.ToString());
 
                             //set cap only on trunk for outbound_only               
                             if (cfg.channelData[i].twoWay == 1)
@@ -539,15 +538,15 @@ namespace CTI32Engine
                         if (cfg.channelData[i].lineType == 0 || cfg.channelData[i].lineType == 4)
                         {
                             voice = true;
-                            cti.SetHook(cfg.channelData[i].chdev, cti.HookState.OnHook);
+                            cti.SetHook(cfg.channelData[i].chdev, cti.HookState.ONHOOK);
                             // Analog ports use one device for both the voice and trunk roles.
                             cfg.channelData[i].t1dev = cfg.channelData[i].chdev;
 
                             if (cfg.channelData[i].t1dev < 0)
                                 AtLeastOneError = true;
 
-                            cti.Route(cti.RouteEnum.RouteFull, cfg.channelData[i].chdev, cti.DevType.GCTYPE_VOX, cfg.channelData[i].t1dev, cti.DevType.GCTYPE_ANALOG);
-                            cti.SetStatistic(cti.StatCommand.AddDeviceToStats, cfg.channelData[i].chdev, cfg.channelData[i].port.ToString());
+                            cti.Route(cti.RouteEnum.DOROUTE, cfg.channelData[i].chdev, cti.DevType.SC_VOX, cfg.channelData[i].t1dev, cti.DevType.SC_LSI);
+                            cti.SetStatistic(cti.StatCommand.CTISTATSCHANNEL, cfg.channelData[i].chdev, cfg.channelData[i].port.ToString());
 
                             //set cap only on trunk for outbound_only               
                             if (cfg.channelData[i].twoWay == 1)
@@ -563,9 +562,9 @@ namespace CTI32Engine
                                 AtLeastOneError = true;
 
                             if (cfg.channelData[i].openName.Length > 0)
-                                cti.Route(cti.RouteEnum.RouteFull, cfg.channelData[i].chdev, cti.DevType.GCTYPE_VOX, cfg.channelData[i].t1dev, cti.DevType.GCTYPE_MSI);
+                                cti.Route(cti.RouteEnum.DOROUTE, cfg.channelData[i].chdev, cti.DevType.SC_VOX, cfg.channelData[i].t1dev, cti.DevType.SC_MSI);
 
-                            cti.SetStatistic(cti.StatCommand.AddDeviceToStats, cfg.channelData[i].t1dev, cfg.channelData[i].port.ToString());
+                            cti.SetStatistic(cti.StatCommand.CTISTATSCHANNEL, cfg.channelData[i].t1dev, cfg.channelData[i].port.ToString());
 
                             //set cap only on trunk for outbound_only               
                             if (cfg.channelData[i].twoWay == 1)
@@ -672,7 +671,7 @@ namespace CTI32Engine
                     }
                     cfg.nextFaxPort = 0;
 
-                    if (cti.Library == Library.Dti)
+                    if (cti.Library == Library.CTI32)
                     {
                         StringBuilder retBuf = new StringBuilder(100);
                         FenrivexLibrary.GetPrivateProfileString("HMP", "HandleReqModifyCall", "0", retBuf, 100, GetMyDllWorkingDirectory(Assembly.GetExecutingAssembly().CodeBase) + "\\CTI32.INI");
@@ -703,19 +702,19 @@ namespace CTI32Engine
 								{
 									if (cfg.timeBetweenTouchTones > 0)
 									{
-										cti.SetParmInt(vrbe.Handle, cti.Parm.DXBD_DIGINTER, cfg.timeBetweenTouchTones);
+										cti.SetParmInt(vrbe.Handle, cti.Parm.DXBD_T_IDD, cfg.timeBetweenTouchTones);
 										this.log.Write("Time between Touchtones set to: {0}", cfg.timeBetweenTouchTones);
 									}
 
 									if (cfg.lengthOfTouchTone > 0)
 									{
-										cti.SetParmInt(vrbe.Handle, cti.Parm.DXBD_DIGOFF, cfg.lengthOfTouchTone);
+										cti.SetParmInt(vrbe.Handle, cti.Parm.DXBD_TTDATA, cfg.lengthOfTouchTone);
 										this.log.Write("Length of Touchtone set to: {0}", cfg.lengthOfTouchTone);
 									}
 
 									if (cfg.flashTime > 0)
 									{
-										cti.SetParmInt(vrbe.Handle, cti.Parm.DXBD_FLASHDUR, cfg.flashTime);
+										cti.SetParmInt(vrbe.Handle, cti.Parm.DXBD_FLASHTM, cfg.flashTime);
 										this.log.Write("Flash Time set to: {0}", cfg.flashTime);
 									}
 								}
@@ -791,12 +790,9 @@ namespace CTI32Engine
                 if (this.ShuttingDown!=null)
 					this.ShuttingDown();
                 
-                if (cti.Library == Library.Elements)
-                {
-                    //Let it be restarted
-                    CtiEngineState = CtiEngineState.Stopped;
-                    return;
-                }
+                //Let it be restarted
+                CtiEngineState = CtiEngineState.Stopped;
+                return;
             }
 
             CtiEngineState = CtiEngineState.Running;
@@ -1044,7 +1040,7 @@ namespace CTI32Engine
                         if (cti.IsHangUp(cfg.channelData[i].t1dev) == 0)
                         {
                             log.Write("Stop: Hanging up on {0}", cfg.channelData[i].port);
-                            cti.SetHook(cfg.channelData[i].t1dev, cti.HookState.OnHook);
+                            cti.SetHook(cfg.channelData[i].t1dev, cti.HookState.ONHOOK);
                             cti.StopChannel(cfg.channelData[i].chdev);
                         }
 
@@ -1133,7 +1129,7 @@ namespace CTI32Engine
                             if (cti.IsHangUp(cfg.channelData[i].t1dev) == 0)
                             {
                                 log.Write("Stop: Hanging up on {0}", cfg.channelData[i].port);
-                                cti.SetHook(cfg.channelData[i].t1dev, cti.HookState.OnHook);
+                                cti.SetHook(cfg.channelData[i].t1dev, cti.HookState.ONHOOK);
                                 cti.StopChannel(cfg.channelData[i].chdev);
                             }
                         }
@@ -1309,7 +1305,7 @@ namespace CTI32Engine
 
                 #endregion
 
-                cti.SetStatistic(cti.StatCommand.StopStats, -1, "");
+                cti.SetStatistic(cti.StatCommand.CTIDISABLESTATS, -1, "");
                 cti.Stop();
 
                 log.Write("CTI Stopped");
@@ -1900,35 +1896,35 @@ namespace CTI32Engine
 				string tmp = xmlcf.GetValue("Default", "VoiceFormat");
 				// VOX8K4B is the default when VoiceFormat is missing or unrecognised. The
 				// comparison ignores case.
-				this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.VOX8K4B;
+				this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.Kbps32;
 				if (0 == string.Compare(tmp, "Wave11", true))
-					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.WAVE11K8B;
+					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.Wave11;
 				if (0 == string.Compare(tmp, "Wave6", true))
-					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.WAVE6K8B;
+					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.Wave6;
 				if (0 == string.Compare(tmp, "Wave8", true))
-					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.WAVE8K8B;
+					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.Wave8;
 				if (0 == string.Compare(tmp, "Kbps24", true))
-					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.TCMADPCM24;
+					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.Kbps24;
 				if (0 == string.Compare(tmp, "Kbps32", true))
-					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.TCMADPCM32;
+					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.Kbps32;
 				if (0 == string.Compare(tmp, "Kbps64", true))
-					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.TCMADPCM64;
+					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.Kbps64;
 				if (0 == string.Compare(tmp, "G726", true))
 					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.G726;
 				if (0 == string.Compare(tmp, "GSM610", true))
 					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.GSM610;
 				if (0 == string.Compare(tmp, "Wave8Mulaw", true))
-					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.WAVE8KMULAW;
+					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.Wave8Mulaw;
 				if (0 == string.Compare(tmp, "Wave11Mulaw", true))
-					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.WAVE11KMULAW;
+					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.Wave11Mulaw;
 				if (0 == string.Compare(tmp, "Wave8Alaw", true))
-					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.WAVE8KALAW;
+					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.Wave8Alaw;
 				if (0 == string.Compare(tmp, "Wave11Alaw", true))
-					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.WAVE11KALAW; 
+					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.Wave11Alaw; 
 				if (0 == string.Compare(tmp, "Vox8Mulaw", true))
-					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.VOX8KULAW;
+					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.Vox8Mulaw;
 				if (0 == string.Compare(tmp, "TrueSpeech", true))
-					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.TRUESPEECH8K;
+					this.cfg.vFormat = CTI32NetLib.cti.VoiceFormat.TrueSpeech;
 
                 this.cfg.perfectCall = xmlcf.GetValueInt("Default", "PerfectCall");
                 this.cfg.vapFileName = xmlcf.GetValue("Default", "VapFileName");
@@ -2408,11 +2404,11 @@ namespace CTI32Engine
             object[] setupArgs=new object[1];
 		    setupArgs[0]=cfg;
 
-			CTI32BaseLibrary.DllManager.InvokeCTIDllMethod(this.cfg.dispatchDLL, 
+			DllManager.InvokeCTIDllMethod(this.cfg.dispatchDLL, 
 					  this.cfg.dispatchType, 
 					  this.cfg.dispatchStopMethod, 
 					  setupArgs, 
-					  CTI32BaseLibrary.DllManager.CallType.DispatchStop);
+					  DllManager.CallType.DispatchStop);
 		}
 
         public static string GetMyDllWorkingDirectory(string codeBase)
@@ -2428,7 +2424,7 @@ namespace CTI32Engine
             {
                 try
                 {
-                    return Path.GetDirectoryName(CTI32BaseLibrary.DllManager.GetDllNameFromCacheName(codeBase));
+                    return Path.GetDirectoryName(DllManager.GetDllNameFromCacheName(codeBase));
                 }
                 catch (Exception e)
                 {
@@ -2451,9 +2447,9 @@ namespace CTI32Engine
             // Analog lines (lineType 0) are put on hook through the voice device, and other lines
             // through the trunk device.
             if (Temp.lineType == 0)
-                cti.SetHook(Temp.chdev, cti.HookState.OnHook);
+                cti.SetHook(Temp.chdev, cti.HookState.ONHOOK);
             else
-                cti.SetHook(Temp.t1dev, cti.HookState.OnHook);
+                cti.SetHook(Temp.t1dev, cti.HookState.ONHOOK);
         }
 
         public void IssueStopChannel(int port)

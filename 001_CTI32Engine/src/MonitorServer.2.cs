@@ -10,10 +10,8 @@ using System.Security.Cryptography;
 using System.ServiceProcess;
 using System.Net.Sockets;
 using System.Xml;
-using CTI32Net;
 using CTI32BaseLibrary;
 
-using Dialogics;
 
 namespace CTI32Engine
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
-using SRLLib;
+using static CTI32Engine.SRLLib;
 
 namespace CTI32Engine
 {

@@ -1,4 +1,4 @@
-using SRLLib;
+using static CTI32Engine.SRLLib;
 
 namespace CTI32Engine
 {

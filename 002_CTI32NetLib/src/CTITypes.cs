@@ -10,6 +10,19 @@ namespace CTI32NetLib
         public const int CT_CPDIAL = 1;
         public const int CT_CPRXR = 2;
 
+        /// <summary>Dial modes, passed as Dial's call progress: a synchronous dial on the line device waits for the outcome.</summary>
+        public enum DialMode
+        {
+            SyncLineDev = CT_CPDIAL,
+        }
+
+        /// <summary>Whether call progress analysis (human or machine) applies to a dial.</summary>
+        public enum CallProgressAnalysis
+        {
+            Off = 0,
+            On = 1,
+        }
+
         /// <summary>
         /// Thrown by a wrapper whose call failed, when throwExceptions is set. The message names
         /// the function.

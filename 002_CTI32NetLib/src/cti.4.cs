@@ -350,13 +350,21 @@ namespace CTI32NetLib {
 			CON_PAMD     =    	4,
 			CR_BUSY   =      7,
   			/// <summary>
-  			/// Values 5 and 6 and 13 through 16 are not defined here.
+  			/// Values 5 and 6 are not defined here.
   			/// </summary>
   			CR_NOANS  =      8,
   			CR_NORB   =      9,
   			CR_CNCT   =     10,
   			CR_CEPT   =     11,
   			CR_STOPD  =     12,
+  			/// <summary>
+  			/// The outcomes that DialWorker tells apart beyond the CR_ codes: rang without an
+  			/// answer, disconnected, a network error, and hung up.
+  			/// </summary>
+  			Rings     =     13,
+  			Disconnect =    14,
+  			NetworkError =  15,
+  			Hangup    =     16,
   			CR_NODIALTONE = 17, 
 			CR_FAXTONE = 18, 
 			CR_ERROR  =    256,

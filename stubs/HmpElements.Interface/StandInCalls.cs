@@ -34,8 +34,11 @@ namespace HmpElements.Interface
                     {
                         DialEnds(c, "Cancelled", cti.DialResult.CR_STOPD, 487, "Request Terminated");
                     }
+                    else if (!c.Disconnected)
+                    {
+                        CallGone(c);
+                    }
                     CallEnds(c, HmpSipState.HmpSipDisconnected);
-                    c.RemoteGone = false;
                     return Ok();
                 case MSipDialInvoke d:
                     return Dial(c, d);
@@ -93,7 +96,7 @@ namespace HmpElements.Interface
         {
             c.State = state;
             c.Disconnected = false;
-            c.RemoteGone = false;
+            c.Gone = false;
             c.CallStart = DateTime.Now;
             c.CallConnected = c.CallEnd = DateTime.MinValue;
             c.LocalUser = local;
@@ -156,7 +159,21 @@ namespace HmpElements.Interface
             }
             bool answered = c.CallConnected != DateTime.MinValue;
             CallEnds(c, answered ? HmpSipState.HmpSipDisconnected : HmpSipState.HmpSipCancelled);
-            c.RemoteGone = true;
+            CallGone(c);
+            ClientConnection.Push(c.ClientHandle, new MSipEventInvoke
+            {
+                Handle = c.ClientHandle, Result = answered ? "Bye" : "Cancelled", DialResult = cti.DialResult.CR_STOPD,
+                CauseCode = cause, CauseCodeText = causeText
+            });
+        }
+
+        /// <summary>
+        /// The channel's call has ended, from either end: the operations on the devices routed to
+        /// it end with a hang-up, and so do the ones started before its next call.
+        /// </summary>
+        void CallGone(Channel c)
+        {
+            c.Gone = true;
             foreach (Voice v in c.Links.OfType<Voice>().Where(v => v.Op != null).ToList())
             {
                 End(v, v.Op, cti.TermCode.TM_LCOFF);
@@ -165,11 +182,6 @@ namespace HmpElements.Interface
             {
                 FaxEnds(f, FaxEventType.FaxError, FaxErrorCode.FM_RxAbormal, 0, 0);
             }
-            ClientConnection.Push(c.ClientHandle, new MSipEventInvoke
-            {
-                Handle = c.ClientHandle, Result = answered ? "Bye" : "Cancelled", DialResult = cti.DialResult.CR_STOPD,
-                CauseCode = cause, CauseCodeText = causeText
-            });
         }
 
         /// <summary>

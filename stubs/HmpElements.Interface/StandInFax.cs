@@ -63,7 +63,7 @@ namespace HmpElements.Interface
         void StartFax(Fax f, MFaxAction a)
         {
             Channel c = Find(a.DeviceHandle) as Channel;
-            if (c != null && c.RemoteGone)
+            if (c != null && c.Gone)
             {
                 throw new HangupException("The call on " + c.Name + " has ended.");
             }

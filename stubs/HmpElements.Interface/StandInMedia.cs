@@ -44,7 +44,7 @@ namespace HmpElements.Interface
             }
 
             // What is left is an operation that ends with one event.
-            if (v.Links.OfType<Channel>().Any(c => c.RemoteGone))
+            if (v.Links.OfType<Channel>().Any(c => c.Gone))
             {
                 throw new HangupException("The call on " + v.Name + " has ended.");
             }

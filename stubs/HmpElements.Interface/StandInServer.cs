@@ -38,7 +38,7 @@ namespace HmpElements.Interface
         class Channel : Dev
         {
             internal HmpSipState State = HmpSipState.HmpSipNull;
-            internal bool Disconnected = true, RemoteGone, OutboundOnly, Dialing;
+            internal bool Disconnected = true, Gone, OutboundOnly, Dialing;
             internal DateTime CallStart, CallEnd, CallConnected;
             internal string LocalUser = "", RemoteUser = "", RemoteName = "", CallId = "";
             internal Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);

@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using CTI32Engine;
+using CTI32NetLib;
+using Xunit;
+
+namespace CTI32Tests
+{
+    /// <summary>The engine started from a configuration, and its stops.</summary>
+    [Collection("Hmp")]
+    public class EngineTests
+    {
+        [Fact]
+        public void StartsInHmpElementsModeAndStopsOnCommand()
+        {
+            using (EngineRun run = new EngineRun().Start())
+            {
+                string log = run.Log;
+                Assert.Contains("*** SYSTEM CONFIGURED FOR HMP ELEMENTS ***", log);
+                Assert.Contains("CTI Started", log);
+                Assert.Contains("dxxxB1C1 started - chdev: 1", log);
+                Assert.Contains("HmpInterface::OpenGCPort - Completed For Port iptB1T2", log);
+                run.Command("stop");
+                Assert.Equal(0, run.Exit());
+                log = run.Log;
+                Assert.Contains("(1): Line thread stopped", log);
+                Assert.Contains("(2): Line thread stopped", log);
+                Assert.Contains("CTI Stopped", log);
+                Assert.DoesNotContain("Threads did not stop", log);
+            }
+        }
+
+        [Fact]
+        public void MissingKeyIsReportedAndTheEngineDoesNotRun()
+        {
+            using (EngineRun run = new EngineRun(new Dictionary<string, string> { ["NumBoards"] = null }).Start(null))
+            {
+                Assert.Equal(1, run.Exit());
+                Assert.Contains("Configuration value not found: Default/NumBoards", run.Log);
+                Assert.DoesNotContain("CTI Started", run.Log);
+            }
+        }
+
+        [Fact]
+        public void ControlledStopLetsTheCallFinish()
+        {
+            using (EngineRun run = new EngineRun().Start())
+            {
+                Assert.Equal("OK", run.Far("CALL iptB1T1 5551000 8001 Pat"));
+                run.WaitLog("(1): Calling Module");
+                run.Command("controlled");
+                Assert.Equal(0, run.Exit(60000));
+                string log = run.Log;
+                Assert.True(log.IndexOf("Call 1 ended") < log.IndexOf("(1): Line thread stopped"));
+                Assert.Contains("(2): Line thread stopped", log);
+                Assert.DoesNotContain("Threads did not stop", log);
+            }
+        }
+
+        [Fact]
+        public void ImmediateStopHangsUpTheCall()
+        {
+            using (EngineRun run = new EngineRun().Start())
+            {
+                Assert.Equal("OK", run.Far("CALL iptB1T1 5551000 8001 Pat"));
+                run.WaitLog("(1): Calling Module");
+                run.Command("stop");
+                Assert.Equal(0, run.Exit());
+                string log = run.Log;
+                Assert.Contains("Stop: Hanging up on 1", log);
+                Assert.Contains("(1): Line thread stopped", log);
+                Assert.DoesNotContain("Threads did not stop", log);
+            }
+        }
+
+        [Fact]
+        public void DispatchLibraryStartsAndStopsWithTheEngine()
+        {
+            var dispatch = new Dictionary<string, string>
+            {
+                ["DispatchDLL"] = EngineRun.Bin + "TestHandlers.dll", ["DispatchType"] = "TestHandlers.Dispatch",
+                ["DispatchMethod"] = "Start", ["DispatchStopMethod"] = "Stop",
+            };
+            using (EngineRun run = new EngineRun(dispatch).Start("Dispatch started"))
+            {
+                run.Command("stop");
+                Assert.Equal(0, run.Exit());
+                string log = run.Log;
+                Assert.True(log.IndexOf("Dispatch stop method") < log.IndexOf("Dispatch ended"));
+                Assert.DoesNotContain("did not stop normally", log);
+            }
+        }
+
+        /// <summary>
+        /// The native back end, in this process: the stand-in device library refuses the
+        /// licence, and the engine reports it and ends stopped.
+        /// </summary>
+        static Engine StartNative(EngineRun config)
+        {
+            Engine engine = new Engine();
+            ManualResetEvent down = new ManualResetEvent(false);
+            EngineStateChange stopped = state => { if (state == CtiEngineState.Stopped) down.Set(); };
+            Engine.EngineStateChange += stopped;
+            cti.Library = Library.CTI32;
+            try
+            {
+                engine.Start(config.ConfigFile);
+                Assert.True(down.WaitOne(20000));
+            }
+            finally
+            {
+                Engine.EngineStateChange -= stopped;
+                cti.Library = Library.HmpElements;
+            }
+            return engine;
+        }
+
+        [Fact]
+        public void NativeModeReportsTheExpiredLicenceAndStops()
+        {
+            EngineRun config = new EngineRun(new Dictionary<string, string> { ["UseHmpElements"] = "false" });
+            bool shuttingDown = false;
+            Engine engine = StartNative(config);
+            Assert.Equal(CtiEngineState.Stopped, Engine.CtiEngineState);
+            Assert.Contains("DEMO License has expired", engine.exception);
+            Assert.Contains("DEMO License has expired", config.Log);
+        }
+
+        [Fact]
+        public void DialingMaskRulesRewriteTheNumber()
+        {
+            string masks = @"  <DialMask><ID>local</ID><NumRules>2</NumRules>
+    <Rule><Source>9</Source><Destination>1</Destination></Rule>
+    <Rule><Source></Source><Destination>555</Destination></Rule>
+  </DialMask>
+";
+            EngineRun config = new EngineRun(new Dictionary<string, string> { ["UseHmpElements"] = "false", ["NumDialMasks"] = "1" }, masks);
+            Engine engine = StartNative(config);
+            Engine.gCfg.channelData[0].t1dev = 10;
+            Engine.gCfg.channelData[1].t1dev = 11;
+
+            Assert.Equal("15551234", engine.ApplyDialingMask(10, "95551234"));
+            Assert.Equal("5551234", engine.ApplyDialingMask(10, "1234"));
+            Assert.Equal("95551234", engine.ApplyDialingMask(11, "95551234"));
+            Assert.Null(engine.ApplyDialingMask(12, "95551234"));
+            Engine.gCfg.channelData[1].dialMask = "unknown";
+            Assert.Equal("1234", engine.ApplyDialingMask(11, "1234"));
+        }
+    }
+}
