@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 
 namespace CTI32Tests
@@ -130,11 +132,52 @@ namespace CTI32Tests
             return Process.ExitCode;
         }
 
+        /// <summary>
+        /// Sends one document to the engine's monitor port and returns the first document of
+        /// the reply.
+        /// </summary>
+        public string Monitor(string service, string tags = "", string until = "</XML>")
+        {
+            using (TcpClient client = new TcpClient("127.0.0.1", MonitorPort))
+            {
+                return MonitorSession(client, service, tags, until);
+            }
+        }
+
+        /// <summary>Sends a document on an open monitor connection and reads until the reply holds until.</summary>
+        public static string MonitorSession(TcpClient client, string service, string tags, string until, int ms = 10000)
+        {
+            NetworkStream ns = client.GetStream();
+            byte[] request = Encoding.ASCII.GetBytes($"<?xml version=\"1.0\"?><XML><Service>{service}</Service>{tags}</XML>");
+            ns.Write(request, 0, request.Length);
+            StringBuilder reply = new StringBuilder();
+            if (until == null)
+            {
+                return "";
+            }
+            byte[] buffer = new byte[65536];
+            client.ReceiveTimeout = ms;
+            while (!reply.ToString().Contains(until))
+            {
+                int n = ns.Read(buffer, 0, buffer.Length);
+                if (n == 0)
+                {
+                    break;
+                }
+                reply.Append(Encoding.ASCII.GetString(buffer, 0, n));
+            }
+            return reply.ToString();
+        }
+
         public void Dispose()
         {
             if (Process != null && !Process.HasExited)
             {
                 Process.Kill();
+            }
+            foreach (Process tts in Process.GetProcessesByName("HmpElementsTTS.exe"))
+            {
+                tts.Kill();
             }
         }
     }

@@ -34,7 +34,7 @@ namespace CTI32Engine
 			public DllInstance(DllManager dllManager, string dllCacheName, DateTime lastWriteTimeUtc, int indexer)
 			{
 				DllMananger						 = dllManager;
-				DllCacheName					 = dllCacheName.ToLower();
+				DllCacheName					 = dllCacheName;
 				LastWriteTimeUtc			 = lastWriteTimeUtc;
 				Indexer                  = indexer;
 			}
@@ -86,12 +86,11 @@ namespace CTI32Engine
 		}
 
 		/// <summary>
-		/// Library paths are lowercased before lookup, so one DllManager is shared per full path no
-		/// matter the case the caller used.
+		/// Libraries are looked up by their full path in lower case, so one DllManager is shared
+		/// per full path no matter the case the caller used.
 		/// </summary>
 		public static object InvokeCTIDllMethod(string dllName, string namespaceDotClass, string method, object[] parameters, CallType callType)
 		{
-			dllName = dllName.ToLower();
 			FileInfo fi = new FileInfo(dllName);
 			if(!fi.Exists)
 			{
@@ -100,11 +99,11 @@ namespace CTI32Engine
 			DllManager dllManager = null;
 			lock(SyncRoot)
 			{
-				dllManager = (DllManager) _loadedDlls[fi.FullName];
+				dllManager = (DllManager) _loadedDlls[fi.FullName.ToLower()];
 				if(dllManager == null)
 				{
 					dllManager = new DllManager(fi);
-					_loadedDlls.Add(fi.FullName, dllManager);
+					_loadedDlls.Add(fi.FullName.ToLower(), dllManager);
 				}
 			}
 			return(dllManager.InvokeCTIMethod(namespaceDotClass, method, parameters, callType));
@@ -126,7 +125,7 @@ namespace CTI32Engine
 					dllManager = (DllManager)de.Value;
 					foreach(DllInstance di in dllManager.alDLLInstances)
 					{
-						if(di.DllCacheName == cacheName)
+						if(di.DllCacheName.ToLower() == cacheName)
 						{
 							return(dllManager._dllFullName);
 						}
@@ -172,7 +171,7 @@ namespace CTI32Engine
 				// The version number is the current instance count. For example, the third copy of
 				// "x.dll" is "xV2.dll".
 				string cacheName = _dllFileNameNoExt + "V" + alDLLInstances.Count.ToString() + _dllExtension;
-				string cacheFullName = _cacheDirectory + @"\" + cacheName;
+				string cacheFullName = Path.Combine(_cacheDirectory, cacheName);
 				File.Copy(_dllFullName, cacheFullName, true);
 				DllInstance di = new DllInstance(this, cacheFullName, fi.LastWriteTimeUtc, alDLLInstances.Count);
 				alDLLInstances.Add(di);
