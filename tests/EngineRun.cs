@@ -144,8 +144,11 @@ namespace CTI32Tests
             }
         }
 
-        /// <summary>Sends a document on an open monitor connection and reads until the reply holds until.</summary>
-        public static string MonitorSession(TcpClient client, string service, string tags, string until, int ms = 10000)
+        /// <summary>
+        /// Sends a document on an open monitor connection and reads until the reply holds until
+        /// and ends a document, or the connection closes.
+        /// </summary>
+        public static string MonitorSession(TcpClient client, string service, string tags, string until, bool document = true, int ms = 10000)
         {
             NetworkStream ns = client.GetStream();
             byte[] request = Encoding.ASCII.GetBytes($"<?xml version=\"1.0\"?><XML><Service>{service}</Service>{tags}</XML>");
@@ -157,7 +160,7 @@ namespace CTI32Tests
             }
             byte[] buffer = new byte[65536];
             client.ReceiveTimeout = ms;
-            while (!reply.ToString().Contains(until))
+            while (!reply.ToString().Contains(until) || (document && !reply.ToString().EndsWith("</XML>")))
             {
                 int n = ns.Read(buffer, 0, buffer.Length);
                 if (n == 0)

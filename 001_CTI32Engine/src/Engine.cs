@@ -2415,10 +2415,8 @@ namespace CTI32Engine
         {
             if (codeBase.StartsWith("file:///") == true)
             {
-                codeBase = codeBase.Remove(0, 8);
+                codeBase = new Uri(codeBase).LocalPath;
             }
-
-            codeBase = codeBase.Replace("/", @"\");
 
             if (Engine.gCfg.useDllCache == true)
             {

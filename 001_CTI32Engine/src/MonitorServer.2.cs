@@ -39,6 +39,7 @@ namespace CTI32Engine
 			string leftovers = "";
 			string assembled = "";
 			int nDocs = 0;
+			bool dropped = false;
 
 			while (true) 
 			{
@@ -157,10 +158,15 @@ namespace CTI32Engine
 								xd.LoadXml(s);  // this takes about 0.2 mS (5 per mS), will ignore extra on end
 
 								if (ProcessDocument(xd))
+								{
+									dropped = true;
 									break;
+								}
 							} //for
 							
 						} // lock(this)
+						if (dropped)
+							break;
 					}
 				}
 				catch (Exception e)
@@ -206,6 +212,7 @@ namespace CTI32Engine
 				string password = GetValue(xd,"Password");
 				if (login != log.serverLogin || password != log.serverPassword)
 				{
+					ms.cService[handle] = "";
 					log.Write("Invalid Login or Password");
 					return true; //should drop the connection
 				}
@@ -222,6 +229,7 @@ namespace CTI32Engine
 				string password = GetValue(xd,"Password");
 				if (login != log.serverLogin || password != log.serverPassword)
 				{
+					ms.cService[handle] = "";
 					log.Write("Invalid Login or Password");
 					return true; //should drop the connection
 				}
@@ -747,8 +755,8 @@ namespace CTI32Engine
 		public void StartStreaming()
 		{
 			// Start Streaming
-			string cfgDir = Engine.GetMyDllWorkingDirectory(Assembly.GetExecutingAssembly().CodeBase) + "\\";
-			string strRecordingsPath = cfgDir + "StoredRecordings\\" + String.Format("LineRecording.{0}.WAV",m_Port);
+			string cfgDir = Engine.GetMyDllWorkingDirectory(Assembly.GetExecutingAssembly().CodeBase);
+			string strRecordingsPath = Path.Combine(cfgDir, "StoredRecordings", String.Format("LineRecording.{0}.WAV",m_Port));
 			m_FileStreamer.SetFileName(strRecordingsPath);
 			
 			m_FileStreamer.StartStreaming(0);

@@ -174,7 +174,7 @@ namespace HmpElements.Interface
         void CallGone(Channel c)
         {
             c.Gone = true;
-            foreach (Voice v in c.Links.OfType<Voice>().Where(v => v.Op != null).ToList())
+            foreach (Voice v in Hearing(c).Where(v => v.Op != null))
             {
                 End(v, v.Op, cti.TermCode.TM_LCOFF);
             }

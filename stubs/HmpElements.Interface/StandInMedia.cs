@@ -44,7 +44,7 @@ namespace HmpElements.Interface
             }
 
             // What is left is an operation that ends with one event.
-            if (v.Links.OfType<Channel>().Any(c => c.Gone))
+            if (v.Links.Append(v.Listening).OfType<Channel>().Any(c => c.Gone))
             {
                 throw new HangupException("The call on " + v.Name + " has ended.");
             }
@@ -273,7 +273,7 @@ namespace HmpElements.Interface
         /// <summary>The caller pressed digits on a channel: they reach every voice device routed to it.</summary>
         void PressDigits(Channel c, string digits)
         {
-            foreach (Voice v in c.Links.OfType<Voice>())
+            foreach (Voice v in Hearing(c))
             {
                 v.Digits.Append(digits);
                 if (v.DigitEvents)

@@ -25,7 +25,10 @@ namespace HmpElements.Interface
         {
             internal int Handle, ClientHandle;
             internal string Name;
+            /// <summary>The devices joined to this one by full routes.</summary>
             internal HashSet<Dev> Links = new HashSet<Dev>();
+            /// <summary>The device this one listens to through a half route.</summary>
+            internal Dev Listening;
         }
 
         class Voice : Dev
@@ -143,24 +146,38 @@ namespace HmpElements.Interface
         void Route(MRouteInvoke r)
         {
             Dev a = Find(r.Handle1), b = Find(r.Handle2);
-            if (a != null && b != null)
+            if (a != null && b != null && r.RouteFull)
             {
                 a.Links.Add(b);
                 b.Links.Add(a);
             }
+            else if (a != null && b != null)
+            {
+                a.Listening = b;
+            }
         }
 
+        /// <summary>One handle ends that device's half route; two end the routes between them.</summary>
         void Unroute(int[] handles)
         {
             Dev[] devs = handles.Select(Find).Where(d => d != null).ToArray();
             foreach (Dev d in devs)
             {
-                foreach (Dev other in devs.Length == 1 ? d.Links.ToArray() : devs)
+                if (devs.Length == 1 || devs.Contains(d.Listening))
+                {
+                    d.Listening = null;
+                }
+                foreach (Dev other in devs.Where(o => o != d))
                 {
                     d.Links.Remove(other);
-                    other.Links.Remove(d);
                 }
             }
+        }
+
+        /// <summary>The voice devices that hear a channel's call: joined to it, or listening to it.</summary>
+        IEnumerable<Voice> Hearing(Channel c)
+        {
+            return devices.Values.OfType<Voice>().Where(v => v.Links.Contains(c) || v.Listening == c).ToList();
         }
 
         Message SetOption(MSetOption o)
