@@ -92,6 +92,26 @@ namespace CTI32Tests
             }
         }
 
+        [Fact]
+        public void StatsThreadRollsTheCallCountsAtANewDay()
+        {
+            Log log = new Log(System.IO.Path.Combine(HmpFixture.NewDirectory(), "stats.log"), 0, "CTI32", "admin", "secret", HmpFixture.FreePort(), 0, 0);
+            log.AddToCallCount(1, true);
+            log.AddToCallCount(1, false);
+            ConfigData cfg = new ConfigData { statsSyncVar = new object() };
+            LineThread stats = new LineThread { cfg = cfg, log = log, statsDay = DateTime.Today.AddDays(-1) };
+            Thread thread = new Thread(stats.StatsThread);
+            thread.Start();
+            Func<bool> pulse = () => { lock (cfg.statsSyncVar) Monitor.Pulse(cfg.statsSyncVar); return true; };
+            Assert.True(SpinWait.SpinUntil(() => pulse() && log.GblStatusGetValue("CallYester01") == "2 (In:1 Out:1)", 5000));
+            Assert.Equal("0 (In:0 Out:0)", log.GblStatusGetValue("CallsToday"));
+
+            stats.shutdown = 1;
+            pulse();
+            Assert.True(thread.Join(5000));
+            Assert.Equal(2, stats.shutdown);
+        }
+
         /// <summary>
         /// The native back end, in this process: the stand-in device library refuses the
         /// licence, and the engine reports it and ends stopped.

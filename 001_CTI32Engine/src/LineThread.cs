@@ -20,6 +20,11 @@ namespace CTI32Engine
 		public int shutdown;
 
 		/// <summary>
+		/// The line's connection for its call-detail rows, when CallDetailConnectionString is set.
+		/// </summary>
+		private DbConnection callDetailDb;
+
+		/// <summary>
 		/// The day whose calls the stats thread is counting; a new day rolls the counts.
 		/// </summary>
 		internal DateTime statsDay = DateTime.Today;
@@ -42,6 +47,14 @@ namespace CTI32Engine
 				cd.onDialComplete = new OnDialComplete(OnDialComplete);
 				cd.onSetHook = new OnSetHook(OnSetHook);
 				cti.SetStatsCallBacks(cd.t1dev, cd.onDial, cd.onDialComplete, cd.onSetHook);
+
+				if (cfg.callDetailConnectionString != null && cfg.callDetailConnectionString.Length > 0)
+				{
+					callDetailDb = new DbConnection(log);
+					callDetailDb.connectionType = cfg.useSqlServer ? "SqlServer" : "ODBC";
+					if (callDetailDb.Connect(cfg.callDetailConnectionString) != 0)
+						callDetailDb = null;
+				}
 
 				if (cd.twoWay != 1)
 				{
@@ -75,6 +88,8 @@ namespace CTI32Engine
 			{
 				log.WritePort(cd.port, "Line thread exception: {0}", e.ToString());
 			}
+			if (callDetailDb != null)
+				callDetailDb.Disconnect();
 			log.WritePort(cd.port, "Line thread stopped");
 			cd.shutdown = 2;
 		}
@@ -244,11 +259,54 @@ namespace CTI32Engine
 			}
 			cd.callEnd = DateTime.Now;
 			cd.callDetailEnd = cd.callEnd;
+			if (callDetailDb != null)
+				WriteCallDetail();
 			log.StatusSetHook(cd.port, Log.HookState.ONHOOK);
 			log.WritePort(cd.port, "Call {0} ended after {1:0.0} s", cd.callNumber, (cd.callEnd - cd.callStart).TotalSeconds);
 			if (cfg.pauseBetweenCallsMilliseconds > 0)
 				Thread.Sleep(cfg.pauseBetweenCallsMilliseconds);
 			FreeLine();
+		}
+
+		/// <summary>
+		/// Writes the call's row into the CallDetail table (CallDetail.sql).
+		/// </summary>
+		private void WriteCallDetail()
+		{
+			ChannelData cd = lineData;
+			object[] values = new object[]
+			{
+				cd.port, cd.callNumber, cd.ani, cd.did, cd.callDetailStart, cd.callDetailEnd, cd.callDetailOffHook,
+				cd.callDetailOnHook, cd.callDetailDialedNumber, cd.callDetailCallProgress, cd.callDetailMaxTime,
+				cd.callDetailOrigiantingPhoneNumber, cd.callDetailDialStart, cd.callDetailDialEnd,
+				cd.callDetailDialStart == DateTime.MinValue ? null : cd.callDetailDialResult.ToString(), cd.callDetailUserData,
+			};
+			string columns = "Port, CallNumber, Ani, Dnis, CallStart, CallEnd, OffHook, OnHook, DialedNumber, CallProgress, MaxTime, "
+				+ "OriginatingPhoneNumber, DialStart, DialEnd, DialResult, UserData";
+			try
+			{
+				System.Data.Common.DbCommand command;
+				if (callDetailDb.connectionType == "ODBC")
+					command = callDetailDb.dbOdbcConnection.CreateCommand();
+				else
+					command = callDetailDb.dbSqlConnection.CreateCommand();
+				string[] names = new string[values.Length];
+				for (int i = 0; i < values.Length; i++)
+				{
+					System.Data.Common.DbParameter parameter = command.CreateParameter();
+					parameter.ParameterName = "@p" + i;
+					parameter.Value = values[i] == null || values[i].Equals(DateTime.MinValue) ? DBNull.Value : values[i];
+					command.Parameters.Add(parameter);
+					names[i] = callDetailDb.connectionType == "ODBC" ? "?" : parameter.ParameterName;
+				}
+				command.CommandText = "INSERT INTO CallDetail (" + columns + ") VALUES (" + string.Join(", ", names) + ")";
+				command.ExecuteNonQuery();
+			}
+			catch (Exception e)
+			{
+				callDetailDb.errorCount++;
+				log.WritePort(cd.port, "Call detail not written: {0}", e.Message);
+			}
 		}
 
 		/// <summary>
