@@ -20,6 +20,7 @@ namespace CTI32Tests
         public readonly string Dir, ConfigFile, LogFile;
         public readonly int MonitorPort = HmpFixture.FreePort(), ControlPort = HmpFixture.FreePort();
         public Process Process;
+        public readonly Dictionary<string, string> Environment = new Dictionary<string, string>();
 
         public static readonly string Bin = AppContext.BaseDirectory;
 
@@ -72,6 +73,10 @@ namespace CTI32Tests
                 WorkingDirectory = Bin,
             };
             psi.Environment["HMP_STANDIN_CONTROL_PORT"] = ControlPort.ToString();
+            foreach (var kv in Environment)
+            {
+                psi.Environment[kv.Key] = kv.Value;
+            }
             Process = Process.Start(psi);
             if (waitFor != null)
             {

@@ -25,6 +25,11 @@ namespace CTI32Engine
 		private DbConnection callDetailDb;
 
 		/// <summary>
+		/// The pooled voice channel of the call was routed to the trunk by this thread.
+		/// </summary>
+		private bool routedVoice;
+
+		/// <summary>
 		/// The day whose calls the stats thread is counting; a new day rolls the counts.
 		/// </summary>
 		internal DateTime statsDay = DateTime.Today;
@@ -170,6 +175,11 @@ namespace CTI32Engine
 			}
 
 			StartCall();
+			if (!TakeVoice())
+			{
+				EndCall();
+				return;
+			}
 			if (cd.lineType == (int)CtiLineTypes.Analog || cd.lineType == (int)CtiLineTypes.PBX)
 			{
 				if (cti.WaitForRing(cd.chdev, cfg.analogRingCount, cfg.analogRingCount * 6) != 0)
@@ -222,7 +232,8 @@ namespace CTI32Engine
 			log.AddToCallCount(cd.port, false);
 			log.StatusSetValue(cd.port, "PortStatus", "Outbound Call", false);
 			log.WriteWithStatus(cd.port, "Outbound call {0} - {1} {2}.{3}", cd.callNumber, cd.module, cd.namespaceDotClass, cd.method);
-			RunHandler(cd.module, cd.namespaceDotClass, cd.method);
+			if (TakeVoice())
+				RunHandler(cd.module, cd.namespaceDotClass, cd.method);
 			EndCall();
 		}
 
@@ -257,6 +268,7 @@ namespace CTI32Engine
 			{
 				log.WritePort(cd.port, "Hang-up failed: {0}", e.Message);
 			}
+			GiveBackVoice();
 			cd.callEnd = DateTime.Now;
 			cd.callDetailEnd = cd.callEnd;
 			if (callDetailDb != null)
@@ -266,6 +278,55 @@ namespace CTI32Engine
 			if (cfg.pauseBetweenCallsMilliseconds > 0)
 				Thread.Sleep(cfg.pauseBetweenCallsMilliseconds);
 			FreeLine();
+		}
+
+		/// <summary>
+		/// With resource pooling, a line without a voice device of its own (chdev -1) borrows one
+		/// from the pool for the call and routes it to its trunk, unless the call was routed
+		/// already. Returns false when the pool is empty.
+		/// </summary>
+		private bool TakeVoice()
+		{
+			ChannelData cd = lineData;
+			if (!cfg.useResourcePooling || cd.chdev != -1)
+				return true;
+			lock (SystemResources.VoxChannelQueue.SyncRoot)
+			{
+				if (SystemResources.VoxChannelQueue.Count > 0)
+					cd.voxChannel = (VoxChannel)SystemResources.VoxChannelQueue.Dequeue();
+			}
+			if (cd.voxChannel == null)
+			{
+				log.WritePort(cd.port, "No voice channel is free in the pool");
+				cti.SetHook(cd.t1dev, cti.HookState.ONHOOK);
+				return false;
+			}
+			cd.chdev = cd.voxChannel.chdev;
+			routedVoice = !cd.preRouted;
+			if (routedVoice)
+				cti.Route(cti.RouteEnum.DOROUTE, cd.chdev, cti.DevType.SC_VOX, cd.t1dev, cti.DevType.SC_SIP_NATIVE);
+			log.WritePort(cd.port, "Voice channel {0} taken from the pool", cd.voxChannel.DeviceInfo.szDevName);
+			return true;
+		}
+
+		private void GiveBackVoice()
+		{
+			ChannelData cd = lineData;
+			if (cd.voxChannel == null)
+				return;
+			if (routedVoice)
+				cti.Route(cti.RouteEnum.UNROUTE, cd.chdev, cti.DevType.SC_VOX, cd.t1dev, cti.DevType.SC_SIP_NATIVE);
+			string name = cd.voxChannel.DeviceInfo.szDevName;
+			int free;
+			lock (SystemResources.VoxChannelQueue.SyncRoot)
+			{
+				SystemResources.VoxChannelQueue.Enqueue(cd.voxChannel);
+				free = SystemResources.VoxChannelQueue.Count;
+			}
+			cd.voxChannel = null;
+			cd.chdev = -1;
+			cd.preRouted = false;
+			log.WritePort(cd.port, "Voice channel {0} given back to the pool ({1} free)", name, free);
 		}
 
 		/// <summary>
