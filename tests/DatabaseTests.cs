@@ -45,19 +45,18 @@ namespace CTI32Tests
             Assert.Equal(0, connection.Connect(Odbc));
             Db db = new Db(log, connection);
             db.Update("DROP TABLE IF EXISTS dbtest");
-            db.Update("CREATE TABLE dbtest (id integer, name varchar(20))");
-            db.Update("CREATE OR REPLACE FUNCTION dbtest_add(n integer) RETURNS void LANGUAGE sql AS $$ INSERT INTO dbtest VALUES (n, 'added') $$");
+            db.Update("CREATE TABLE dbtest (id serial, name varchar(20))");
+            db.Update("CREATE OR REPLACE FUNCTION dbtest_add(n varchar) RETURNS void LANGUAGE sql AS $$ INSERT INTO dbtest (name) VALUES (n) $$");
 
-            Assert.Equal(2, db.Update("INSERT INTO dbtest VALUES (1, 'one'), (2, 'two')"));
-            // UpdateIdentity's SQL Server identity query has no answer here: it reports a failure.
-            Assert.Equal(-1, db.UpdateIdentity("INSERT INTO dbtest VALUES (4, 'four')"));
-            Assert.Contains("SELECT @@IDENTITY", File.ReadAllText(logFile));
+            Assert.Equal(2, db.Update("INSERT INTO dbtest (name) VALUES ('one'), ('two')"));
+            // The ODBC driver answers UpdateIdentity's SQL Server identity query with the serial.
+            Assert.Equal(3, db.UpdateIdentity("INSERT INTO dbtest (name) VALUES ('three')"));
+            Assert.Equal(1, db.Exec("{call dbtest_add(?)}", new[] { new OdbcParameter("n", "four") }));
             Assert.Equal(1, db.Update("UPDATE dbtest SET name = 'second' WHERE id = 2"));
-            Assert.Equal(1, db.Exec("{call dbtest_add(?)}", new[] { new OdbcParameter("n", 3) }));
             DataRow row = db.GetFirst("SELECT id, name FROM dbtest ORDER BY id");
             Assert.Equal((1, "one"), ((int)row["id"], (string)row["name"]));
             Assert.Equal("second", db.GetNext()["name"]);
-            Assert.Equal("added", db.GetNext()["name"]);
+            Assert.Equal("three", db.GetNext()["name"]);
             Assert.Equal("four", db.GetNext()["name"]);
             Assert.Null(db.GetNext());
             Assert.Equal(0, connection.errorCount);

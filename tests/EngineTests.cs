@@ -119,6 +119,8 @@ namespace CTI32Tests
         static Engine StartNative(EngineRun config)
         {
             Engine engine = new Engine();
+            bool shuttingDown = false;
+            engine.ShuttingDown += () => shuttingDown = true;
             ManualResetEvent down = new ManualResetEvent(false);
             EngineStateChange stopped = state => { if (state == CtiEngineState.Stopped) down.Set(); };
             Engine.EngineStateChange += stopped;
@@ -127,6 +129,7 @@ namespace CTI32Tests
             {
                 engine.Start(config.ConfigFile);
                 Assert.True(down.WaitOne(20000));
+                Assert.True(shuttingDown);
             }
             finally
             {
@@ -140,7 +143,6 @@ namespace CTI32Tests
         public void NativeModeReportsTheExpiredLicenceAndStops()
         {
             EngineRun config = new EngineRun(new Dictionary<string, string> { ["UseHmpElements"] = "false" });
-            bool shuttingDown = false;
             Engine engine = StartNative(config);
             Assert.Equal(CtiEngineState.Stopped, Engine.CtiEngineState);
             Assert.Contains("DEMO License has expired", engine.exception);

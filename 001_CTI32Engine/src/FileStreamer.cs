@@ -25,6 +25,7 @@ namespace CTI32BaseLibrary
 	/// <summary>
 	/// Streams a file in blocks on its own thread. At the end of the data it asks its handlers
 	/// whether to go on; when one says so, it waits for the file to grow and streams the rest.
+	/// StreamStopped tells that the streaming ended by itself, not through StopStreaming.
 	/// </summary>
 	public class FileStreamer
 	{
@@ -108,9 +109,9 @@ namespace CTI32BaseLibrary
 			finally
 			{
 				file.Close();
-				if (StreamStopped != null)
-					StreamStopped();
 			}
+			if (!stop && StreamStopped != null)
+				StreamStopped();
 		}
 	}
 }

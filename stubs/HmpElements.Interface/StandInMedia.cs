@@ -50,6 +50,22 @@ namespace HmpElements.Interface
             }
             Op op = new Op { Kind = m.GetType().Name.Substring(4).Replace("Invoke", "") };
             v.Op = op;
+            try
+            {
+                Start(v, op, m);
+            }
+            catch (Exception)
+            {
+                // The request failed: no operation runs, and none will complete.
+                op.Timer?.Dispose();
+                v.Op = null;
+                throw;
+            }
+            return Ok();
+        }
+
+        void Start(Voice v, Op op, Message m)
+        {
             switch (m)
             {
                 case MDspPlayInvoke p:
@@ -106,10 +122,8 @@ namespace HmpElements.Interface
                     After(v, op, w.MaximumTimeMs, cti.TermCode.TM_MAXTIME);
                     break;
                 default:
-                    v.Op = null;
                     throw new ApplicationException("The stand-in server does not take " + m.GetType().Name);
             }
-            return Ok();
         }
 
         /// <summary>Ends the operation once with code and pushes its completion.</summary>
