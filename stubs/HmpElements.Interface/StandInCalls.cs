@@ -116,10 +116,16 @@ namespace HmpElements.Interface
             c.Disconnected = true;
         }
 
+        /// <summary>The SIP channel last opened under a device name, or null.</summary>
+        Channel ChannelNamed(string channelName)
+        {
+            return devices.Values.OfType<Channel>().LastOrDefault(d => d.Name == channelName);
+        }
+
         /// <summary>A caller places a call on the channel: it is offered to the client.</summary>
         internal string Offer(string channelName, string ani, string dnis, string displayName)
         {
-            Channel c = devices.Values.OfType<Channel>().LastOrDefault(d => d.Name == channelName);
+            Channel c = ChannelNamed(channelName);
             if (c == null)
             {
                 return "ERROR no channel " + channelName;
@@ -196,7 +202,7 @@ namespace HmpElements.Interface
             {
                 mode = "ANSWER";
             }
-            CallStarts(c, HmpSipState.HmpSipCalling, d.SourceUser, user, "");
+            CallStarts(c, HmpSipState.HmpSipRinging, d.SourceUser, user, "");
             c.Headers["To"] = string.Format("<sip:{0}@{1}:{2}>", user, d.DestinationHost, d.DestinationPort);
             c.Headers["From"] = string.Format("\"{0}\" <sip:{1}@{2}:{3}>", d.SourceDisplayName, d.SourceUser, d.SourceHost, d.SourcePort);
             c.Dialing = true;
@@ -234,7 +240,6 @@ namespace HmpElements.Interface
                     }
                 }, null, after, System.Threading.Timeout.Infinite);
             }
-            c.State = HmpSipState.HmpSipRinging;
             return new MSipDialReply();
         }
 
@@ -262,7 +267,7 @@ namespace HmpElements.Interface
 
         internal string Press(string channelName, string digits)
         {
-            Channel c = devices.Values.OfType<Channel>().LastOrDefault(d => d.Name == channelName);
+            Channel c = ChannelNamed(channelName);
             if (c == null || c.Disconnected)
             {
                 return "ERROR no call on " + channelName;
@@ -273,7 +278,7 @@ namespace HmpElements.Interface
 
         internal string Hangup(string channelName)
         {
-            Channel c = devices.Values.OfType<Channel>().LastOrDefault(d => d.Name == channelName);
+            Channel c = ChannelNamed(channelName);
             if (c == null || c.Disconnected)
             {
                 return "ERROR no call on " + channelName;
