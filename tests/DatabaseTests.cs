@@ -99,18 +99,26 @@ namespace CTI32Tests
                 run.WaitLog("GetDigits");
                 run.Far("DIGITS iptB1T1 77#");
                 run.WaitLog("(1): Call 1 ended");
+                // The caller hangs up the second call: the line is not set on hook.
+                Assert.Equal("OK", run.Far("CALL iptB1T2 5551001 8002 Pat"));
+                run.WaitLog("(2): Calling Module");
+                run.Far("HANGUP iptB1T2");
+                run.WaitLog("(2): Call 2 ended");
             }
             using (OdbcConnection connection = new OdbcConnection(Odbc))
             {
                 connection.Open();
                 OdbcCommand command = connection.CreateCommand();
-                command.CommandText = "SELECT Port, CallNumber, Ani, Dnis, CallStart, OffHook, OnHook, CallEnd, DialStart, UserData FROM CallDetail";
+                command.CommandText = "SELECT Port, CallNumber, Ani, Dnis, CallStart, OffHook, OnHook, CallEnd, DialStart, UserData FROM CallDetail ORDER BY CallNumber";
                 using (OdbcDataReader row = command.ExecuteReader())
                 {
                     Assert.True(row.Read());
                     Assert.Equal((1, 1, "5551000", "8001", "77"), (row.GetInt32(0), row.GetInt32(1), row.GetString(2), row.GetString(3), row.GetString(9)));
                     Assert.True(row.GetDateTime(4) <= row.GetDateTime(5) && row.GetDateTime(5) <= row.GetDateTime(6) && row.GetDateTime(6) <= row.GetDateTime(7));
                     Assert.True(row.IsDBNull(8));
+                    Assert.True(row.Read());
+                    Assert.Equal((2, 2), (row.GetInt32(0), row.GetInt32(1)));
+                    Assert.True(row.GetDateTime(6) <= row.GetDateTime(7));
                     Assert.False(row.Read());
                 }
             }

@@ -23,6 +23,8 @@ namespace CTI32Tests
         public readonly Dictionary<string, string> Environment = new Dictionary<string, string>();
 
         public static readonly string Bin = AppContext.BaseDirectory;
+        /// <summary>The folder the program is started in; it is given the configuration's path from there.</summary>
+        public string WorkingDirectory = Bin;
 
         public EngineRun(Dictionary<string, string> defaults = null, string more = "")
         {
@@ -66,11 +68,11 @@ namespace CTI32Tests
         /// <summary>Starts the program and waits until the engine is running.</summary>
         public EngineRun Start(string waitFor = "Starting thread for port 2")
         {
-            ProcessStartInfo psi = new ProcessStartInfo(Path.Combine(Bin, "CTI32Engine"), ConfigFile)
+            ProcessStartInfo psi = new ProcessStartInfo(Path.Combine(Bin, "CTI32Engine"), Path.GetRelativePath(WorkingDirectory, ConfigFile))
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
-                WorkingDirectory = Bin,
+                WorkingDirectory = WorkingDirectory,
             };
             psi.Environment["HMP_STANDIN_CONTROL_PORT"] = ControlPort.ToString();
             foreach (var kv in Environment)
@@ -112,7 +114,7 @@ namespace CTI32Tests
                 {
                     throw new TimeoutException("The engine log has no \"" + text + "\":\n" + log);
                 }
-                Thread.Sleep(100);
+                Thread.Sleep(10);
             }
         }
 

@@ -32,6 +32,19 @@ namespace CTI32Tests
         }
 
         [Fact]
+        public void StartsFromAnotherFolderAndTheEndOfTheInputWhileStartingStopsIt()
+        {
+            using (EngineRun run = new EngineRun())
+            {
+                run.WorkingDirectory = run.Dir;
+                run.Start(null).Process.StandardInput.Close();
+                Assert.Equal(0, run.Exit());
+                Assert.Contains("(2): Line thread stopped", run.Log);
+                Assert.Contains("CTI Stopped", run.Log);
+            }
+        }
+
+        [Fact]
         public void MissingKeyIsReportedAndTheEngineDoesNotRun()
         {
             using (EngineRun run = new EngineRun(new Dictionary<string, string> { ["NumBoards"] = null }).Start(null))

@@ -119,6 +119,12 @@ namespace CTI32Tests
 
                 EngineRun.MonitorSession(stream, "N", "", "", false);
                 run.WaitLog("Received Stop Stream Request.");
+
+                // Port 2, the one outbound line, cannot record itself (or is still busy): the request
+                // is queued, and cancelling it frees the port for the next request.
+                Assert.Contains("Queue", run.Monitor("E", "<Port>2</Port>"));
+                Assert.Contains("Port 2 record request cancelled.", run.Monitor("F", "<Port>2</Port>"));
+                Assert.Contains("Queue", run.Monitor("E", "<Port>2</Port>"));
             }
         }
 

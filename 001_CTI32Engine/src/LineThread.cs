@@ -45,6 +45,13 @@ namespace CTI32Engine
 			log = cd.log;
 			try
 			{
+				// The library drops an offer that finds no callback, so it is registered first.
+				if (cd.twoWay != 1)
+				{
+					cd.incomingCall = new CallBack(IncomingCall);
+					cti.SetCallBack(cd.t1dev, cd.incomingCall);
+				}
+
 				if (cfg.vapFileName != null && cfg.vapFileName.Length > 0)
 					cd.vapHandle = cti.FileOpen(cfg.vapFileName, cti.FileFlags.O_RDONLY | cti.FileFlags.O_BINARY);
 
@@ -59,12 +66,6 @@ namespace CTI32Engine
 					callDetailDb.connectionType = cfg.useSqlServer ? "SqlServer" : "ODBC";
 					if (callDetailDb.Connect(cfg.callDetailConnectionString) != 0)
 						callDetailDb = null;
-				}
-
-				if (cd.twoWay != 1)
-				{
-					cd.incomingCall = new CallBack(IncomingCall);
-					cti.SetCallBack(cd.t1dev, cd.incomingCall);
 				}
 
 				FreeLine();
@@ -271,6 +272,9 @@ namespace CTI32Engine
 			GiveBackVoice();
 			cd.callEnd = DateTime.Now;
 			cd.callDetailEnd = cd.callEnd;
+			// A line that the far end hung up is not set on hook.
+			if (cd.callDetailOnHook == DateTime.MinValue)
+				cd.callDetailOnHook = cd.callEnd;
 			if (callDetailDb != null)
 				WriteCallDetail();
 			log.StatusSetHook(cd.port, Log.HookState.ONHOOK);

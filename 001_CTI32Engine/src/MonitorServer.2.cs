@@ -427,6 +427,8 @@ namespace CTI32Engine
 									log.Write("Port {0} record request cancelled.", sPort);
 									log.StatusSendMessage(handle,String.Format("Port {0} record request cancelled.",sPort));
 									bRemoved = true;
+									g.isRecording = false;
+									g.recordedByPort = 0;
 								}
 								else
 								{

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading;
 
 namespace CTI32Engine
@@ -6,24 +7,28 @@ namespace CTI32Engine
 	/// <summary>
 	/// The engine program: CTI32Engine &lt;config.xml&gt;. It starts the engine, then reads
 	/// commands from standard input: "stop" stops it at once, "controlled" lets the calls finish
-	/// first; the end of the input stops it too. It exits with 1 when the start fails.
+	/// first; the end of the input stops it too. It exits with 1 when the start fails. Like a
+	/// service, it runs in its own folder: the configuration's relative paths, the library's
+	/// EnglishVapMap.xml and the text-to-speech program are found there.
 	/// </summary>
 	public static class Program
 	{
-		public static int Main(string[] args)
+		public static void Main(string[] args)
 		{
 			if (args.Length != 1)
 			{
 				Console.Error.WriteLine("Usage: CTI32Engine <config.xml>");
-				return 2;
+				Environment.Exit(2);
 			}
 
+			string configFile = Path.GetFullPath(args[0]);
+			Directory.SetCurrentDirectory(AppContext.BaseDirectory);
 			Engine engine = new Engine();
 			ManualResetEvent failed = new ManualResetEvent(false);
 			engine.ShuttingDown += () => failed.Set();
 			try
 			{
-				engine.Start(args[0]);
+				engine.Start(configFile);
 			}
 			catch (Exception e)
 			{
@@ -49,7 +54,12 @@ namespace CTI32Engine
 			reader.IsBackground = true;
 			reader.Start();
 
-			if (WaitHandle.WaitAny(new WaitHandle[] { failed, commanded }) == 0)
+			WaitHandle.WaitAny(new WaitHandle[] { failed, commanded });
+			// Either stop waits out the start.
+			while (Engine.CtiEngineState == CtiEngineState.Starting && !failed.WaitOne(200))
+			{
+			}
+			if (failed.WaitOne(0))
 			{
 				Console.Error.WriteLine("The engine did not start: " + engine.exception);
 				Environment.Exit(1);
@@ -57,9 +67,6 @@ namespace CTI32Engine
 
 			if (command == "controlled")
 			{
-				while (Engine.CtiEngineState == CtiEngineState.Starting && !failed.WaitOne(200))
-				{
-				}
 				engine.ControlledStop();
 				// The engine stops once every line has finished its call.
 				while (Engine.CtiEngineState == CtiEngineState.StoppingControlled && !AllLinesStopped())
@@ -67,7 +74,6 @@ namespace CTI32Engine
 			}
 			engine.Stop();
 			Environment.Exit(0);
-			return 0;
 		}
 
 		private static bool AllLinesStopped()
