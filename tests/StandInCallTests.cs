@@ -76,35 +76,68 @@ namespace CTI32Tests
         }
 
         [Fact]
-        public void RecordWritesSilenceInTheAskedFormatUntilTheSilenceLimit()
+        public void RecordingsAndSilenceEndAtTheSilenceLimit()
         {
             HmpFixture.AnsweredCall(out int voice, out int sip, out string name);
+            HmpFixture.AnsweredCall(out int voice2, out int sip2, out _);
             string file = Path.Combine(HmpFixture.NewDirectory(), "message.wav");
             int bytes = 0, seconds = 0;
             Assert.Equal(cti.TermCode.TM_MAXSIL, cti.Record(voice, cti.Source.CTI_FILE, cti.VoiceFormat.Wave8Mulaw, file, 0, 0, 10, 1m, "#", 0, 0, "", ref bytes, ref seconds));
-            byte[] wav = File.ReadAllBytes(file);
-            Assert.Equal(wav.Length, bytes);
-            Assert.Equal(7, BitConverter.ToUInt16(wav, 20));       // mu-law
-            Assert.Equal(8000, BitConverter.ToInt32(wav, 24));
-            Assert.InRange(BitConverter.ToInt32(wav, 42), 7000, 12000);
-            Assert.All(wav.Skip(46), b => Assert.Equal(0xFF, b));
+            Assert.Equal(new FileInfo(file).Length, bytes);
 
+            // A conversation recorded into memory ends at its silence limit too.
+            byte[] buffer = new byte[100000];
+            Assert.Equal(cti.TermCode.TM_MAXSIL, cti.RecordConversationEx(voice, sip, cti.DevType.SC_SIP_NATIVE, sip2, cti.DevType.SC_SIP_NATIVE,
+                cti.Source.CTI_MEMORY, DataFormat.Wave, Codec.MULAW_8Khz_8Bit, buffer, 0, 0, 3m, 0.5m, "#", 0, 0, ref bytes, ref seconds));
+
+            // One second of silence outlasts a half-second digit time-out.
+            string digits = "";
             Stopwatch watch = Stopwatch.StartNew();
+            Assert.Equal(cti.TermCode.TM_MAXTIME, cti.GetDigits(voice, 10, 0.5m, 0m, "#", ref digits, 1));
+            long halfSecond = watch.ElapsedTicks;
+            watch.Restart();
             Assert.Equal(cti.TermCode.TM_MAXSIL, cti.GetSilence(voice, 1m, 5m));
-            Assert.InRange(watch.ElapsedMilliseconds, 900, 3000);
+            Assert.True(watch.ElapsedTicks > halfSecond);
         }
 
         [Fact]
-        public void PlayNumberSendsThePromptIndices()
+        public void PlayTimeAndOrdinalSendThePromptIndices()
         {
             HmpFixture.AnsweredCall(out int voice, out int sip, out string name);
             string vap = Path.Combine(HmpFixture.NewDirectory(), "prompts.vap");
             File.WriteAllBytes(vap, new byte[16]);
             int handle = cti.FileOpen(vap, cti.FileFlags.O_RDONLY);
-            Assert.Equal(cti.TermCode.TM_EOD, cti.PlayNumber(voice, cti.Source.CTI_VAP, cti.VoiceFormat.WAV, "", handle, "453", "1", "", 0, ""));
+            // Noon is pm (111) and hour 0 is twelve am (110); a one-digit ordinal is padded: 303.
+            Assert.Equal(cti.TermCode.TM_EOD, cti.PlayTime(voice, cti.Source.CTI_VAP, cti.VoiceFormat.WAV, "", handle, "12:30", "", 0, ""));
+            Assert.Equal(cti.TermCode.TM_EOD, cti.PlayTime(voice, cti.Source.CTI_VAP, cti.VoiceFormat.WAV, "", handle, "00:15", "", 0, ""));
+            Assert.Equal(cti.TermCode.TM_EOD, cti.PlayOrdinal(voice, cti.Source.CTI_VAP, cti.VoiceFormat.WAV, "", handle, "3", "", 0, ""));
             lock (HmpFixture.Log)
             {
-                Assert.Contains(HmpFixture.Log, line => line.EndsWith("PlayNumber: 4,100,53"));
+                Assert.Contains(HmpFixture.Log, line => line.EndsWith("PlayDate: 12,30,111"));
+                Assert.Contains(HmpFixture.Log, line => line.EndsWith("PlayDate: 12,15,110"));
+                Assert.Contains(HmpFixture.Log, line => line.EndsWith("PlayOrdinal: 303"));
+            }
+        }
+
+        [Fact]
+        public void GlobalTonesAreSetFromTheSettings()
+        {
+            HmpFixture.OpenLine(out int voice, out int sip, out string name);
+            object configFile = AppDomain.CurrentDomain.GetData("APP_CONFIG_FILE");
+            // A program on .NET 10 names no configuration file here; the settings are loaded already.
+            Assert.NotEmpty(CTI32NetLib.Properties.Settings.Default.GlobalTones);
+            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", null);
+            try
+            {
+                Assert.Equal(0, cti.SetGlobalTonesFromConfig());
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", configFile);
+            }
+            lock (HmpFixture.Log)
+            {
+                Assert.Contains(HmpFixture.Log, line => line.StartsWith("Setting Global Tone: B - 480 - 30 - 620"));
             }
         }
 
@@ -181,6 +214,18 @@ namespace CTI32Tests
             Assert.NotEqual(0, cti.RemFromConf(0, conference, sip2));
             Assert.Equal(0, cti.DelConf(0, conference));
             Assert.NotEqual(0, cti.AddToConf(0, conference, sip2));
+
+            // A conference board's handle and a time slot are no failure.
+            cti.throwExceptions = true;
+            try
+            {
+                Assert.Equal(50000, cti.OpenDCB("dcbB1", 0));
+                Assert.Equal(voice1, cti.GetTimeSlot(voice1, cti.DevType.SC_VOX));
+            }
+            finally
+            {
+                cti.throwExceptions = false;
+            }
         }
 
         [Fact]

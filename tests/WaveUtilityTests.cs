@@ -8,14 +8,18 @@ namespace CTI32Tests
 {
     public class WaveUtilityTests
     {
-        /// <summary>Writes a PCM WAV file with the given samples.</summary>
-        internal static void WriteWave(string path, int sampleRate, byte[] samples)
+        /// <summary>
+        /// Writes a PCM WAV file with the given samples, with a LIST chunk of odd size (and its pad
+        /// byte) before the data when asked.
+        /// </summary>
+        internal static void WriteWave(string path, int sampleRate, byte[] samples, bool list = false)
         {
+            byte[] info = Encoding.ASCII.GetBytes(list ? "LIST\x0f\0\0\0INFOISFT\x03\0\0\0sox\0" : "");
             using (BinaryWriter w = new BinaryWriter(File.Create(path)))
             {
-                w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + samples.Length); w.Write(Encoding.ASCII.GetBytes("WAVE"));
+                w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + info.Length + samples.Length); w.Write(Encoding.ASCII.GetBytes("WAVE"));
                 w.Write(Encoding.ASCII.GetBytes("fmt ")); w.Write(16); w.Write((short)1); w.Write((short)1);
-                w.Write(sampleRate); w.Write(sampleRate); w.Write((short)1); w.Write((short)8);
+                w.Write(sampleRate); w.Write(sampleRate); w.Write((short)1); w.Write((short)8); w.Write(info);
                 w.Write(Encoding.ASCII.GetBytes("data")); w.Write(samples.Length); w.Write(samples);
             }
         }
@@ -26,7 +30,7 @@ namespace CTI32Tests
             string dir = Directory.CreateTempSubdirectory().FullName;
             string a = Path.Combine(dir, "a.wav"), b = Path.Combine(dir, "b.wav"), c = Path.Combine(dir, "c.wav");
             WriteWave(a, 8000, new byte[] { 1, 2, 3 });
-            WriteWave(b, 8000, new byte[] { 4, 5 });
+            WriteWave(b, 8000, new byte[] { 4, 5 }, list: true);
             WriteWave(c, 11025, new byte[] { 6 });
 
             WaveUtility.Append(a, b);

@@ -858,9 +858,9 @@ namespace CTI32NetLib
             cti.TermCode RecordTerm;
             if (cti.Library == CTI32NetLib.Library.HmpElements)
             {
-                // The buffer overload converts both limits before calling HMP. The HMP path of the
-                // file overload does not.
-                RecordTerm = HmpInterface.RecordConversationEx(chdev, dev1, type1, dev2, type2, source, dataFormat, codec, buffer, Fhandle, prompt, Convert.ToInt32(MaxTime), cti.ConvertToCTI32MilliSecondsParam(MaxSilence), digmask, ClearDigitBuffer, beep, ref bytes_recorded, ref talk_time);
+                // Like the file overload, the buffer overload passes MaxTime and MaxSilence to HMP as
+                // decimals.
+                RecordTerm = HmpInterface.RecordConversationEx(chdev, dev1, type1, dev2, type2, source, dataFormat, codec, buffer, Fhandle, prompt, MaxTime, MaxSilence, digmask, ClearDigitBuffer, beep, ref bytes_recorded, ref talk_time);
             }
             else
             {
@@ -1063,8 +1063,9 @@ namespace CTI32NetLib
         /// <returns></returns>
         public static int SetGlobalTonesFromConfig()
         {
-            // The configuration file path is used only for the log line below.
-            string appConfigFile = AppDomain.CurrentDomain.GetData("APP_CONFIG_FILE").ToString().ToLower();
+            // The configuration file path is used only for the log line below; it is empty where
+            // the runtime does not name one.
+            string appConfigFile = Convert.ToString(AppDomain.CurrentDomain.GetData("APP_CONFIG_FILE")).ToLower();
             LogMessage("AppConfig: {0}", appConfigFile);
 
             // The tones come from the application settings, not from the native configuration

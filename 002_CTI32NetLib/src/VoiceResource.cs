@@ -826,16 +826,17 @@ namespace CTI32NetLib
                     LogWithId(DeviceName, "VoiceResource::PlayOrdinal - File does not exist");
                     return cti.TermCode.TM_ERROR;
                 }
-                LogWithId(DeviceName, "PlayOrdinal: {0}", "3" + charString);
+                // The index is "3" followed by the number in two digits. For example, "3" gives 303
+                // and "21" gives 321. Non-digit text throws and returns TM_ERROR.
+                string index = "3" + charString.PadLeft(2, '0');
+                LogWithId(DeviceName, "PlayOrdinal: {0}", index);
                 MDspPlayVapInvoke mDspPlayInvoke = new MDspPlayVapInvoke();
                 mDspPlayInvoke.Handle = HmpElementsHandle;
                 mDspPlayInvoke.DataFormat = dataFormat;
                 mDspPlayInvoke.Codec = codec;
                 mDspPlayInvoke.Filename = fileInfo.FullName;
                 mDspPlayInvoke.Indices = new int[1];
-                // The index is "3" followed by the text as given. For example, "21" gives 321.
-                // Non-digit text throws and returns TM_ERROR.
-                mDspPlayInvoke.Indices[0] = int.Parse("3" + charString);
+                mDspPlayInvoke.Indices[0] = int.Parse(index);
                 mDspPlayInvoke.ClearDigitBuffer = ClearDigitBuffer == 0 ? false : true;
                 mDspPlayInvoke.TerminationDigits = TermDigits;
                 return SendAndWait(mDspPlayInvoke);
@@ -876,13 +877,16 @@ namespace CTI32NetLib
                 // access throws and the method returns TM_ERROR.
                 string[] lines = charString.Split(':');
                 int hour = int.Parse(lines[0]);
-                bool pm = false;
-                // Hours 13 to 23 become 1 to 11 with "pm". Hours 0 to 12 are spoken as given, with
+                bool pm = hour >= 12;
+                // Hours 12 to 23 take "pm", with 13 to 23 spoken as 1 to 11; hour 0 is spoken as 12
                 // "am". For example, "14:05" gives the indices for 2, for 05 and for "pm".
                 if (hour > 12)
                 {
                     hour -= 12;
-                    pm = true;
+                }
+                else if (hour == 0)
+                {
+                    hour = 12;
                 }
 
                 string hourIndex = m_VapMap.MapNumber(hour.ToString(), FormatSpoken.Intelligently);

@@ -665,7 +665,7 @@ namespace CTI32NetLib
 		/// </summary>
 		/// <param name="portname">board name</param>
 		/// <param name="board">device entry number</param>
-		/// <returns>0 on success, non-zero on failure.</returns>
+		/// <returns>The board's handle on success, -1 on failure.</returns>
 		public static int OpenDCB(string portname, int board)
 		{
             // Starts as -1 so that failure is the value if neither branch assigns it. Both
@@ -679,8 +679,8 @@ namespace CTI32NetLib
             {
                 retval = CTIOpenDCB(portname, board);
             }
-            // Any nonzero open result from either library throws under throwExceptions.
-            if (retval != 0 && throwExceptions)
+            // Only the failure value from either library throws under throwExceptions.
+            if (retval == -1 && throwExceptions)
                 throw new CTIException("OpenDCB");
             return retval;
             

@@ -825,8 +825,8 @@ namespace CTI32NetLib
 				rc = HmpInterface.GetTimeSlot(dev1, type1);
 			else
 				rc = CTIGetTimeSlot(dev1, type1);
-			// Any nonzero result counts as failure for the exception check here, not just -1.
-			if (rc != 0 && throwExceptions == true)
+			// Only -1 counts as failure for the exception check; any other result is the time slot.
+			if (rc == -1 && throwExceptions == true)
 				throw new CTIException("GetTimeSlot");
 			return rc;
 		}
