@@ -181,13 +181,10 @@ namespace CTI32Tests
 
         public void Dispose()
         {
+            // The engine, and the text-to-speech listener it may have started.
             if (Process != null && !Process.HasExited)
             {
-                Process.Kill();
-            }
-            foreach (Process tts in Process.GetProcessesByName("HmpElementsTTS.exe"))
-            {
-                tts.Kill();
+                Process.Kill(true);
             }
         }
     }

@@ -125,6 +125,25 @@ namespace CTI32Tests
             Assert.Equal(2, stats.shutdown);
         }
 
+        [Fact]
+        public void LogKeepsItsLevelAndRollsAtItsSize()
+        {
+            string file = System.IO.Path.Combine(HmpFixture.NewDirectory(), "level.log");
+            Log log = new Log(file, 2, "CTI32", "admin", "secret", HmpFixture.FreePort(), 0, 0);
+            log.maxSize = 100;
+            log.checkSize = 1;
+            log.Write(1, "below the level");
+            log.Write(2, "first at the level, long enough to pass the size of one hundred bytes .........");
+            // The second line is the one after which the size is checked.
+            log.Write(2, "second at the level");
+            log.Write(2, "third at the level");
+            string rolled = System.IO.File.ReadAllText(file + ".bak"), now = System.IO.File.ReadAllText(file);
+            Assert.Contains("second at the level", rolled);
+            Assert.DoesNotContain("below the level", rolled);
+            Assert.Contains("third at the level", now);
+            Assert.DoesNotContain("first at the level", now);
+        }
+
         /// <summary>
         /// The native back end, in this process: the stand-in device library refuses the
         /// licence, and the engine reports it and ends stopped.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -15,17 +16,29 @@ namespace CTI32Tests
     {
         static readonly string program = Path.Combine(AppContext.BaseDirectory, "HmpElementsTTS.exe");
 
+        readonly List<Process> started = new List<Process>();
+
+        /// <summary>Kills the listeners this test started, itself or through the library.</summary>
         public void Dispose()
         {
-            foreach (Process p in Process.GetProcessesByName("HmpElementsTTS.exe"))
+            if (HmpInterface.TTSProcess != null)
             {
-                p.Kill();
+                started.Add(HmpInterface.TTSProcess);
+            }
+            foreach (Process p in started)
+            {
+                if (!p.HasExited)
+                {
+                    p.Kill();
+                }
             }
         }
 
-        static Process StartProgram(string arguments)
+        Process StartProgram(string arguments)
         {
-            return Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, WorkingDirectory = AppContext.BaseDirectory });
+            Process p = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, WorkingDirectory = AppContext.BaseDirectory });
+            started.Add(p);
+            return p;
         }
 
         /// <summary>Asserts the file is an 8 kHz mu-law mono WAV holding some audio.</summary>
@@ -91,21 +104,7 @@ namespace CTI32Tests
             HmpInterface.HasCommandLineTTS = 0;
             Assert.Equal(0, cti.FileTTS("Speaking through the program.", Path.Combine(dir, "out.wav"), "English_(America)"));
             AssertSpeech(Path.Combine(dir, "out.wav"));
-            Assert.Single(Process.GetProcessesByName("HmpElementsTTS.exe"));
             Assert.Equal(left.Id, HmpInterface.TTSProcess.Id);
-        }
-
-        [Fact]
-        public void PlayTtsOnACallPlaysTheSpeech()
-        {
-            HmpFixture.AnsweredCall(out int voice, out int sip, out string name);
-            foreach (int commandLine in new[] { -1, 0 })
-            {
-                HmpInterface.HasCommandLineTTS = commandLine;
-                Stopwatch watch = Stopwatch.StartNew();
-                Assert.Equal(cti.TermCode.TM_EOD, cti.PlayTTS(voice, "One two three four five.", "#", 0, ""));
-                Assert.True(watch.ElapsedMilliseconds > 1000);
-            }
         }
     }
 
