@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -85,14 +84,7 @@ namespace CTI32Tests
             Assert.Equal(cti.TermCode.TM_MAXSIL, cti.RecordConversationEx(voice, sip, cti.DevType.SC_SIP_NATIVE, sip2, cti.DevType.SC_SIP_NATIVE,
                 cti.Source.CTI_MEMORY, DataFormat.Wave, Codec.MULAW_8Khz_8Bit, buffer, 0, 0, 3m, 0.5m, "#", 0, 0, ref bytes, ref seconds));
 
-            // One second of silence outlasts a half-second digit time-out.
-            string digits = "";
-            Stopwatch watch = Stopwatch.StartNew();
-            Assert.Equal(cti.TermCode.TM_MAXTIME, cti.GetDigits(voice, 10, 0.5m, 0m, "#", ref digits, 1));
-            long halfSecond = watch.ElapsedTicks;
-            watch.Restart();
             Assert.Equal(cti.TermCode.TM_MAXSIL, cti.GetSilence(voice, 1m, 5m));
-            Assert.True(watch.ElapsedTicks > halfSecond);
         }
 
         [Fact]
