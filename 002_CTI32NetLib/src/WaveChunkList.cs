@@ -29,8 +29,8 @@ namespace CTI32NetLib
 		internal WaveChunkList() : base(LIST)
 		{ }
 		/// <summary>
-		/// Only an INFO list whose first entry is ICMT is decoded; the stream is left after the
-		/// chunk and its pad byte, whatever the list holds.
+		/// Only an INFO list whose first entry is ICMT is decoded; the RIFF reader steps over the
+		/// rest of the chunk.
 		/// </summary>
 		internal WaveChunkList(BinaryReader br) : base(br)
 		{
@@ -45,7 +45,6 @@ namespace CTI32NetLib
 				byte[] data = br.ReadBytes((int)ICMTChunkSize);   // could be a lot!!
 				m_Comment = System.Text.Encoding.ASCII.GetString(data);
 			}
-			br.BaseStream.Seek(FilePosition + 8 + ChunkDataSize + ChunkDataSize % 2, SeekOrigin.Begin);
 		}
 		/// <summary>
 		/// Pads the comment to an even length with a NUL byte and recomputes the chunk size. This

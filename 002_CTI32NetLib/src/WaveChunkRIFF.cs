@@ -84,6 +84,8 @@ namespace CTI32NetLib
 				WaveChunk wc = WaveChunk.FromBinaryReader(br);
 				if (wc != null)
 				{
+					// Whatever the chunk read of itself, the next one starts after its size and pad byte.
+					br.BaseStream.Seek(wc.FilePosition + 8 + wc.ChunkDataSize + wc.ChunkDataSize % 2, SeekOrigin.Begin);
 					m_WaveChunks.Add(wc);
 					if (wc is WaveChunkFmt && m_WaveChunkFmt == null)
 					{
