@@ -78,9 +78,17 @@ namespace CTI32Tests
                 };
                 Assert.Equal("1~0", ask("1~" + Path.Combine(dir, "a.wav") + "~Hello, this is a test."));
                 AssertSpeech(Path.Combine(dir, "a.wav"));
+                // A request from another port than the reply port is not served.
+                using (UdpClient other = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                {
+                    byte[] bytes = Encoding.ASCII.GetBytes("9~" + Path.Combine(dir, "other.wav") + "~Hi");
+                    other.Send(bytes, bytes.Length, to);
+                }
                 Assert.Equal("2~0", ask("2~" + Path.Combine(dir, "b.wav") + "~Hello~English_(America)"));
                 AssertSpeech(Path.Combine(dir, "b.wav"));
+                Assert.False(File.Exists(Path.Combine(dir, "other.wav")));
                 Assert.Equal("3~-1", ask("3~" + Path.Combine(dir, "missing", "c.wav") + "~Hello"));
+                Assert.Equal("-1", ask("5~" + Path.Combine(dir, "d.wav")));
 
                 byte[] kill = Encoding.ASCII.GetBytes("4~KILL~KILL~KILL");
                 udp.Send(kill, kill.Length, to);

@@ -47,8 +47,8 @@ namespace HmpElementsTTS
             TTSListener.TTSListener tts = new TTSListener.TTSListener(listenAddress, listenPortInt, sendToAddress, sendToPortInt);
             
             tts.Log = log;
-            tts.StartListener();
             log.Write("Started Listener");
+            tts.StartListener();
             Console.ReadLine();
 
             

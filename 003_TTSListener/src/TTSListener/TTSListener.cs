@@ -28,6 +28,9 @@ namespace TTSListener
                 {
                     //No command or lclid
                     responeItem = "-1";
+                    byte[] byBad = Encoding.ASCII.GetBytes(responeItem);
+                    UdpClient.Send(byBad, byBad.Length, Receiver);
+                    return;
                 }
                 string text = split[2];
                 string lclid = split[0];
@@ -46,6 +49,8 @@ namespace TTSListener
                     IsAlive = false;
                     //End the speak and return the result code of 0
                     responeItem = lclid + "~0";
+                    byte[] byKill = Encoding.ASCII.GetBytes(responeItem);
+                    UdpClient.Send(byKill, byKill.Length, Receiver);
                     try
                     {
                         Process.GetCurrentProcess().Kill();

@@ -121,12 +121,20 @@ namespace TTSListener
                         data = UdpClient.EndReceive(ar, ref IPEndPoint);
 
                         request = Encoding.ASCII.GetString(data, 0, data.Length);
-                        WaitCallback wc = new WaitCallback(PerformAction);
-                        ThreadPool.QueueUserWorkItem(wc, request);
+                        // Only the requester named at start, which also gets the replies, is served.
+                        if (!IPEndPoint.Equals(Receiver))
+                        {
+                            Log.Write("Request from {0} ignored: {1}", IPEndPoint, request);
+                        }
+                        else
+                        {
+                            WaitCallback wc = new WaitCallback(PerformAction);
+                            ThreadPool.QueueUserWorkItem(wc, request);
+                        }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        Log.Write("DEBUG. Message: {0}",request);
+                        Log.Write("DEBUG. Message: {0} Exception: {1}", request, ex.Message);
                     }
                     CallBack.Set();
                     Log.Write("ReceiveCallback::Message Received");
