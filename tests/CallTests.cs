@@ -78,6 +78,12 @@ namespace CTI32Tests
                 run.Far("HANGUP iptB1T1");
                 run.WaitLog("(1): Call 2 ended");
                 Assert.Matches("InvokeCTIMethod \\(Normal\\): ExampleHandler.Handler, Inbound, .*HandlerV1.dll", run.Log);
+
+                // Gone when its reload runs: the reload fails and the engine goes on.
+                File.WriteAllBytes(dll, File.ReadAllBytes(EngineRun.Bin + "ExampleHandler.dll"));
+                File.Delete(dll);
+                run.WaitLog("Reload of " + dll + " failed");
+                Assert.False(run.Process.HasExited);
             }
         }
 

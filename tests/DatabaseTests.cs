@@ -59,6 +59,8 @@ namespace CTI32Tests
             Assert.Equal("three", db.GetNext()["name"]);
             Assert.Equal("four", db.GetNext()["name"]);
             Assert.Null(db.GetNext());
+            // The next query's table has its own columns only.
+            Assert.Equal("one", db.GetFirst("SELECT name FROM dbtest ORDER BY id")[0]);
             Assert.Equal(0, connection.errorCount);
 
             // A bad statement is logged and counted.

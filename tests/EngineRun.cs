@@ -139,14 +139,20 @@ namespace CTI32Tests
             return Process.ExitCode;
         }
 
+        public const string Login = "<Login>admin</Login><Password>secret</Password>";
+
         /// <summary>
-        /// Sends one document to the engine's monitor port and returns the first document of
-        /// the reply.
+        /// Sends one document to the engine's monitor port, after a status login for the services
+        /// that need one, and returns the first document of the reply.
         /// </summary>
         public string Monitor(string service, string tags = "", string until = "</XML>")
         {
             using (TcpClient client = new TcpClient("127.0.0.1", MonitorPort))
             {
+                if (service != "S" && service != "M")
+                {
+                    MonitorSession(client, "S", Login, "</SystemStats>");
+                }
                 return MonitorSession(client, service, tags, until);
             }
         }

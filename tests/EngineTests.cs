@@ -125,6 +125,31 @@ namespace CTI32Tests
             Assert.Equal(2, stats.shutdown);
         }
 
+        /// <summary>A dial worker whose OnPreDial throws.</summary>
+        class FailingPreDial : DialWorker
+        {
+            public bool Completed;
+            public FailingPreDial(ConfigData cfg, ChannelData line) : base(cfg, line) { }
+            protected override void OnPreDial() { throw new InvalidOperationException("no number"); }
+            protected override void OnPostDial() { }
+            protected override void OnConnect() { }
+            protected override void OnHuman() { }
+            protected override void OnFax() { }
+            protected override void OnMachine() { }
+            protected override void OnNonConnect() { }
+            protected override void OnComplete() { Completed = true; }
+            protected override void OnHangup() { }
+        }
+
+        [Fact]
+        public void DialWorkerThatFailsBeforeDialingStillCompletes()
+        {
+            Log log = new Log(System.IO.Path.Combine(HmpFixture.NewDirectory(), "dial.log"), 0, "CTI32", "admin", "secret", HmpFixture.FreePort(), 0, 1);
+            FailingPreDial worker = new FailingPreDial(new ConfigData { log = log }, new ChannelData { port = 1 });
+            Assert.Equal(0, worker.Go());
+            Assert.True(worker.Completed);
+        }
+
         [Fact]
         public void LogKeepsItsLevelAndRollsAtItsSize()
         {

@@ -10,7 +10,7 @@ namespace CTI32Tests
     [Collection("Hmp")]
     public class MonitorTests
     {
-        const string Login = "<Login>admin</Login><Password>secret</Password>";
+        const string Login = EngineRun.Login;
 
         static EngineRun StartWithCall()
         {
@@ -26,6 +26,12 @@ namespace CTI32Tests
             using (EngineRun run = new EngineRun().Start())
             {
                 Assert.Equal("", run.Monitor("S", "<Login>admin</Login><Password>wrong</Password>"));
+                // Any other service is refused until the connection has logged in.
+                using (TcpClient stranger = new TcpClient("127.0.0.1", run.MonitorPort))
+                {
+                    Assert.Equal("", EngineRun.MonitorSession(stranger, "B", "<Port>1</Port>", "\n", false));
+                }
+                run.WaitLog("Service B refused: not logged in");
                 string status = run.Monitor("S", Login, "</SystemStats>");
                 Assert.Contains("<Login><udfCount>0</udfCount><NumberPorts>2</NumberPorts></Login>", status);
                 Assert.Contains("<SystemStart>", status);
@@ -104,6 +110,7 @@ namespace CTI32Tests
             using (EngineRun run = StartWithCall())
             using (TcpClient stream = new TcpClient("127.0.0.1", run.MonitorPort))
             {
+                EngineRun.MonitorSession(stream, "S", Login, "</SystemStats>");
                 Assert.Contains("Line Record Launched!", run.Monitor("E", "<Port>1</Port>"));
                 run.WaitLog("(2): Recording port 1 into");
                 Assert.Contains("Port 1 is already being recorded!", run.Monitor("E", "<Port>1</Port>"));

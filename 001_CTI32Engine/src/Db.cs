@@ -63,9 +63,9 @@ namespace CTI32Engine
                     }
                     else
                     {
-                        // Clearing the reused DataSet keeps Fill from appending this query's rows
-                        // to the previous result.
-                        dbDataSet.Clear();
+                        // Resetting the reused DataSet drops the previous result's rows and
+                        // columns, so Fill builds the table from this query alone.
+                        dbDataSet.Reset();
                     }
 
                     // id ds.tableName is normally "DbTable"
@@ -76,6 +76,7 @@ namespace CTI32Engine
                         dbOdbcCommand.CommandText = sqlStmt;
                         dbOdbcDataAdapter.SelectCommand = dbOdbcCommand;
                         dbOdbcDataAdapter.Fill(dbDataSet, tableName);
+                        dbOdbcCommand.Dispose();
                     }
                     else
                     {
@@ -140,6 +141,7 @@ namespace CTI32Engine
                         dbOdbcCommand = dbConnection.dbOdbcConnection.CreateCommand();
                         dbOdbcCommand.CommandText = sqlStmt;
                         numRows = dbOdbcCommand.ExecuteNonQuery();
+                        dbOdbcCommand.Dispose();
                     }
                     else
                     {
@@ -170,6 +172,8 @@ namespace CTI32Engine
             int numRows;
             Object val;
             String identityStmt;
+            // A statement that ran can also report -1 (no row count), so failure is kept apart.
+            bool failed = false;
 
             // id interlocks access
             lock(dbConnection)
@@ -183,6 +187,7 @@ namespace CTI32Engine
                         dbOdbcCommand = dbConnection.dbOdbcConnection.CreateCommand();
                         dbOdbcCommand.CommandText = sqlStmt;
                         numRows = dbOdbcCommand.ExecuteNonQuery();
+                        dbOdbcCommand.Dispose();
                     }
                     else
                     {
@@ -196,11 +201,12 @@ namespace CTI32Engine
                     log.Write("({0}): Error executing: {1}", port,sqlStmt );
                     log.Write("({0}): db.updateIdentity: {1}", port,e.ToString());
                     numRows = -1;
+                    failed = true;
                     dbConnection.errorCount++;
                 }
 
                 // If successful, execute select to retrieve IDENTITY 
-                if(numRows != -1)
+                if(!failed)
                 {
                     identityStmt = "SELECT @@IDENTITY";
                     try
@@ -210,6 +216,7 @@ namespace CTI32Engine
                             dbOdbcCommand = dbConnection.dbOdbcConnection.CreateCommand();
                             dbOdbcCommand.CommandText = identityStmt;
                             val = dbOdbcCommand.ExecuteScalar();
+                            dbOdbcCommand.Dispose();
                         }
                         else
                         {
@@ -265,7 +272,7 @@ namespace CTI32Engine
                     }
                     else
                     {
-                        dbDataSet.Clear();
+                        dbDataSet.Reset();
                     }
 
                     // id ds.tableName is normally "DbTable"
@@ -286,6 +293,7 @@ namespace CTI32Engine
                         }
                         dbOdbcDataAdapter.SelectCommand = dbOdbcCommand;
                         dbOdbcDataAdapter.Fill(dbDataSet, tableName);
+                        dbOdbcCommand.Dispose();
                     }
                     else
                     {
@@ -347,6 +355,7 @@ namespace CTI32Engine
                             dbOdbcCommand.Parameters.AddRange(odbcParms);
                         }
                         numRows = dbOdbcCommand.ExecuteNonQuery();
+                        dbOdbcCommand.Dispose();
                     }
                     else
                     {

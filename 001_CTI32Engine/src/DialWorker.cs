@@ -55,7 +55,7 @@ namespace CTI32Engine
 #region Private variables        
         private int m_AnswerLengthLessThanIsHuman;
 		private string m_PhoneNumber;
-		private long lastDialTick;
+		private static long lastDialTick;
 		CTI32NetLib.cti.DialResult m_DialResult;
 
 		/// <summary>
@@ -278,13 +278,14 @@ namespace CTI32Engine
 			DateTime dt;
 			int duration;
 
+			// Set first, so the status and the duration never start from an earlier call or from
+			// MinValue, even when OnPreDial throws.
+			m_CallStart = DateTime.Now;
 			try
 			{
 				OnPreDial();
 				#region PreDial
 				log.StatusSetValue(m_ChannelData.port, "Phone", m_PhoneNumber, false);
-				// This runs before m_CallStart is set, so the first call shows DateTime.MinValue's
-				// time and later calls show the previous call's start.
 				log.StatusSetValue(m_ChannelData.port, "CallTime", this.m_CallStart.ToShortTimeString(), false);
 				log.StatusSetValue(m_ChannelData.port, "Duration", "0", false);
 				log.StatusSetValue(m_ChannelData.port, "PortStatus", "Dialing...", false);
@@ -345,9 +346,8 @@ namespace CTI32Engine
 					// Stop lines from dialing at the same time.  (Avoids collisions 
 					//	on the busses; especially for those dialing same line numbers)
 					dt = DateTime.Now;
-					// lastDialTick is an instance field, so this check only spaces out dials made
-					// by the same worker, even though the lock is shared.
-					if (dt.Ticks == lastDialTick)
+					// lastDialTick is shared by every worker, so two dials within 50 ms are spaced out.
+					if (dt.Ticks - lastDialTick < 50 * TimeSpan.TicksPerMillisecond)
 					{
 						System.Threading.Thread.Sleep(50);
 						dt = DateTime.Now;
@@ -721,9 +721,9 @@ namespace CTI32Engine
 								#region 
 								if (m_ChannelData.lineType == (int)cti.LineType.PRI)
 								{
-									// Hangup and unknown results on ISDN only refresh the category
-									// here; no statistics counter is bumped for them.
+									// An ISDN hangup is counted by its cause, as a network error is.
 									AnalyzeISDNCodes();
+									goto case CTI32NetLib.cti.DialResult.NetworkError;
 								}
 								else if (m_DialerStats != null)
 								{

@@ -298,6 +298,7 @@ namespace CTI32Engine
 				// These aren't allowed...
 				case "NumbersToDial":
 				case "NumbersDialed":
+				case "Connected":
 				case "Human":
 				case "Machine":
 				case "Fax":

@@ -209,7 +209,15 @@ namespace CTI32Engine
 		private void DllChanged(object sender, FileSystemEventArgs args)
 		{
 			log.Write(args.ChangeType + " " + args.FullPath);
-			CheckReload();
+			// The library may be locked or gone when the reload runs; the next change tries again.
+			try
+			{
+				CheckReload();
+			}
+			catch(Exception e)
+			{
+				log.Write("Reload of " + _dllFullName + " failed: " + e.Message);
+			}
 		}
 
 		/// <summary>
@@ -266,12 +274,13 @@ namespace CTI32Engine
 						Interlocked.Decrement(ref di.CallCount);
 					}
 				case CallType.DispatchStart:
-					if(_dllDispatchInstance != null)
-					{
-						throw(new Exception("A Dispatch Instance Is Already Running!"));
-					}
+					// Checked and taken under one lock, so two starts cannot both pass the check.
 					lock(alDLLInstances.SyncRoot)
 					{
+						if(_dllDispatchInstance != null)
+						{
+							throw(new Exception("A Dispatch Instance Is Already Running!"));
+						}
 						_dllDispatchInstance = (DllInstance) alDLLInstances[alDLLInstances.Count - 1];
 					}
 					di = _dllDispatchInstance;

@@ -89,12 +89,14 @@ namespace CTI32Engine
 		/// </summary>
 		public void Start(string xmlFile)
 		{
+            bool starting = false;
             try
             {
                 if (CtiEngineState != CtiEngineState.Stopped)
                     throw new Exception("Service already running");
 
                 CtiEngineState = CtiEngineState.Starting;
+                starting = true;
 
                 //Load The Specified Configuration
                 this.LoadConfiguration(xmlFile);
@@ -111,18 +113,23 @@ namespace CTI32Engine
                 {
                     log.Write("*** SYSTEM CONFIGURED FOR HMP ELEMENTS ***");
                     cti.Library = Library.HmpElements;
+                    // Each handler is removed first, so a restart does not add it twice.
+                    cti.LogMessageEvent -= new LogMessageEvent(cti_LogMessageEvent);
                     cti.LogMessageEvent += new LogMessageEvent(cti_LogMessageEvent);
                 }
 
                 log.Write("Machine Name: " + System.Environment.MachineName);
 
                 //Tell me about unhandled expcetions that brought the domain down
+                AppDomain.CurrentDomain.UnhandledException -= new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
                 AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
 
 				if (cfg.useDllCache==true)
 				{
 					DllManager.Initialize(log);
+					DllManager.StartDispatch-=new StartDispatch(DllManager_StartDispatch);
 					DllManager.StartDispatch+=new StartDispatch(DllManager_StartDispatch);
+					DllManager.StopDispatch-=new StopDispatch(DllManager_StopDispatch);
 					DllManager.StopDispatch+=new StopDispatch(DllManager_StopDispatch);
 				}
 
@@ -140,6 +147,9 @@ namespace CTI32Engine
                 if (log != null)
                     log.Write("Exception: {0}", e.ToString());
                 exception = e.ToString();
+                // A start that failed here can be tried again.
+                if (starting)
+                    CtiEngineState = CtiEngineState.Stopped;
                 throw new Exception(e.ToString());
             }
 		}
@@ -612,8 +622,8 @@ namespace CTI32Engine
                                 //Link thie ChannelData for this port to the VoxChannel
                                 if (cfg.channelData[i].openName.ToLower() == vch.DeviceInfo.szDevName.ToLower())
                                 {
-                                    cfg.channelData[i].chdev = -1;
                                     chdev = cfg.channelData[i].chdev;
+                                    cfg.channelData[i].chdev = -1;
                                     break;
                                 }
                            }
@@ -1048,7 +1058,8 @@ namespace CTI32Engine
                     }
                 }
 
-                if (cfg.sendStatsReport || cfg.dbConnection != null)
+                // The threads are missing when the start failed, or is still running, before them.
+                if ((cfg.sendStatsReport || cfg.dbConnection != null) && statThread != null)
                 {
                     log.Write("Stopping Stats Thread");
                     statThread.shutdown = 1;
@@ -1138,13 +1149,13 @@ namespace CTI32Engine
 
                 Thread.Sleep(1000);
 
-                if (cfg.sendStatsReport || cfg.dbConnection != null)
+                if ((cfg.sendStatsReport || cfg.dbConnection != null) && statThread != null)
                 {
                     if (statThread.shutdown == 1)
                         log.Write("Warning: The stat thread did not stop normally");
                 }
 
-                if (cfg.dispatchDLL.Length > 0 && cfg.dispatchStopMethod.Length > 0)
+                if (cfg.dispatchDLL.Length > 0 && cfg.dispatchStopMethod.Length > 0 && userThread != null)
                 {
                     if (userThread.shutdown != 2)
                         log.Write("Warning: The user dispatch thread did not stop normally");
@@ -1596,6 +1607,10 @@ namespace CTI32Engine
                         found = true;
                     }
 				}
+
+				// Marked busy under the lock, so no other caller can be handed the same line.
+				if (found)
+					cfg.channelData[i].busy = true;
 			}
 
 			if (!found)
@@ -1604,9 +1619,6 @@ namespace CTI32Engine
 				return (-1);
 			}
             
-			// This runs after the lock is released, so the index found under the lock is marked
-			// busy outside it.
-			cfg.channelData[i].busy = true;
 			return (i);
 		}
 

@@ -910,53 +910,58 @@ namespace CTI32Engine
             x2.WriteStartElement("SystemStats");
 
 
-            // This just writes the data to memory stream and returns
-
-            for (int i = 0; i < gblNameValueCount; i++)
+            // The tables are read under the same lock as their writers, so a slot cleared on
+            // another thread is never seen half-cleared.
+            lock (this)
             {
-                if (gblStatusName[i] != null)
-                {
-                    // Is this newer than the timestamp we are checking? 
-                    if (gblStatusChanged[i].CompareTo(lastChecked) > 0)
-                    {
-                        x2.WriteElementString(gblStatusName[i], gblStatusValue[i]);
-                        num2 += gblStatusName[i].Length;
-                        num2 += gblStatusValue[i].Length;
-                    }
-                }
-            }
-            x2.WriteElementString("LastRefresh", time);
-            x2.WriteEndElement();
-            bool first;
+                // This just writes the data to memory stream and returns
 
-            // Write all the ports now, only those with changed values
-            for (int j = 0; j <= portCount; j++)
-            {
-                first = true;
-                for (int i = 0; i < nameValueCount[j]; i++)
+                for (int i = 0; i < gblNameValueCount; i++)
                 {
-
-                    if (statusName[j, i] != null)
+                    if (gblStatusName[i] != null)
                     {
                         // Is this newer than the timestamp we are checking? 
-                        if (statusChanged[j, i].CompareTo(lastChecked) > 0)
+                        if (gblStatusChanged[i].CompareTo(lastChecked) > 0)
                         {
-                            // Open the Port element once, on the first changed value
-                            if (first)
-                            {
-                                first = false;
-                                x2.WriteStartElement("Port");
-                                x2.WriteElementString("ID", j.ToString());
-                            }
-                            x2.WriteElementString(statusName[j, i], statusValue[j, i]);
-                            num2 += statusName[j, i].Length * 2;  // beginning and ending tags double
-                            num2 += statusValue[j, i].Length;     // can't add the 11 for the element tags because of the total count is number of elements not tags
+                            x2.WriteElementString(gblStatusName[i], gblStatusValue[i]);
+                            num2 += gblStatusName[i].Length;
+                            num2 += gblStatusValue[i].Length;
                         }
                     }
                 }
-                if (!first)
+                x2.WriteElementString("LastRefresh", time);
+                x2.WriteEndElement();
+                bool first;
+
+                // Write all the ports now, only those with changed values
+                for (int j = 0; j <= portCount; j++)
                 {
-                    x2.WriteEndElement();
+                    first = true;
+                    for (int i = 0; i < nameValueCount[j]; i++)
+                    {
+
+                        if (statusName[j, i] != null)
+                        {
+                            // Is this newer than the timestamp we are checking? 
+                            if (statusChanged[j, i].CompareTo(lastChecked) > 0)
+                            {
+                                // Open the Port element once, on the first changed value
+                                if (first)
+                                {
+                                    first = false;
+                                    x2.WriteStartElement("Port");
+                                    x2.WriteElementString("ID", j.ToString());
+                                }
+                                x2.WriteElementString(statusName[j, i], statusValue[j, i]);
+                                num2 += statusName[j, i].Length * 2;  // beginning and ending tags double
+                                num2 += statusValue[j, i].Length;     // can't add the 11 for the element tags because of the total count is number of elements not tags
+                            }
+                        }
+                    }
+                    if (!first)
+                    {
+                        x2.WriteEndElement();
+                    }
                 }
             }
 
@@ -978,7 +983,7 @@ namespace CTI32Engine
                     Write("Sending Packet {0} to Connection {1}:\r\n{2}", iSendStatusAllCounter, handle, Str2);
             }
 
-            // This call runs outside the lock, so the tables can change while it is being written.
+            // This call runs outside the lock, once the tables have been read.
             cm.ct[handle].ns.Write(x3, 0, x3.Length);
             cm.ct[handle].ns.Flush();
         }

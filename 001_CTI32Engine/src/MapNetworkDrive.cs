@@ -16,9 +16,10 @@ namespace CTI32Engine
         public static void Map(string localname, string remotename)
         {
             // Clears any existing mapping of this letter so it points at remotename. UnMap throws
-            // when nothing is mapped, and that is ignored.
+            // when nothing is mapped; its error is kept for the case below.
+            Exception unmapError = null;
             try{UnMap(localname);}                  // Unmap it so it is remapped.
-            catch(Exception){}
+            catch(Exception e){unmapError = e;}
 
             // WNetAddConnection2A takes a pointer to NETRESOURCE. A one-element array marshals as
             // that pointer.
@@ -36,9 +37,14 @@ namespace CTI32Engine
             // Null password and user name connect with the current user's credentials.
             int err = WNetAddConnection2A(netResource, null, null, flags);
 
-            // Error: Drive might already be mapped. In this case, ignore the error and return.
+            // Error: Drive might already be mapped. In this case, ignore the error and return,
+            // unless the unmap failed: then the letter still points at the old share.
             if(err == ERROR_ALREADY_ASSIGNED) 
+            {
+                if(unmapError != null)
+                    throw unmapError;
                 return;
+            }
 
             // Failed
             if(err != NO_ERROR) 

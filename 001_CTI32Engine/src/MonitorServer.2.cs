@@ -22,6 +22,8 @@ namespace CTI32Engine
 		public MonitorServer ms;
 		public NetworkStream ns;
 		public int handle;
+		// Set by a good S or M login; every other service needs it.
+		public bool loggedIn = false;
 
 		public NetworkFileStreamer nfs = null;
 
@@ -217,6 +219,7 @@ namespace CTI32Engine
 					return true; //should drop the connection
 				}
 
+				loggedIn = true;
 				log.ConfirmLogin(handle);
 				DateTime dt = new System.DateTime(2000,1,1);
 				log.StatusSendAll(handle,dt);
@@ -235,9 +238,17 @@ namespace CTI32Engine
 				}
 				else 
 				{
+					loggedIn = true;
 					log.Write("Monitor Login Accepted!");
 					return false;
 				}
+			}
+
+			if (!loggedIn)
+			{
+				log.Write("Service {0} refused: not logged in", ms.cService[handle]);
+				ms.cService[handle] = "";
+				return true; //should drop the connection
 			}
 
 			if (ms.cService[handle] == "R") 
@@ -539,7 +550,8 @@ namespace CTI32Engine
 						g.threadEvent.Set();	// Set the Event to wake up the thread
 						log.StatusSendMessage(handle,"Cancel BusyOut Command Sent.");
 
-						switch(g.busyOutStatus)
+						// Any status with the cancel flag (4) set is a pending cancel.
+						switch(g.busyOutStatus >= 4 ? 3 : g.busyOutStatus)
 						{
 							case 0:	// Normal Operation
 								log.StatusSetValue(iPort, "BusyOutStatus", "Normal Operation", false);

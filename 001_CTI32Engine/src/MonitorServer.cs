@@ -56,9 +56,12 @@ namespace CTI32Engine
                 {
                     newSocket = tcp1.AcceptSocket();
                     // Stop sets shutdown before stopping the listener. A connection accepted in
-                    // that window is dropped without being assigned a slot.
+                    // that window is closed without being assigned a slot.
                     if (shutdown)
+                    {
+                        newSocket.Close();
                         break;
+                    }
                     bool slotFree;
                     // Claiming a slot and filling it happen under one lock, so two accepts cannot
                     // take the same slot.
@@ -96,10 +99,11 @@ namespace CTI32Engine
                 catch (Exception e)
                 {
                     // Stopping tcp1 makes AcceptSocket throw. That case is expected during
-                    // shutdown and is not logged.
+                    // shutdown and is not logged; any other error is, and the loop goes on.
                     if (!shutdown)
                         log.Write("MonitorServer: {0}", e.ToString());
-                    break; // end the loop
+                    else
+                        break; // end the loop
                 }
             } while (!shutdown);
             log.Write("Monitor Server shutdown");

@@ -219,9 +219,12 @@ namespace CTI32Engine
                     GCLib.Close(iLinedev);
 
                     // The IptBoard constructor probes this board's timeslots, so IptChannels is
-                    // filled before the counts below are taken.
-                    IptBoard iptBoard = new IptBoard(new SRLDEVICEINFO() {szDevName = szIptBoardname, iDevType = VirtualDeviceType.TYPE_R4_IPT_BOARD });
-                    IptBoards.Add(iptBoard);
+                    // filled before the counts below are taken. An ignored board is not built.
+                    if (!IgnoreResource(szIptBoardname))
+                    {
+                        IptBoard iptBoard = new IptBoard(new SRLDEVICEINFO() {szDevName = szIptBoardname, iDevType = VirtualDeviceType.TYPE_R4_IPT_BOARD });
+                        IptBoards.Add(iptBoard);
+                    }
                     ++iIptBoardId;
                 } while (true);
 
