@@ -22,6 +22,9 @@ namespace CTI32Tests
             // Currency: "dollars_and" (107) before the cents (109); one dollar is singular (104).
             Assert.Equal("1,101,2,100,50,107,50,109", map.MapNumber("1250.5", FormatSpoken.Currency));
             Assert.Equal("1,104", map.MapNumber("1", FormatSpoken.Currency));
+            // Whole thousands: no zero after the thousand, and "dollars" (105) alone.
+            Assert.Equal("1,101,105", map.MapNumber("1000", FormatSpoken.Currency));
+            Assert.Equal("2,101", map.MapNumber("2000", FormatSpoken.Intelligently));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using CTI32NetLib;
 using Xunit;
@@ -43,6 +44,44 @@ namespace CTI32Tests
             ApplicationException ex = Assert.Throws<ApplicationException>(() => WaveUtility.Append(a, c));
             Assert.Contains("not the same", ex.Message);
             Assert.Equal(joined, File.ReadAllBytes(a));
+
+            // A chunk after the data, past its pad byte, stays after the appended data.
+            string t = Path.Combine(dir, "t.wav");
+            byte[] list = Encoding.ASCII.GetBytes("LIST\x0f\0\0\0INFOISFT\x03\0\0\0sox\0");
+            WriteWave(t, 8000, new byte[] { 1, 2, 3 });
+            byte[] withList = File.ReadAllBytes(t).Concat(new byte[] { 0 }).Concat(list).ToArray();
+            BitConverter.GetBytes(withList.Length - 8).CopyTo(withList, 4);
+            File.WriteAllBytes(t, withList);
+            WaveUtility.Append(t, b);
+            joined = File.ReadAllBytes(t);
+            Assert.Equal(joined.Length - 8, BitConverter.ToInt32(joined, 4));
+            Assert.Equal(5, BitConverter.ToInt32(joined, 40));
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 0 }.Concat(list), joined[44..]);
+        }
+
+        [Fact]
+        public void ListChunkSizeCountsTheCommentsBytes()
+        {
+            MemoryStream written = new MemoryStream();
+            new WaveChunkList { Comment = "Caf\u00e9 recording" }.Write(new BinaryWriter(written));
+            Assert.Equal(8 + BitConverter.ToInt32(written.ToArray(), 4), (int)written.Length);
+        }
+
+        [Fact]
+        public void ConcatKeepsTheFirstFilesHeaderChunks()
+        {
+            string dir = Directory.CreateTempSubdirectory().FullName;
+            string a = Path.Combine(dir, "a.wav"), b = Path.Combine(dir, "b.wav"), o = Path.Combine(dir, "o.wav");
+            WriteWave(a, 8000, new byte[] { 1, 2, 3 }, list: true);
+            WriteWave(b, 8000, new byte[] { 4, 5 });
+
+            WaveUtility.Concat(new[] { a, b }, o);
+
+            // The LIST chunk stays between the fmt and data chunks.
+            byte[] first = File.ReadAllBytes(a), joined = File.ReadAllBytes(o);
+            Assert.Equal(first[36..60], joined[36..60]);
+            Assert.Equal(joined.Length - 8, BitConverter.ToInt32(joined, 4));
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, joined[68..]);
         }
     }
 }

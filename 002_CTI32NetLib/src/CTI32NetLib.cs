@@ -719,7 +719,7 @@ namespace CTI32NetLib
             private static extern int CTIWaitEvent(int timeout,
                 ref int dev,
                 ref int event_type,
-                [MarshalAs(UnmanagedType.LPStr)] string event_data);
+                [MarshalAs(UnmanagedType.LPStr)] StringBuilder event_data);
 
             /// <summary><see href="Content/html/CTIFUNC.HLP_CTIWaitForWink.htm"/></summary>
             [DllImport("cti32.dll", EntryPoint = "CTIWaitForWink")]

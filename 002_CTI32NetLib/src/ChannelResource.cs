@@ -417,6 +417,12 @@ namespace CTI32NetLib
                 // Set "SIP Event" - Connected, Cancelled, Bye, Busy, Time Limit, etc.
 
                 m_SipEvent.Reset();
+                // A blind dial is marked before the send, so an outcome that arrives at once is
+                // already handled as the blind dial's.
+                if (call_progress == cti.CT_CPNONE)
+                {
+                    m_BlindDialInProgress = true;
+                }
                 try
                 {
                     HmpElements.Interface.ClientConnection.SendMessageAsync(msdi);
@@ -425,6 +431,7 @@ namespace CTI32NetLib
                 {
                     // A send failure is reported as CR_FAIL through both the return value and
                     // OnDialComplete, so callers see one outcome on either path.
+                    m_BlindDialInProgress = false;
                     Device.LogWithId(this.DeviceName, "Dial Failed. Returning CR_FAIL: " + e.Message + "\r\n" + e.StackTrace);
                     if (OnDialComplete != null)
                         OnDialComplete.Invoke(Handle, cti.DialResult.CR_FAIL);
@@ -437,7 +444,6 @@ namespace CTI32NetLib
                 {
                     // This is a call placed with "GO"
                     // The caller has to wait until the call completes EXTERNALLY.
-                    m_BlindDialInProgress = true;
                     return cti.DialResult.CR_SUCCESS;
                 }
 

@@ -207,9 +207,9 @@ namespace CTI32NetLib
             //
             lock (FaxResourceByHmpId)
             {
-                // Add throws if the server returns an HmpElements handle that is already in the
-                // table, for example when two opens fail with the same error result.
-                FaxResourceByHmpId.Add(HmpElementsHandle, this);
+                // Set rather than added, so two opens that fail with the same error result do not
+                // throw; the later port takes the entry.
+                FaxResourceByHmpId[HmpElementsHandle] = this;
             }
 
             //
@@ -495,14 +495,21 @@ namespace CTI32NetLib
 
         private int SendAndWait(HmpElements.Interface.Message message)
         {
-            // Reset before sending so that a completion signal left over from an earlier fax
-            // cannot wake this wait; the reply from SendMessageAsync is not used, and the outcome
-            // comes only from PostFaxEvent.
+            // Reset before sending so that a completion signal, or the stats, left over from an
+            // earlier fax cannot reach this one; the outcome comes only from PostFaxEvent.
             m_FaxEvent.Reset();
+            Interlocked.Exchange(ref m_LastMFaxEvent, null);
 
             HmpElements.Interface.MFaxReply fxReply =
                 (HmpElements.Interface.MFaxReply)
                 HmpElements.Interface.ClientConnection.SendMessageAsync(message);
+
+            // A rejected action sends no fax event, so there is nothing to wait for.
+            if (fxReply.Result < 0)
+            {
+                LogWithId(DeviceName, "FaxResource::SendAndWait - Rejected: {0}.   Returning -1", fxReply.Result);
+                return -1;
+            }
 
             // There is no timeout: this blocks until shutdown (index 0) or a completion or error
             // event from PostFaxEvent. If neither ever arrives, the calling thread and the busy

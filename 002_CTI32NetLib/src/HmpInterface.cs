@@ -246,6 +246,7 @@ namespace CTI32NetLib
                     throw new ApplicationException("Failed to connect to HMPElements.");
 
                 }
+                _Started = true;
             }
             finally
             {
@@ -1287,8 +1288,8 @@ namespace CTI32NetLib
         }
 
         /// <summary>
-        /// Returns SAPI voice descriptions separated by CRLF. If CTI32MicrosoftTts.dll is in the
-        /// working directory, Microsoft server voices are appended. A failure while listing them is
+        /// Returns SAPI voice descriptions separated by CRLF. If CTI32MicrosoftTts.dll is beside the
+        /// application, Microsoft server voices are appended. A failure while listing them is
         /// logged and the SAPI list is kept.
         /// </summary>
         public static int GetVoices(out string szVoices)
@@ -1310,7 +1311,7 @@ namespace CTI32NetLib
                 }
             }
 
-            if (File.Exists("CTI32MicrosoftTts.dll"))
+            if (File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CTI32MicrosoftTts.dll")))
             {
                 try
                 {
@@ -1473,8 +1474,11 @@ namespace CTI32NetLib
                 }
                 else
                 {
-                    // Use Microsoft Server Speech
-                    MicrosoftTTSHelper.TextToSpeech(TTSstr, outputFile, voice);
+                    // Use Microsoft Server Speech; nothing is played when synthesis failed.
+                    if (!MicrosoftTTSHelper.TextToSpeech(TTSstr, outputFile, voice))
+                    {
+                        return cti.TermCode.TM_ERROR;
+                    }
                 }
             }
             // Playback always assumes a u-law 8 kHz WAV file, whichever engine produced the file.
@@ -1489,8 +1493,7 @@ namespace CTI32NetLib
         }
 
         /// <summary>
-        /// Unlike the overload above, Voice must not be null on the local engine path, because
-        /// ToUpper is called on it without a check.
+        /// Like the overload above, a null or unknown Voice speaks with the default voice.
         /// </summary>
         public static cti.TermCode PlayTTSW(int chdev, string TTSstr, string TermDigits, int ClearDigitBuffer, string Voice)
         {
@@ -1519,7 +1522,7 @@ namespace CTI32NetLib
             {
 
 
-                if (Voice.ToUpper().Contains("MICROSOFT SERVER SPEECH"))
+                if (Voice != null && Voice.ToUpper().Contains("MICROSOFT SERVER SPEECH"))
                 {
                     UseMSSpeech = true;
                 }
@@ -1561,9 +1564,12 @@ namespace CTI32NetLib
                     bool ret = false;
                     // Use the MS Server Speech
                     ret = MicrosoftTTSHelper.TextToSpeech(TTSstr, outputFile, Voice);
-                    // The helper's result is only logged. The file is played even when synthesis
-                    // failed.
+                    // Nothing is played when synthesis failed.
                     Log("Returned from MSSpeech: {0}", ret);
+                    if (!ret)
+                    {
+                        return cti.TermCode.TM_ERROR;
+                    }
 
                 }
             }
@@ -1601,7 +1607,7 @@ namespace CTI32NetLib
             else
             {
 
-                if (voice.ToUpper().Contains("MICROSOFT SERVER SPEECH"))
+                if (voice != null && voice.ToUpper().Contains("MICROSOFT SERVER SPEECH"))
                 {
                     UseMSSpeech = true;
                 }

@@ -71,8 +71,10 @@ namespace CTI32NetLib
             }
             finally
             {
-                // Removed on every exit so that later replies with this id only get logged.
+                // Removed on every exit so that later replies with this id only get logged; its
+                // wait handle can then be closed.
                 lock (_Transactions) _Transactions.Remove(m_TransactionId);
+                m_ManualResetEvent.Close();
             }
         }
 

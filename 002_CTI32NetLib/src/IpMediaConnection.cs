@@ -171,6 +171,13 @@ namespace CTI32NetLib
                 string received = Encoding.ASCII.GetString(mib.Packet);
                 cti.LogMessage("Received Packet ({0}:{1}) - {2}", mib.IPEndPoint.Address, mib.IPEndPoint.Port, received); //Log
 
+                // Only the configured media server is listened to.
+                if (mib.IPEndPoint.Port != m_RemotePort || Array.IndexOf(Dns.GetHostAddresses(m_RemoteHost), mib.IPEndPoint.Address) < 0)
+                {
+                    cti.LogMessage("Packet not from the IP Media Server ignored."); //Log
+                    return;
+                }
+
                 string[] components = received.Split('~');
                 if (components[0] == "ACK")
                 {

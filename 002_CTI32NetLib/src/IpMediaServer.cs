@@ -134,13 +134,13 @@ namespace CTI32NetLib
 
             string[] msgParts = response.Split('~');
             m_StartingMediaIp = msgParts[0];
-            m_StartingMediaPort = Convert.ToInt32(msgParts[1]);
-            m_MediaPortCount = Convert.ToInt32(msgParts[2]);
+            // A reply too short or not numeric is rejected below with the out-of-range values.
+            bool fParsed = msgParts.Length >= 3 && Int32.TryParse(msgParts[1], out m_StartingMediaPort) && Int32.TryParse(msgParts[2], out m_MediaPortCount);
 
             // The whole port range must fit in a UDP port number: with startPort 65530 the count
             // may be at most 6 (65530..65535). A count of zero is accepted and gives an empty port
             // table.
-            if (m_StartingMediaPort < IPEndPoint.MinPort || m_StartingMediaPort > IPEndPoint.MaxPort ||
+            if (!fParsed || m_StartingMediaPort < IPEndPoint.MinPort || m_StartingMediaPort > IPEndPoint.MaxPort ||
                 m_MediaPortCount < 0 || m_MediaPortCount > IPEndPoint.MaxPort - m_StartingMediaPort + 1)
             {
                 m_IpMediaConnection.Dispose();
@@ -221,6 +221,8 @@ namespace CTI32NetLib
                                 // new port.
                                 if (s_DevAssignments.TryGetValue(iDev, out devAssignment))
                                 {
+                                    // The port it leaves is freed first.
+                                    devAssignment.IpMediaServer.ChannelReleased(devAssignment, devAssignment.PortId);
                                     devAssignment.Dev = iDev;
                                     devAssignment.IpMediaServer = ipMediaServer;
                                     devAssignment.PortId = Convert.ToInt32(msgParts[0]);
@@ -660,12 +662,11 @@ namespace CTI32NetLib
                     cti.LogMessage("MaxDigits");
                     WaitForDigits = false;
                     buffer = devAssignment.DigitBuffer.Substring(0, MaxDigits);
-                    // The MaxDigits + 1 offset also throws away one digit after the first
-                    // MaxDigits. For example, with buffer "12345" and MaxDigits 3, the result is
-                    // "123" and the buffer keeps "5".
-                    if (devAssignment.DigitBuffer.Length > MaxDigits + 1)
+                    // The digits after the first MaxDigits stay buffered. For example, with buffer
+                    // "12345" and MaxDigits 3, the result is "123" and the buffer keeps "45".
+                    if (devAssignment.DigitBuffer.Length > MaxDigits)
                     {
-                        devAssignment.DigitBuffer = devAssignment.DigitBuffer.Substring(MaxDigits + 1);
+                        devAssignment.DigitBuffer = devAssignment.DigitBuffer.Substring(MaxDigits);
                     }
                     else
                     {
@@ -674,13 +675,17 @@ namespace CTI32NetLib
                     devAssignment.TermCode = cti.TermCode.TM_MAXDTMF;
                 }
 
+                // Digits already buffered are returned with the code found for them.
+                if (!WaitForDigits)
+                {
+                    cti.LogMessage("GetDigitsNative Returning: {0} - {1}", devAssignment.TermCode.ToString(), buffer);
+                    return devAssignment.TermCode;
+                }
+
                 Boolean idd = true;
                 DateTime dIDDTimeout = DateTime.Now + new TimeSpan(0, 0, IDDTimeout);
                 DateTime dMaxTime = DateTime.Now + new TimeSpan(0, 0, MaxTime);
 
-                // This overwrites the TM_DIGIT or TM_MAXDTMF just set above. When the loop is
-                // skipped, the switch below sees TM_ERROR and the precomputed buffer is returned
-                // with TM_ERROR.
                 devAssignment.TermCode = cti.TermCode.TM_ERROR;
                 devAssignment.TerminationEvent.Reset();
 
@@ -763,9 +768,8 @@ namespace CTI32NetLib
                         else
                         {
                             // The last character is taken to be the terminator and is cut off.
-                            // With one or no buffered digits, buffer stays "" and the buffer is
-                            // kept.
-                            if (devAssignment.DigitBuffer.Length > 1)
+                            // A lone terminator gives "" and is taken out of the buffer too.
+                            if (devAssignment.DigitBuffer.Length > 0)
                             {
                                 buffer = devAssignment.DigitBuffer.Substring(0, devAssignment.DigitBuffer.Length - 1);
                                 devAssignment.DigitBuffer = "";

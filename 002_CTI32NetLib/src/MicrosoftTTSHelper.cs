@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 
 namespace CTI32NetLib
@@ -25,8 +26,8 @@ namespace CTI32NetLib
         {
             try
             {
-                // LoadFrom resolves this relative path against the current directory.
-                _Assembly = Assembly.LoadFrom("CTI32MicrosoftTts.DLL");
+                // The plug-in is looked for beside the application, whatever the current directory.
+                _Assembly = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CTI32MicrosoftTts.DLL"));
                 _Type = _Assembly.GetType("CTI32MicrosoftTts.CTI32MicrosoftTts");
                 _isInitialized = true;
                 HmpInterface.Log("Initialized Microsoft TTS");
@@ -64,12 +65,12 @@ namespace CTI32NetLib
             {
                 HmpInterface.Log("Unable to load method {0}. Exception: {1}. StackTrace: {2}",methodName, ex.Message, ex.StackTrace);
             }
+            // A method that wasn't found, or a plug-in that didn't load, gives null.
             if (method == null)
             {
                 HmpInterface.Log("Unable to load method {0}.", methodName);
+                return null;
             }
-            // If the method wasn't found, this throws after logging, and the exception goes to the
-            // caller.
             return method.Invoke(null, args);
         }
 
@@ -79,8 +80,8 @@ namespace CTI32NetLib
             {
                 Initialize();
             }
-            // Assumes the plug-in's Speak(string, string, string) returns bool.
-            return (Boolean)InvokeStaticMethod("Speak", new Object[] {text, filename, voice});
+            // Assumes the plug-in's Speak(string, string, string) returns bool; no method is false.
+            return (InvokeStaticMethod("Speak", new Object[] {text, filename, voice}) as Boolean?) == true;
         }
 
         public static List<string> GetVoices()
@@ -89,7 +90,7 @@ namespace CTI32NetLib
             {
                 Initialize();
             }
-            return (List<string>)InvokeStaticMethod("GetVoices", null);
+            return (List<string>)InvokeStaticMethod("GetVoices", null) ?? new List<string>();
         }
     }
 }

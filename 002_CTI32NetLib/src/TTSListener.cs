@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Runtime.CompilerServices;
 using System.Net;
 using System.Net.Sockets;
 
@@ -73,8 +74,9 @@ namespace CTI32NetLib
             finally
             {
                 // Cleared first so the send and receive loops stop even if the kill steps below
-                // throw.
+                // throw; the receive loop is woken, as no datagram may come to wake it.
                 IsAlive = false;
+                ClientCallback.Set();
                 //Send Kill command.
                 try
                 {
@@ -155,8 +157,9 @@ namespace CTI32NetLib
                         {
                         }
                         // Pauses before retrying so a socket that keeps failing doesn't spin the
-                        // loop.
+                        // loop. No receive is pending, so there is no callback to wait for.
                         Thread.Sleep(1000);
+                        continue;
                     }
                     //wait for it... wait for it
                     ClientCallback.WaitOne();
@@ -264,12 +267,13 @@ namespace CTI32NetLib
         private static TTSListener m_Instance = null;
 
         /// <summary>
-        /// Lazy creation with no lock, so two threads calling this at the same time for the first
-        /// time could each build a listener. It listens on TTSPort+1 and sends to TTSPort on the
-        /// same IP, e.g. a setting of 5000 sends to 5000 and listens on 5001.
+        /// Lazy creation, synchronized so only one listener is ever built. It listens on TTSPort+1
+        /// and sends to TTSPort on the same IP, e.g. a setting of 5000 sends to 5000 and listens on
+        /// 5001.
         /// </summary>
         public static TTSListener Instance
         {
+            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
                 if (m_Instance == null)

@@ -90,7 +90,7 @@ namespace CTI32NetLib
                 {
                     Int32 retries = 0;
                     Boolean didBeginReceive = false;
-                    while (!didBeginReceive)
+                    while (!didBeginReceive && !m_Stop)
                     {
                         try
                         {

@@ -56,9 +56,15 @@ namespace CTI32NetLib
             // The reader is created without the settings above, so whitespace nodes are not
             // skipped on reading.
             XmlReader r = XmlReader.Create(filename);
-            r.ReadStartElement("VapMap");
-            m_Map.ReadXml(r);
-            r.Close();
+            try
+            {
+                r.ReadStartElement("VapMap");
+                m_Map.ReadXml(r);
+            }
+            finally
+            {
+                r.Close();
+            }
         }
         public void Save(string filename)
         {
@@ -66,13 +72,19 @@ namespace CTI32NetLib
             settings.IgnoreWhitespace = true;
 
             XmlWriter w = XmlWriter.Create(filename);
-            w.WriteWhitespace("\r\n");
-            w.WriteStartElement("VapMap");
-            w.WriteWhitespace("\r\n");
-            m_Map.WriteXml(w);
-            w.WriteEndElement();
-            w.WriteWhitespace("\r\n");
-            w.Close();
+            try
+            {
+                w.WriteWhitespace("\r\n");
+                w.WriteStartElement("VapMap");
+                w.WriteWhitespace("\r\n");
+                m_Map.WriteXml(w);
+                w.WriteEndElement();
+                w.WriteWhitespace("\r\n");
+            }
+            finally
+            {
+                w.Close();
+            }
         }
          public string MapIt(string stringToMap)
         {
@@ -145,12 +157,14 @@ namespace CTI32NetLib
             }
 
             // With sayZero false a zero group produces nothing, so zero millions or thousands are
-            // not spoken.
+            // not spoken. After a spoken higher group (alwaysPlural) a zero says only the
+            // magnitude, so 1000 dollars is "1","thousand","dollars".
             if (iValue == 0)
             {
                 if (sayZero)
                 {
-                    MapHelper(sb, "0");
+                    if (!alwaysPlural)
+                        MapHelper(sb, "0");
 
                     MapHelper(sb, magnitudePlural);
                 }
@@ -282,7 +296,8 @@ namespace CTI32NetLib
                         // Cents are cut to two digits and padded, so ".5" is 50 and ".567" is 56.
                         dollarsNcents[1] = dollarsNcents[1].Substring(0, 2);
                     }
-                    if (dollarsNcents[1].Length == 1)
+                    // No digits after the point are no cents: "" pads to "00".
+                    while (dollarsNcents[1].Length < 2)
                     {
                         dollarsNcents[1] = dollarsNcents[1] + "0";
                     }

@@ -1150,7 +1150,7 @@ namespace CTI32NetLib
             }
             else
             {
-                Interlocked.Exchange<OnDigitEvent>(ref m_OnDigitEvent, digitEvent);
+                OnDigitEvent previous = Interlocked.Exchange<OnDigitEvent>(ref m_OnDigitEvent, digitEvent);
                 // The event is signalled so that a running DigitThread wakes and re-reads the
                 // callback. If the callback is now null, that thread exits.
                 m_DigitEvent.Set();
@@ -1166,9 +1166,9 @@ namespace CTI32NetLib
                 }
                 MOkReply mOkReply = (MOkReply)ClientConnection.SendMessageAsync(enableDigitEvents);
 
-                // Each non-null registration starts a new thread. Setting a callback again without
-                // clearing it first leaves the old thread running alongside the new one.
-                if (digitEvent != null)
+                // A thread is started only when none runs: a callback set again over another one
+                // is taken up by the running thread.
+                if (digitEvent != null && previous == null)
                 {
                     ThreadStart ts = new ThreadStart(DigitThread);
                     Thread t = new Thread(ts);

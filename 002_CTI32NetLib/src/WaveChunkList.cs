@@ -67,9 +67,9 @@ namespace CTI32NetLib
 			bw.Write(INFO);
 			bw.Write(ICMT);
 			bw.Write(len);
-			// Chars are written in the writer's default UTF-8 encoding, so a non-ASCII comment
-			// writes more bytes than len.
-			bw.Write(Comment.ToCharArray());
+			// Written as ASCII, one byte a character as the reader takes it, so len bytes are
+			// written; a non-ASCII character becomes '?'.
+			bw.Write(System.Text.Encoding.ASCII.GetBytes(Comment));
 		}
 	}
 }

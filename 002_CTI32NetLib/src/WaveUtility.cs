@@ -50,14 +50,18 @@ namespace CTI32NetLib
 				throw new ApplicationException("The Two Wave File Formats are not the same!");
 			}
 
-			FileStream fs = new FileStream(baseFile, FileMode.Open, FileAccess.Write, FileShare.None);
+			FileStream fs = new FileStream(baseFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
 			BinaryWriter bw = new BinaryWriter(fs);
 
 			try
 			{
-				// Writing starts right after the existing data chunk. Anything stored after it in
-				// the base file is overwritten.
-				fs.Position = wv_base.WaveChunkData.FilePosition + wv_base.WaveChunkData.ChunkDataSize + 8; // skip past existing data
+				// Writing starts right after the existing data chunk. Chunks stored after it (past its
+				// pad byte) are read first and written again after the appended data.
+				long dataEnd = wv_base.WaveChunkData.FilePosition + wv_base.WaveChunkData.ChunkDataSize + 8;
+				byte[] trailing = new byte[Math.Max(0, fs.Length - dataEnd - wv_base.WaveChunkData.ChunkDataSize % 2)];
+				fs.Position = fs.Length - trailing.Length;
+				fs.ReadExactly(trailing);
+				fs.Position = dataEnd; // skip past existing data
 				// read in append file and write stright through in 256K chunks.
 
 				FileStream fs2 = new FileStream(appendedFile, FileMode.Open, FileAccess.Read, FileShare.Read);
@@ -92,9 +96,15 @@ namespace CTI32NetLib
 					fs2.Close();
 				}
 
-				// Both sizes grow by the appended byte count. The headers are rewritten only after
-				// the data is written, so a failed copy leaves the old sizes in place.
-				wv_base.ChunkDataSize += wv_append.WaveChunkData.ChunkDataSize;
+				// The data's pad byte, if its size is odd, then the chunks that followed it.
+				if (trailing.Length > 0 && (wv_base.WaveChunkData.ChunkDataSize + wv_append.WaveChunkData.ChunkDataSize) % 2 != 0)
+					bw.Write((byte)0);
+				bw.Write(trailing);
+
+				// The RIFF size is what now follows its header, and the data size grows by the
+				// appended byte count. The headers are rewritten only after the data is written, so
+				// a failed copy leaves the old sizes in place.
+				wv_base.ChunkDataSize = (uint)(fs.Position - wv_base.FilePosition - 8);
 				wv_base.WaveChunkData.ChunkDataSize += wv_append.WaveChunkData.ChunkDataSize;
 				fs.Position = wv_base.FilePosition;
 				wv_base.Write(bw);
@@ -142,8 +152,14 @@ namespace CTI32NetLib
 			FileStream fs_out = new FileStream(outputFile, FileMode.Create, FileAccess.Write, FileShare.None);
 			BinaryWriter bw = new BinaryWriter(fs_out);
 
-			// The output reuses the first file's header offsets. Chunks that are not written, such
-			// as LIST, leave zero-filled gaps.
+			// The output reuses the first file's header offsets: its header, with every chunk
+			// before the data (such as LIST), is copied as it is, and the sizes written over it.
+			using (FileStream fs_first = new FileStream(inputFiles[0], FileMode.Open, FileAccess.Read, FileShare.Read))
+			{
+				byte[] header = new byte[wv_base.WaveChunkData.FilePosition];
+				fs_first.ReadExactly(header);
+				bw.Write(header);
+			}
 			fs_out.Position = wv_base.FilePosition;
 			wv_base.Write(bw);
 			fs_out.Position = wv_base.WaveChunkFmt.FilePosition;

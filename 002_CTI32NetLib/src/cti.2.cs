@@ -367,12 +367,13 @@ namespace CTI32NetLib
 		/// <param name="dev">device handle returned from event detection (with a 
 		/// SRL_DEVICE set by default to find any device on the context)</param>
 		/// <param name="event_type">type of event that occurred. </param>
-		/// <param name="event_data">data describing the event that occurred.
+		/// <param name="event_data">data describing the event that occurred; the string
+		/// passed in gives the length of the buffer the native layer fills.
 		/// </param>
 		/// <returns>Number of bytes of data in event_data, 0 on timeout, -1 on 
 		/// failure. </returns>
 		public static int WaitEvent(int timeout, ref int dev, ref int event_type, 
-			string event_data)
+			ref string event_data)
 		{
             if (Library == Library.HmpElements)
             {
@@ -381,10 +382,11 @@ namespace CTI32NetLib
             }
             else
             {
-                // Any nonzero result throws under throwExceptions. With throwExceptions off, the
-                // caller gets the raw count, 0 or -1 described above.
-                int retval = CTIWaitEvent(timeout, ref dev, ref event_type, event_data);
-                if (retval != 0 && throwExceptions)
+                // Only -1 throws under throwExceptions; a byte count or 0 is returned as it is.
+                StringBuilder sb = new StringBuilder(event_data.Length);
+                int retval = CTIWaitEvent(timeout, ref dev, ref event_type, sb);
+                event_data = sb.ToString();
+                if (retval == -1 && throwExceptions)
                     throw new CTIException("WaitEvent");
                 return retval;
             }
@@ -939,18 +941,19 @@ namespace CTI32NetLib
                 }
                 // The native result is the number of talkers written. A count of 0 gives a null
                 // array rather than an empty one, so callers must null-check devs.
-                if (retval == 0)
+                // A failure (-1) gives a null array too, and is returned.
+                if (retval <= 0)
                 {
                     devs = null;
-                    return 0;
+                    return retval;
                 }
                 else
                 {
-                    // Only the first retval entries are copied. For example, a result of 3 yields
-                    // a three-element array taken from cdevs[0..2]. In both cases the method
-                    // reports 0.
-                    devs = new int[retval];
-                    Array.Copy(cdevs, devs, retval);
+                    // Only the first retval entries are copied, at most the 300 the buffer holds.
+                    // For example, a result of 3 yields a three-element array taken from
+                    // cdevs[0..2]. The method then reports 0.
+                    devs = new int[Math.Min(retval, cdevs.Length)];
+                    Array.Copy(cdevs, devs, devs.Length);
                     return 0;
                 }
             }

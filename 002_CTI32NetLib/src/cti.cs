@@ -122,10 +122,11 @@ namespace CTI32NetLib
 			// when no handler is attached. Callers passing text with literal braces and no args
 			// still go through string.Format and must escape them.
 			string logMsg = string.Format(s, args);
-			// The field is read twice; a handler removed on another thread between the check and
-			// the call could leave it null. Copying it to a local first would avoid that.
-			if (logMessageHandlers!=null)
-				logMessageHandlers(logMsg);
+			// The field is read once, so a handler removed on another thread cannot leave it null
+			// between the check and the call.
+			LogMessageEvent handlers = logMessageHandlers;
+			if (handlers!=null)
+				handlers(logMsg);
 		}
 
 
