@@ -74,9 +74,8 @@ namespace CTI32NetLib
             finally
             {
                 // Cleared first so the send and receive loops stop even if the kill steps below
-                // throw; the receive loop is woken, as no datagram may come to wake it.
+                // throw.
                 IsAlive = false;
-                ClientCallback.Set();
                 //Send Kill command.
                 try
                 {
@@ -105,6 +104,9 @@ namespace CTI32NetLib
                 {
                     HmpInterface.Log("Exception Killing TTS Process. Message: {0} Exception: {1}", ex.Message, ex.StackTrace);
                 }
+                // The receive loop is woken last, as no datagram may come to wake it; it then
+                // closes the socket.
+                ClientCallback.Set();
             }
         }
         /// <summary>

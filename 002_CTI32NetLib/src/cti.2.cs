@@ -383,9 +383,9 @@ namespace CTI32NetLib
             else
             {
                 // Only -1 throws under throwExceptions; a byte count or 0 is returned as it is.
-                StringBuilder sb = new StringBuilder(event_data.Length);
+                StringBuilder sb = event_data == null ? null : new StringBuilder(event_data.Length);
                 int retval = CTIWaitEvent(timeout, ref dev, ref event_type, sb);
-                event_data = sb.ToString();
+                event_data = sb == null ? null : sb.ToString();
                 if (retval == -1 && throwExceptions)
                     throw new CTIException("WaitEvent");
                 return retval;

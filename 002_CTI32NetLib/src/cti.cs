@@ -151,8 +151,8 @@ namespace CTI32NetLib
 		{
 			if (Library == Library.HmpElements)
 			{
-				// The HmpElements path always reports 0 and never throws; any failure there
-				// surfaces only through HmpInterface itself.
+				// The HmpElements path reports 0; a failed connection or a second start throws
+				// from HmpInterface itself.
 				HmpInterface.Start();
 				return 0;
 			}
