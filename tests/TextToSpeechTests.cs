@@ -103,6 +103,8 @@ namespace CTI32Tests
             HmpInterface.HasCommandLineTTS = -1;
             Assert.Equal(0, cti.FileTTS("Speaking in process.", Path.Combine(dir, "in.wav"), ""));
             AssertSpeech(Path.Combine(dir, "in.wav"));
+            // Server speech without its plug-in is a failure, not an exception.
+            Assert.Equal(-1, cti.FileTTS("No plug-in.", Path.Combine(dir, "ms.wav"), "Microsoft Server Speech Text to Speech Voice"));
             Assert.Equal(0, cti.GetVoices(out string voices));
             Assert.Contains("English_(America)", voices.Split("\r\n"));
 

@@ -27,7 +27,11 @@ namespace CTI32NetLib
         public bool SendCommand()
         {
             TTSListener.Instance.EnqueueTTSTask(this);
-            MRE.WaitOne(Properties.Settings.Default.TTSTimeout);
+            bool replied = MRE.WaitOne(Properties.Settings.Default.TTSTimeout);
+            // A command left unanswered leaves the waiting map; the handle is closed once no
+            // reply can still set it.
+            if (TTSListener.Instance.Forget(ID) || replied)
+                MRE.Close();
             return ReturnCode;
         }
         

@@ -259,6 +259,16 @@ namespace CTI32NetLib
                 }
             }
         }
+        /// <summary>
+        /// Drops a command whose wait has ended; true when it was still waiting for its reply.
+        /// </summary>
+        internal bool Forget(string id)
+        {
+            lock (waitingCommands)
+            {
+                return waitingCommands.Remove(id);
+            }
+        }
         internal void EnqueueTTSTask(TTSCommand command)
         {
             lock (SyncVar)
