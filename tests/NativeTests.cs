@@ -21,6 +21,10 @@ namespace CTI32Tests
                 string digits = "";
                 Assert.Throws<cti.CTIException>(() => cti.GetDigits(1, 4, 5m, 1m, "#", ref digits, 1));
                 Assert.Throws<cti.CTIException>(() => cti.Start("cti.log", 0, "", 0));
+                // A failed talker query is reported, with no talkers.
+                cti.throwExceptions = false;
+                Assert.Equal(-1, cti.ConfGetTalkers(1, 1, out int[] talkers));
+                Assert.Null(talkers);
             }
             finally
             {
