@@ -1,5 +1,0 @@
-using static CTI32Engine.SRLLib;
-
-namespace CTI32Engine
-{
-}
