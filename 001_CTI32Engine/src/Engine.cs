@@ -294,7 +294,7 @@ namespace CTI32Engine
                     }
                     else
                     {
-                        if (cfg.boardData[i].boardLineType == 0 || cfg.boardData[i].boardLineType == 4)
+                        if (cfg.boardData[i].boardLineType == (int)CtiLineTypes.Analog || cfg.boardData[i].boardLineType == (int)CtiLineTypes.PBX)
                         {
                             log.Write("Opening Analog Board {0}.", cfg.boardData[i].boardName);
                             cfg.boardData[i].dev = cti.OpenVoicePort(cfg.boardData[i].boardName, 1, 0);
@@ -311,7 +311,7 @@ namespace CTI32Engine
 							}
                         }
 
-                        if (cfg.boardData[i].boardLineType == 1)
+                        if (cfg.boardData[i].boardLineType == (int)CtiLineTypes.T1)
                         {
                             log.Write("Opening T1 Board {0}.", cfg.boardData[i].boardName);
                             cfg.boardData[i].dev = cti.OpenT1Port(cfg.boardData[i].boardName, 1);
@@ -319,13 +319,13 @@ namespace CTI32Engine
 							cti.SetParmInt(cfg.boardData[i].dev,cti.Parm.DTG_IDLTYP,10);
                         }
 
-                        if (cfg.boardData[i].boardLineType == 2)
+                        if (cfg.boardData[i].boardLineType == (int)CtiLineTypes.PRI)
                         {
                             log.Write("Opening ISDN PRI Board {0}.", cfg.boardData[i].boardName);
                             cfg.boardData[i].dev = cti.OpenISDNPort(cfg.boardData[i].boardName, 1);
                         }
 
-                        if (cfg.boardData[i].boardLineType == 3)
+                        if (cfg.boardData[i].boardLineType == (int)CtiLineTypes.MSI)
                         {
                             log.Write("Opening MSI Board {0}.", cfg.boardData[i].boardName);
                             cfg.boardData[i].dev = cti.OpenStation(cfg.boardData[i].boardName, 1);
@@ -339,7 +339,7 @@ namespace CTI32Engine
 
                     // Digit and flash timing parameters are applied only to boards that are not
                     // MSI.
-                    if (cfg.boardData[i].boardLineType != 3)
+                    if (cfg.boardData[i].boardLineType != (int)CtiLineTypes.MSI)
                     {
                         if (cfg.timeBetweenTouchTones > 0)
                         {
@@ -422,7 +422,7 @@ namespace CTI32Engine
                     cfg.channelData[i].chdev=-1;
 					// With pooling enabled, non-analog ports are not opened yet. Their chdev stays
 					// -1 until pooled voice channels are assigned below.
-					if (cfg.useResourcePooling==true && cfg.channelData[i].lineType != 0 )
+					if (cfg.useResourcePooling==true && cfg.channelData[i].lineType != (int)CtiLineTypes.Analog )
 					{
 						cfg.channelData[i].chdev=-1;
 						//Create a structure for the device, but don't actually open it yet
@@ -503,12 +503,12 @@ namespace CTI32Engine
                         cti.SetStatistic(cti.StatCommand.CTISTATSCHANNEL, cfg.channelData[i].t1dev, cfg.channelData[i].port.ToString());
 
                         //set cap only on callcontrol for outbound_only               
-                        if (cfg.channelData[i].twoWay == 1)
+                        if (cfg.channelData[i].twoWay == (int)cti.TwoWay.OUT)
                             cti.SetCap(cfg.channelData[i].t1dev, "outbound_only", 1);
                     }
                     else
                     {
-                        if (cfg.channelData[i].lineType == 1)
+                        if (cfg.channelData[i].lineType == (int)CtiLineTypes.T1)
                         {
                             log.Write("Opening DTI Port {0} . . .", cfg.channelData[i].t1Name);
                             cfg.channelData[i].t1dev = cti.OpenT1Port(cfg.channelData[i].t1Name, 0);
@@ -523,11 +523,11 @@ namespace CTI32Engine
                             cti.SetStatistic(cti.StatCommand.CTISTATSCHANNEL, cfg.channelData[i].t1dev, cfg.channelData[i].port.ToString());
 
                             //set cap only on trunk for outbound_only               
-                            if (cfg.channelData[i].twoWay == 1)
+                            if (cfg.channelData[i].twoWay == (int)cti.TwoWay.OUT)
                                 cti.SetCap(cfg.channelData[i].t1dev, "outbound_only", 1);
                         }
 
-                        if (cfg.channelData[i].lineType == 2)
+                        if (cfg.channelData[i].lineType == (int)CtiLineTypes.PRI)
                         {
                             log.Write("Opening DTI Port {0} . . .", cfg.channelData[i].t1Name);
                             cfg.channelData[i].t1dev = cti.OpenISDNPort(cfg.channelData[i].t1Name, 0);
@@ -541,11 +541,11 @@ namespace CTI32Engine
                             cti.SetStatistic(cti.StatCommand.CTISTATSCHANNEL, cfg.channelData[i].t1dev, cfg.channelData[i].port.ToString());
 
                             //set cap only on trunk for outbound_only               
-                            if (cfg.channelData[i].twoWay == 1)
+                            if (cfg.channelData[i].twoWay == (int)cti.TwoWay.OUT)
                                 cti.SetCap(cfg.channelData[i].t1dev, "outbound_only", 1);
                         }
 
-                        if (cfg.channelData[i].lineType == 0 || cfg.channelData[i].lineType == 4)
+                        if (cfg.channelData[i].lineType == (int)CtiLineTypes.Analog || cfg.channelData[i].lineType == (int)CtiLineTypes.PBX)
                         {
                             voice = true;
                             cti.SetHook(cfg.channelData[i].chdev, cti.HookState.ONHOOK);
@@ -559,11 +559,11 @@ namespace CTI32Engine
                             cti.SetStatistic(cti.StatCommand.CTISTATSCHANNEL, cfg.channelData[i].chdev, cfg.channelData[i].port.ToString());
 
                             //set cap only on trunk for outbound_only               
-                            if (cfg.channelData[i].twoWay == 1)
+                            if (cfg.channelData[i].twoWay == (int)cti.TwoWay.OUT)
                                 cti.SetCap(cfg.channelData[i].t1dev, "outbound_only", 1);
                         }
 
-                        if (cfg.channelData[i].lineType == 3)
+                        if (cfg.channelData[i].lineType == (int)CtiLineTypes.MSI)
                         {
                             log.Write("Opening MSI Port {0} . . .", cfg.channelData[i].t1Name);
                             cfg.channelData[i].t1dev = cti.OpenStation(cfg.channelData[i].t1Name, 0);
@@ -577,7 +577,7 @@ namespace CTI32Engine
                             cti.SetStatistic(cti.StatCommand.CTISTATSCHANNEL, cfg.channelData[i].t1dev, cfg.channelData[i].port.ToString());
 
                             //set cap only on trunk for outbound_only               
-                            if (cfg.channelData[i].twoWay == 1)
+                            if (cfg.channelData[i].twoWay == (int)cti.TwoWay.OUT)
                                 cti.SetCap(cfg.channelData[i].t1dev, "outbound_only", 1);
                         }
                     }
@@ -1210,19 +1210,19 @@ namespace CTI32Engine
                             cti.CloseVoicePort(cfg.channelData[i].chdev);
                         }
 
-                        if (cfg.channelData[i].lineType == 1 && cfg.channelData[i].t1dev >= 0)
+                        if (cfg.channelData[i].lineType == (int)CtiLineTypes.T1 && cfg.channelData[i].t1dev >= 0)
                         {
                             log.Write("Closing DTI Port {0} . . .", cfg.channelData[i].t1Name);
                             cti.CloseT1Port(cfg.channelData[i].t1dev);
                         }
 
-                        if (cfg.channelData[i].lineType == 2 && cfg.channelData[i].t1dev >= 0)
+                        if (cfg.channelData[i].lineType == (int)CtiLineTypes.PRI && cfg.channelData[i].t1dev >= 0)
                         {
                             log.Write("Closing ISDN Port {0} . . .", cfg.channelData[i].t1Name);
                             cti.CloseISDNPort(cfg.channelData[i].t1dev);
                         }
 
-                        if (cfg.channelData[i].lineType == 3 && cfg.channelData[i].t1dev >= 0)
+                        if (cfg.channelData[i].lineType == (int)CtiLineTypes.MSI && cfg.channelData[i].t1dev >= 0)
                         {
                             log.Write("Closing MSI Station Port {0} . . .", cfg.channelData[i].t1Name);
                             cti.CloseStation(cfg.channelData[i].t1dev);
@@ -1247,7 +1247,7 @@ namespace CTI32Engine
                     }
                     else
                     {
-                        if (cfg.boardData[i].boardLineType==0 || cfg.boardData[i].boardLineType==4)
+                        if (cfg.boardData[i].boardLineType==(int)CtiLineTypes.Analog || cfg.boardData[i].boardLineType==(int)CtiLineTypes.PBX)
                         {
                             log.Write("Closing Analog Board {0}.", cfg.boardData[i].boardName);
                             cti.CloseVoicePort(cfg.boardData[i].dev);
@@ -1269,19 +1269,19 @@ namespace CTI32Engine
 							}
                         }
 
-                        if (cfg.boardData[i].boardLineType == 1)
+                        if (cfg.boardData[i].boardLineType == (int)CtiLineTypes.T1)
                         {
                             log.Write("Closing T1 Board {0}.", cfg.boardData[i].boardName);
                             cti.CloseT1Port(cfg.boardData[i].dev);
                         }
 
-                        if (cfg.boardData[i].boardLineType == 2)
+                        if (cfg.boardData[i].boardLineType == (int)CtiLineTypes.PRI)
                         {
                             log.Write("Closing ISDN PRI Board {0}.", cfg.boardData[i].boardName);
                             cti.CloseISDNPort(cfg.boardData[i].dev);
                         }
 
-                        if (cfg.boardData[i].boardLineType == 3)
+                        if (cfg.boardData[i].boardLineType == (int)CtiLineTypes.MSI)
                         {
                             log.Write("Closing MSI Station {0}.", cfg.boardData[i].boardName);
                             cti.CloseStation(cfg.boardData[i].dev);
@@ -1425,9 +1425,9 @@ namespace CTI32Engine
 			{
 				for (i = cfg.numPorts-1; i >= 0; i--)
 				{
-					if (this.cfg.channelData[i].twoWay==1)
+					if (this.cfg.channelData[i].twoWay==(int)cti.TwoWay.OUT)
 					{
-                        if (this.cfg.channelData[i].lineType != 3)
+                        if (this.cfg.channelData[i].lineType != (int)CtiLineTypes.MSI)
                         {
                             if (this.cfg.channelData[i].busy == false)
                                 break;
@@ -1439,9 +1439,9 @@ namespace CTI32Engine
 				{
 					for (i = cfg.numPorts-1; i >= 0; i--)
 					{
-						if (this.cfg.channelData[i].twoWay==2)
+						if (this.cfg.channelData[i].twoWay==(int)cti.TwoWay.INOUT)
 						{
-                            if (this.cfg.channelData[i].lineType != 3)
+                            if (this.cfg.channelData[i].lineType != (int)CtiLineTypes.MSI)
                             {
                                 if (this.cfg.channelData[i].busy == false)
                                     break;
@@ -1494,9 +1494,9 @@ namespace CTI32Engine
 				{
 					for (i = cfg.numPorts-1; i >= 0; i--)
 					{
-						if (this.cfg.channelData[i].twoWay==1)
+						if (this.cfg.channelData[i].twoWay==(int)cti.TwoWay.OUT)
 						{
-                            if (this.cfg.channelData[i].lineType != 3)
+                            if (this.cfg.channelData[i].lineType != (int)CtiLineTypes.MSI)
                             {
                                 if (this.cfg.channelData[i].busy == false)
                                 {
@@ -1512,9 +1512,9 @@ namespace CTI32Engine
 					{
 						for (i = cfg.numPorts-1; i >= 0; i--)
 						{
-							if (this.cfg.channelData[i].twoWay==2)
+							if (this.cfg.channelData[i].twoWay==(int)cti.TwoWay.INOUT)
 							{
-                                if (this.cfg.channelData[i].lineType != 3)
+                                if (this.cfg.channelData[i].lineType != (int)CtiLineTypes.MSI)
                                 {
                                     if (this.cfg.channelData[i].busy == false)
                                     {
@@ -1532,9 +1532,9 @@ namespace CTI32Engine
 				{
 					for (i = 0; i < cfg.numPorts; i++)
 					{
-						if (this.cfg.channelData[i].twoWay==1)
+						if (this.cfg.channelData[i].twoWay==(int)cti.TwoWay.OUT)
 						{
-                            if (this.cfg.channelData[i].lineType != 3)
+                            if (this.cfg.channelData[i].lineType != (int)CtiLineTypes.MSI)
                             {
                                 if (this.cfg.channelData[i].busy == false)
                                 {
@@ -1551,9 +1551,9 @@ namespace CTI32Engine
 					{
 						for (i = 0; i < cfg.numPorts; i++)
 						{
-							if (this.cfg.channelData[i].twoWay==2)
+							if (this.cfg.channelData[i].twoWay==(int)cti.TwoWay.INOUT)
 							{
-                                if (this.cfg.channelData[i].lineType != 3)
+                                if (this.cfg.channelData[i].lineType != (int)CtiLineTypes.MSI)
                                 {
                                     if (this.cfg.channelData[i].busy == false)
                                     {
@@ -1573,7 +1573,7 @@ namespace CTI32Engine
 
 					for (i = 0; i < cfg.numPorts; i++)
 					{
-                        if (this.cfg.channelData[i].lineType != 3)
+                        if (this.cfg.channelData[i].lineType != (int)CtiLineTypes.MSI)
                         {
                             if (this.cfg.channelData[i].busy == false)
                             {
@@ -1630,9 +1630,9 @@ namespace CTI32Engine
 			{
 				for (i = cfg.numPorts-1; i >= 0; i--)
 				{
-					if (this.cfg.channelData[i].twoWay==1)
+					if (this.cfg.channelData[i].twoWay==(int)cti.TwoWay.OUT)
 					{
-                        if (this.cfg.channelData[i].lineType != 3)
+                        if (this.cfg.channelData[i].lineType != (int)CtiLineTypes.MSI)
                         {
                             if (this.cfg.channelData[i].busy == false)
                                 break;
@@ -1644,9 +1644,9 @@ namespace CTI32Engine
 				{
 					for (i = cfg.numPorts-1; i >= 0; i--)
 					{
-						if (this.cfg.channelData[i].twoWay==2)
+						if (this.cfg.channelData[i].twoWay==(int)cti.TwoWay.INOUT)
 						{
-                            if (this.cfg.channelData[i].lineType != 3)
+                            if (this.cfg.channelData[i].lineType != (int)CtiLineTypes.MSI)
                             {
                                 if (this.cfg.channelData[i].busy == false)
                                     break;
@@ -1688,7 +1688,7 @@ namespace CTI32Engine
             {
                 for (i = cfg.numPorts - 1; i >= 0; i--)
                 {
-                    if (this.cfg.channelData[i].twoWay == 1 && this.cfg.channelData[i].lineType != 3)
+                    if (this.cfg.channelData[i].twoWay == (int)cti.TwoWay.OUT && this.cfg.channelData[i].lineType != (int)CtiLineTypes.MSI)
                     {
                         if (this.cfg.channelData[i].busy == false && this.cfg.channelData[i].globalCallProtocol == requestedType)
                             break; 
@@ -1700,9 +1700,9 @@ namespace CTI32Engine
                 {
                     for (i = cfg.numPorts - 1; i >= 0; i--)
                     {
-                        if (this.cfg.channelData[i].twoWay == 2)
+                        if (this.cfg.channelData[i].twoWay == (int)cti.TwoWay.INOUT)
                         {
-                            if (this.cfg.channelData[i].lineType != 3)
+                            if (this.cfg.channelData[i].lineType != (int)CtiLineTypes.MSI)
                             {
                                 if (this.cfg.channelData[i].busy == false && this.cfg.channelData[i].globalCallProtocol == requestedType)
                                 {
@@ -2152,13 +2152,13 @@ namespace CTI32Engine
 						this.cfg.channelData[this.cfg.numPorts].twoWay = -1;
 
 						if (0 == string.Compare(ts, "IN", true))
-							this.cfg.channelData[this.cfg.numPorts].twoWay = 0;
+							this.cfg.channelData[this.cfg.numPorts].twoWay = (int)cti.TwoWay.IN;
 
 						if (0 == string.Compare(ts, "OUT", true))
-							this.cfg.channelData[this.cfg.numPorts].twoWay = 1;
+							this.cfg.channelData[this.cfg.numPorts].twoWay = (int)cti.TwoWay.OUT;
 
 						if (0 == string.Compare(ts, "INOUT", true))
-							this.cfg.channelData[this.cfg.numPorts].twoWay = 2;
+							this.cfg.channelData[this.cfg.numPorts].twoWay = (int)cti.TwoWay.INOUT;
 
 						if (this.cfg.channelData[this.cfg.numPorts].twoWay == -1)
 							throw new Exception("Invalid twoway parm");
@@ -2456,7 +2456,7 @@ namespace CTI32Engine
             
             // Analog lines (lineType 0) are put on hook through the voice device, and other lines
             // through the trunk device.
-            if (Temp.lineType == 0)
+            if (Temp.lineType == (int)CtiLineTypes.Analog)
                 cti.SetHook(Temp.chdev, cti.HookState.ONHOOK);
             else
                 cti.SetHook(Temp.t1dev, cti.HookState.ONHOOK);

@@ -46,7 +46,7 @@ namespace CTI32Engine
 			try
 			{
 				// The library drops an offer that finds no callback, so it is registered first.
-				if (cd.twoWay != 1)
+				if (cd.twoWay != (int)cti.TwoWay.OUT)
 				{
 					cd.incomingCall = new CallBack(IncomingCall);
 					cti.SetCallBack(cd.t1dev, cd.incomingCall);

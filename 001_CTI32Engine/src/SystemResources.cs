@@ -252,7 +252,7 @@ namespace CTI32Engine
             foreach (IptBoard ib in IptBoards)
             {
                 Engine.gCfg.boardData[boardCount] = new BoardData();
-                Engine.gCfg.boardData[boardCount].boardLineType = 2;
+                Engine.gCfg.boardData[boardCount].boardLineType = (int)CtiLineTypes.PRI;
                 Engine.gCfg.boardData[boardCount].boardName = ib.DeviceInfo.szDevName;
                 Engine.gCfg.boardData[boardCount].globalCallProtocol = "SIP";
                 Engine.gCfg.boardData[boardCount].id = boardCount + 1;
@@ -261,7 +261,7 @@ namespace CTI32Engine
                 {
                     Engine.gCfg.channelData[portCount] = new ChannelData();
                     Engine.gCfg.channelData[portCount].port = portCount + 1;
-                    Engine.gCfg.channelData[portCount].twoWay = 2;
+                    Engine.gCfg.channelData[portCount].twoWay = (int)CTI32NetLib.cti.TwoWay.INOUT;
                     Engine.gCfg.channelData[portCount].defaultDID = "1234";
                     Engine.gCfg.channelData[portCount].openName = "";
                     Engine.gCfg.channelData[portCount].t1Name = ic.DeviceInfo.szDevName;
@@ -280,7 +280,7 @@ namespace CTI32Engine
             foreach (DtiBoard db in DtiBoards)
             {
                 Engine.gCfg.boardData[boardCount] = new BoardData();
-                Engine.gCfg.boardData[boardCount].boardLineType = 2;
+                Engine.gCfg.boardData[boardCount].boardLineType = (int)CtiLineTypes.PRI;
                 Engine.gCfg.boardData[boardCount].boardName = db.DeviceInfo.szDevName;
                 Engine.gCfg.boardData[boardCount].globalCallProtocol = "DM3";
                 Engine.gCfg.boardData[boardCount].id = boardCount + 1;
@@ -289,7 +289,7 @@ namespace CTI32Engine
                 {
                     Engine.gCfg.channelData[portCount] = new ChannelData();
                     Engine.gCfg.channelData[portCount].port = portCount + 1;
-                    Engine.gCfg.channelData[portCount].twoWay = 2;
+                    Engine.gCfg.channelData[portCount].twoWay = (int)CTI32NetLib.cti.TwoWay.INOUT;
                     Engine.gCfg.channelData[portCount].defaultDID = "1234";
                     Engine.gCfg.channelData[portCount].openName = "";
                     Engine.gCfg.channelData[portCount].t1Name = dc.DeviceInfo.szDevName;
