@@ -270,16 +270,16 @@ namespace CTI32Engine
 				string sOutID = GetValue(xd,"OutboundCallerId");
 				int sCallProg = Int32.Parse(GetValue(xd,"CallProgress"));
 				bool sFax = Boolean.Parse(GetValue(xd,"SendFax"));
-				string sShoopShoop = GetValue(xd,"SendFaxFile");
+				string sFaxFile = GetValue(xd,"SendFaxFile");
 				log.Write("Received Test Dial for Port {0} - PhoneNumber {1} - OutboundCallerId {2} - Call Progress {3} - Fax Status {4} - Fax File {5}",
-					sPort, sPhone, sOutID, sCallProg, sFax, sShoopShoop);
+					sPort, sPhone, sOutID, sCallProg, sFax, sFaxFile);
 
 				TestDialInfo ti = new TestDialInfo();
 				ti.PhoneNumber = sPhone;
 				ti.OutboundCallerId = sOutID;
 				ti.CallProgress = sCallProg;
 				ti.SendFax = sFax;
-				ti.SendFaxFile = sShoopShoop;
+				ti.SendFaxFile = sFaxFile;
 
 				int h = Engine.gCfg.eng.GetOutboundHandleForSpecificPort(Convert.ToInt32(sPort));	// could be totally free, like if ports in use were just freed
 				log.Write("Got Handle {0}",h);

@@ -771,10 +771,9 @@ namespace CTI32Engine
                     statThread.cfg = this.cfg;
                     statThread.log = this.log;
 
-                    ThreadStart tss = new ThreadStart(statThread.StatsThread);
-                    Thread ttt = new Thread(tss);
-                    ttt.Name = "StatsThread";
-                    ttt.Start();
+                    Thread statsThread = new Thread(statThread.StatsThread);
+                    statsThread.Name = "StatsThread";
+                    statsThread.Start();
                 }
 
                 if (this.cfg.dispatchDLL.Length > 0)
@@ -786,10 +785,9 @@ namespace CTI32Engine
                     userThread.cfg = this.cfg;
                     userThread.log = this.log;
 
-                    ThreadStart tsss = new ThreadStart(userThread.UserThread);
-                    Thread tttt = new Thread(tsss);
-                    tttt.Name = this.cfg.dispatchDLL; 
-                    tttt.Start();
+                    Thread dispatchThread = new Thread(userThread.UserThread);
+                    dispatchThread.Name = this.cfg.dispatchDLL; 
+                    dispatchThread.Start();
                 }
             }
             catch (Exception e)
@@ -908,9 +906,8 @@ namespace CTI32Engine
                 
                 log.Write("Starting Controlled Shutdown Worker Thread");
 
-                ThreadStart ttts = new ThreadStart(ContolledStopWorker);
-                Thread tttt = new Thread(ttts);
-                tttt.Start();
+                Thread stopWorker = new Thread(ContolledStopWorker);
+                stopWorker.Start();
 
                 log.Write("ContolledStopWorker thread started");
             }
@@ -2403,10 +2400,9 @@ namespace CTI32Engine
             userThread.cfg = this.cfg;
             userThread.log = this.log;
 
-            ThreadStart tsss = new ThreadStart(userThread.UserThread);
-            Thread tttt = new Thread(tsss);
-            tttt.Name = this.cfg.dispatchDLL;
-            tttt.Start();
+            Thread dispatchThread = new Thread(userThread.UserThread);
+            dispatchThread.Name = this.cfg.dispatchDLL;
+            dispatchThread.Start();
 		}
 			
 		private void DllManager_StopDispatch()
