@@ -800,64 +800,64 @@ namespace CTI32Engine
 					m_ISDNCode = unchecked((CTI32NetLib.ISDNCodes)(-1));
 				}
 
-				switch (core)
+				switch ((ISDNCodes)core)
 				{
-					case 1:
-					case 22:
-					case 28:
-					case 50:
-					case 96:
-					case 100:
-					case 127:
+					case ISDNCodes.UNASSIGNED_NUMBER:
+					case ISDNCodes.NUMBER_CHANGED:
+					case ISDNCodes.INVALID_NUMBER_FORMAT:
+					case ISDNCodes.FACILITY_NOT_SUBSCRIBED:
+					case ISDNCodes.MANDATORY_IE_MISSING:
+					case ISDNCodes.INVALID_ELEM_CONTENTS:
+					case ISDNCodes.INTERWORKING_UNSPEC:
 					{
 						m_ISDNCategory = ISDNCategory.Disconnect;
 						break;
 					}
-					case 2:
-					case 5:
-					case 6:
-					case 16:
-					case 29:
-					case 30:
-					case 43:
+					case ISDNCodes.NO_ROUTE:
+					case ISDNCodes.MISDIALED_TRUNK_PREFIX:
+					case ISDNCodes.CHANNEL_UNACCEPTABLE:
+					case ISDNCodes.NORMAL_CLEARING:
+					case ISDNCodes.FACILITY_REJECTED:
+					case ISDNCodes.RESP_TO_STAT_ENQ:
+					case ISDNCodes.ACCESS_INFO_DISCARDED:
 					{
 						m_ISDNCategory = ISDNCategory.NetworkError;
 						break;
 					}
-					case 17:
-					case 18:
-					case 19:
+					case ISDNCodes.USER_BUSY:
+					case ISDNCodes.NO_USER_RESPONDING:
+					case ISDNCodes.NO_ANSWER_FROM_USER:
 					{
 						m_ISDNCategory = ISDNCategory.NonError;
 						break;
 					}
-					case 21:
-					case 27:
-					case 31:
-					case 34:
-					case 38:
-					case 41:
-					case 42:
-					case 44:
-					case 45:
-					case 52:
-					case 54:
-					case 58:
-					case 63:
-					case 65:
-					case 66:
-					case 69:
-					case 81:
-					case 82:
-					case 88:
-					case 95:
-					case 97:
-					case 98:
-					case 99:
-					case 101:
-					case 102:
-					case 103:
-					case 111:
+					case ISDNCodes.CALL_REJECTED:
+					case ISDNCodes.DEST_OUT_OF_ORDER:
+					case ISDNCodes.UNSPECIFIED_CAUSE:
+					case ISDNCodes.NO_CIRCUIT_AVAILABLE:
+					case ISDNCodes.NETWORK_OUT_OF_ORDER:
+					case ISDNCodes.TEMPORARY_FAILURE:
+					case ISDNCodes.NETWORK_CONGESTION:
+					case ISDNCodes.REQ_CHANNEL_NOT_AVAIL:
+					case ISDNCodes.PRE_EMPTED:
+					case ISDNCodes.OUTGOING_CALL_BARRED:
+					case ISDNCodes.INCOMING_CALL_BARRED:
+					case ISDNCodes.BEAR_CAP_NOT_AVAIL:
+					case ISDNCodes.SERVICE_NOT_AVAIL:
+					case ISDNCodes.CAP_NOT_IMPLEMENTED:
+					case ISDNCodes.CHAN_NOT_IMPLEMENTED:
+					case ISDNCodes.FACILITY_NOT_IMPLEMENT:
+					case ISDNCodes.INVALID_CALL_REF:
+					case ISDNCodes.CHAN_DOES_NOT_EXIST:
+					case ISDNCodes.INCOMPATIBLE_DEST:
+					case ISDNCodes.INVALID_MSG_UNSPEC:
+					case ISDNCodes.NONEXISTENT_MSG:
+					case ISDNCodes.WRONG_MESSAGE:
+					case ISDNCodes.BAD_INFO_ELEM:
+					case ISDNCodes.WRONG_MSG_FOR_STATE:
+					case ISDNCodes.TIMER_EXPIRY:
+					case ISDNCodes.MANDATORY_IE_LEN_ERR:
+					case ISDNCodes.PROTOCOL_ERROR:
 					{
 						m_ISDNCategory = ISDNCategory.TelecomError;
 						break;
