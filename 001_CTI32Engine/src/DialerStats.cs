@@ -365,11 +365,11 @@ namespace CTI32Engine
 			// A zero denominator shows 0% instead of dividing by zero.
 			if(den == 0)
 			{
-				pert = (float) 0;
+				pert = 0;
 			}
 			else
 			{
-				pert = ((float) var / (float) den) * 100.0F;
+				pert = ((float) var / den) * 100.0F;
 			}
 			// The result is width 6 with two decimals, for example 3 of 8 gives "  37.50%".
 			string percstring = String.Format("{0, 6:f2}%", pert);

@@ -1762,14 +1762,12 @@ namespace CTI32Engine
 		/// </summary>
 		public void StartOutboundCall(int handle, string module, string method, string namespaceDotClass, object userData)
 		{
-			int i = handle;
-
-			cfg.channelData[i].isOutbound = true;
-			cfg.channelData[i].module = module;
-			cfg.channelData[i].method = method;
-			cfg.channelData[i].userData = userData;
-			cfg.channelData[i].namespaceDotClass = namespaceDotClass;
-			cfg.channelData[i].threadEvent.Set();
+			cfg.channelData[handle].isOutbound = true;
+			cfg.channelData[handle].module = module;
+			cfg.channelData[handle].method = method;
+			cfg.channelData[handle].userData = userData;
+			cfg.channelData[handle].namespaceDotClass = namespaceDotClass;
+			cfg.channelData[handle].threadEvent.Set();
 		}
 
 		/// <summary>
@@ -1777,11 +1775,9 @@ namespace CTI32Engine
 		/// </summary>
 		public void CancelOutboundCall(int handle)
 		{
-			int i = handle;
-
 			lock (cfg.syncVar)
 			{
-				cfg.channelData[i].busy = false;
+				cfg.channelData[handle].busy = false;
 			}
 		}
 

@@ -167,8 +167,7 @@ namespace CTI32Engine
             // the error is ignored and logging continues in the large file.
             if (f.Exists && f.Length > maxSize)
             {
-                String nname = fname;
-                nname = nname + ".bak";
+                String nname = fname + ".bak";
                 FileInfo f2 = new FileInfo(nname);
                 try
                 {
@@ -362,8 +361,7 @@ namespace CTI32Engine
                         FileInfo f = new FileInfo(fname);
                         if (f.Length > maxSize)
                         {
-                            String nname = fname;
-                            nname = nname + ".bak";
+                            String nname = fname + ".bak";
                             FileInfo f2 = new FileInfo(nname);
                             try
                             {
@@ -665,8 +663,7 @@ namespace CTI32Engine
                     {
                         if (statusName[port, i] == name)
                         {
-                            string strReturn = statusValue[port, i];
-                            return strReturn;
+                            return statusValue[port, i];
                         }
                     }
                 }
@@ -802,13 +799,10 @@ namespace CTI32Engine
 
         internal void StatusSendMessage(int handle, string message)
         {
-            string time = System.DateTime.Now.ToString();
-
             MemoryStream m2 = new MemoryStream();
             XmlTextWriter x2 = new
             XmlTextWriter(m2, new System.Text.UTF8Encoding());
 
-            int num2 = 2000;
             x2.WriteStartDocument();
             x2.WriteStartElement("XML");
             x2.WriteStartElement("SystemMessage");
@@ -821,10 +815,7 @@ namespace CTI32Engine
             x2.WriteEndElement();
             x2.WriteEndDocument();
             x2.Close();
-            Byte[] bytex;
-            bytex = new Byte[num2];
             Byte[] x3 = m2.ToArray();
-            string Str2 = System.Text.Encoding.ASCII.GetString(x3);
 
             cm.ct[handle].ns.Write(x3, 0, x3.Length);
             cm.ct[handle].ns.Flush();
@@ -832,8 +823,6 @@ namespace CTI32Engine
 
         internal void PortStreamData(int handle, int port, Byte[] dataBuffer, int byteCount)
         {
-            string time = System.DateTime.Now.ToString();
-
             MemoryStream m2 = new MemoryStream();
             XmlTextWriter x2 = new
             XmlTextWriter(m2, new System.Text.UTF8Encoding());
@@ -858,7 +847,6 @@ namespace CTI32Engine
             x2.Close();
 
             Byte[] x3 = m2.ToArray();
-            string Str2 = System.Text.Encoding.ASCII.GetString(x3);
 
             cm.ct[handle].ns.Write(x3, 0, x3.Length);
             cm.ct[handle].ns.Flush();
@@ -866,8 +854,6 @@ namespace CTI32Engine
 
         internal void PortStreamingDone(int handle, int port)
         {
-            string time = System.DateTime.Now.ToString();
-
             MemoryStream m2 = new MemoryStream();
             XmlTextWriter x2 = new
             XmlTextWriter(m2, new System.Text.UTF8Encoding());
@@ -886,7 +872,6 @@ namespace CTI32Engine
             x2.Close();
 
             Byte[] x3 = m2.ToArray();
-            string Str2 = System.Text.Encoding.ASCII.GetString(x3);
 
             cm.ct[handle].ns.Write(x3, 0, x3.Length);
             cm.ct[handle].ns.Flush();
@@ -904,7 +889,6 @@ namespace CTI32Engine
             XmlTextWriter x2 = new
             XmlTextWriter(m2, new System.Text.UTF8Encoding());
 
-            int num2 = 2000;
             x2.WriteStartDocument();
             x2.WriteStartElement("XML");
             x2.WriteStartElement("SystemStats");
@@ -924,8 +908,6 @@ namespace CTI32Engine
                         if (gblStatusChanged[i].CompareTo(lastChecked) > 0)
                         {
                             x2.WriteElementString(gblStatusName[i], gblStatusValue[i]);
-                            num2 += gblStatusName[i].Length;
-                            num2 += gblStatusValue[i].Length;
                         }
                     }
                 }
@@ -953,8 +935,6 @@ namespace CTI32Engine
                                     x2.WriteElementString("ID", j.ToString());
                                 }
                                 x2.WriteElementString(statusName[j, i], statusValue[j, i]);
-                                num2 += statusName[j, i].Length * 2;  // beginning and ending tags double
-                                num2 += statusValue[j, i].Length;     // can't add the 11 for the element tags because of the total count is number of elements not tags
                             }
                         }
                     }
@@ -968,8 +948,7 @@ namespace CTI32Engine
             x2.WriteEndElement();
             x2.WriteEndDocument();
             x2.Close();
-            Byte[] x3 = new Byte[num2];
-            x3 = m2.ToArray();
+            Byte[] x3 = m2.ToArray();
             string Str2 = System.Text.Encoding.ASCII.GetString(x3);
 
             // Every 100th packet is echoed to the log and cut to 500 characters, which keeps the
@@ -1010,8 +989,7 @@ namespace CTI32Engine
             x2.WriteEndElement();
             x2.WriteEndDocument();
             x2.Close();
-            Byte[] x3 = new Byte[1000];
-            x3 = m2.ToArray();
+            Byte[] x3 = m2.ToArray();
 
             cm.ct[handle].ns.Write(x3, 0, x3.Length);
             cm.ct[handle].ns.Flush();
