@@ -2439,8 +2439,8 @@ namespace CTI32Engine
 
         public void IssueSetHook(int port)
         {
-            ChannelData Temp = Engine.gCfg.eng.GetChannelDataForSpecificPort(port);
-            if (Temp == null)
+            ChannelData channel = Engine.gCfg.eng.GetChannelDataForSpecificPort(port);
+            if (channel == null)
             {
                 this.log.Write("Can't Locate ChannelData For Port " + port.ToString());
                 return;
@@ -2448,21 +2448,21 @@ namespace CTI32Engine
             
             // Analog lines (lineType 0) are put on hook through the voice device, and other lines
             // through the trunk device.
-            if (Temp.lineType == (int)CtiLineTypes.Analog)
-                cti.SetHook(Temp.chdev, cti.HookState.ONHOOK);
+            if (channel.lineType == (int)CtiLineTypes.Analog)
+                cti.SetHook(channel.chdev, cti.HookState.ONHOOK);
             else
-                cti.SetHook(Temp.t1dev, cti.HookState.ONHOOK);
+                cti.SetHook(channel.t1dev, cti.HookState.ONHOOK);
         }
 
         public void IssueStopChannel(int port)
         {
-            ChannelData Temp = Engine.gCfg.eng.GetChannelDataForSpecificPort(port);
-            if (Temp == null)
+            ChannelData channel = Engine.gCfg.eng.GetChannelDataForSpecificPort(port);
+            if (channel == null)
             {
                 this.log.Write("Can't Locate ChannelData For Port " + port.ToString());
                 return;
             }
-            cti.StopChannel(Temp.chdev);
+            cti.StopChannel(channel.chdev);
         }
 
         /// <summary>

@@ -415,9 +415,9 @@ namespace CTI32Engine
 								break;
 
 							case VirtualDeviceType.TYPE_R4_DTI_BOARD:
-								DtiBoard timb = new DtiBoard(info);
-								VirtualBoards.Add(timb);
-								SystemResources.DtiBoards.Add(timb);
+								DtiBoard dtib = new DtiBoard(info);
+								VirtualBoards.Add(dtib);
+								SystemResources.DtiBoards.Add(dtib);
 								break;
 
 							default:
