@@ -258,9 +258,9 @@ namespace CTI32NetLib
             {
                 // The HMP integer state is cast straight into this enum, so HMP has to use the
                 // same 0 to 3 numbering.
-                return ((cti.ISDNState)HmpInterface.GetState(chdev));
+                return HmpInterface.GetState(chdev);
             }
-            return (cti.ISDNState)CTI_ISDN_GetState(chdev);
+            return CTI_ISDN_GetState(chdev);
         }
 
         /// <summary>

@@ -98,10 +98,10 @@ namespace CTI32NetLib
 				}
 				else
 				{
-					m_ExtraFormatBytes = new byte[(int)m_ExtraFormatBytesDataSize];
+					m_ExtraFormatBytes = new byte[m_ExtraFormatBytesDataSize];
 					// The count comes from the extra-size field, not from ChunkDataSize, so the
 					// two can disagree.
-					m_ExtraFormatBytes = br.ReadBytes((int)m_ExtraFormatBytesDataSize);
+					m_ExtraFormatBytes = br.ReadBytes(m_ExtraFormatBytesDataSize);
 				}
 			}
 		}
@@ -123,7 +123,7 @@ namespace CTI32NetLib
 				{
 					// A missing buffer is written as zeros of the declared size.
 					if (m_ExtraFormatBytes == null)
-						m_ExtraFormatBytes = new byte[(int)m_ExtraFormatBytesDataSize];
+						m_ExtraFormatBytes = new byte[m_ExtraFormatBytesDataSize];
 					bw.Write(m_ExtraFormatBytes);
 				}
 			}

@@ -722,7 +722,7 @@ namespace CTI32NetLib
 				rc = HmpInterface.RecordConversation(chdev, dev1, type1, dev2, type2, source, voice_format, FileName, Fhandle, prompt,
 											   MaxTime, MaxSilence, digmask, ClearDigitBuffer, beep, error_file, ref bytes_recorded, ref talk_time);
 			else
-				rc = (TermCode)CTIRecordConversation(chdev, dev1, type1, dev2, type2, source, voice_format, FileName, Fhandle, prompt,
+				rc = CTIRecordConversation(chdev, dev1, type1, dev2, type2, source, voice_format, FileName, Fhandle, prompt,
 												 Convert.ToInt32(MaxTime), cti.ConvertToCTI32MilliSecondsParam(MaxSilence), digmask, ClearDigitBuffer, beep,
 												 error_file, ref bytes_recorded, ref talk_time);
 			// The two exceptions have separate switches. throwExceptions covers TM_ERROR and
@@ -780,7 +780,7 @@ namespace CTI32NetLib
 			TermCode rc;
 			if (Library == CTI32NetLib.Library.HmpElements)
 				rc = HmpInterface.RecordConversation(chdev, dev1, type1, dev2, type2, source, voice_format, buffer, Fhandle, prompt,
-											   MaxTime, (decimal)cti.ConvertToCTI32MilliSecondsParam(MaxSilence), digmask, ClearDigitBuffer, beep, error_file, ref bytes_recorded, ref talk_time);
+											   MaxTime, cti.ConvertToCTI32MilliSecondsParam(MaxSilence), digmask, ClearDigitBuffer, beep, error_file, ref bytes_recorded, ref talk_time);
 			else
 			{
 				// The Dialogic path pins the managed array so the garbage collector cannot move it
@@ -793,7 +793,7 @@ namespace CTI32NetLib
 					// This address is valid only while bufHandle is allocated. It must not be kept
 					// or used after the finally block.
 					IntPtr buf = bufHandle.AddrOfPinnedObject();
-					rc = (TermCode)CTIRecordConversation(chdev, dev1, type1, dev2, type2, source, voice_format, buf, Fhandle, prompt,
+					rc = CTIRecordConversation(chdev, dev1, type1, dev2, type2, source, voice_format, buf, Fhandle, prompt,
 														 MaxTime, cti.ConvertToCTI32MilliSecondsParam(MaxSilence), digmask, ClearDigitBuffer, beep, error_file, ref bytes_recorded, ref talk_time);
 				}
 				finally
@@ -999,7 +999,7 @@ namespace CTI32NetLib
 			// The recognized word gets 100 characters. Score is written directly by the native
 			// call, while RecognizedWord is assigned only after the exception checks.
 			StringBuilder sbWord = new StringBuilder(100);
-			TermCode rc = (TermCode)CTIPlayAndRecognizeWord(GrammerFile, chdev, source, voice_format, FileName, Fhandle, prompt,
+			TermCode rc = CTIPlayAndRecognizeWord(GrammerFile, chdev, source, voice_format, FileName, Fhandle, prompt,
 												 digmask, ClearDigitBuffer, EnableBargeIn, Timeout, error_file, sbWord, ref Score);
 
 			if (rc == TermCode.TM_ERROR && throwExceptions == true)
@@ -1065,7 +1065,7 @@ namespace CTI32NetLib
 				try
 				{
 					IntPtr buf = bufHandle.AddrOfPinnedObject();
-					rc = (TermCode)CTIPlayAndRecognizeWord(GrammerFile, chdev, source, voice_format, buf, Fhandle, prompt,
+					rc = CTIPlayAndRecognizeWord(GrammerFile, chdev, source, voice_format, buf, Fhandle, prompt,
 														 digmask, ClearDigitBuffer, EnableBargeIn, Timeout, error_file, sbWord, ref Score);
 				}
 				finally
@@ -1128,7 +1128,7 @@ namespace CTI32NetLib
 			}
 			// MaxSilence is converted with ConvertToCTI32MilliSecondsParam, but MaxTime is passed
 			// as an int without conversion.
-			TermCode rc = (TermCode)CTIPlayWithCSP(chdev, source, voice_format, FileName, Fhandle, prompt_to_play,
+			TermCode rc = CTIPlayWithCSP(chdev, source, voice_format, FileName, Fhandle, prompt_to_play,
 												 digmask, ClearDigitBuffer, cspFileName, MaxTime, cti.ConvertToCTI32MilliSecondsParam(MaxSilence),
 												 ref bytes_recorded, error_file);
 			if (rc == TermCode.TM_ERROR && throwExceptions == true)
@@ -1174,7 +1174,7 @@ namespace CTI32NetLib
 				return TermCode.TM_ERROR;
 			}
 			// bargeInKillTime is passed to the native call unchanged.
-			TermCode rc = (TermCode)CTIPlayToPotentialMachine(chdev, source, voice_format, FileName, Fhandle, prompt_to_play,
+			TermCode rc = CTIPlayToPotentialMachine(chdev, source, voice_format, FileName, Fhandle, prompt_to_play,
 												 digmask, ClearDigitBuffer, error_file, bargeInKillTime);
 			if (rc == TermCode.TM_ERROR && throwExceptions == true)
 				throw new CTIException("PlayToPotentialMachine");
@@ -1230,7 +1230,7 @@ namespace CTI32NetLib
 			StringBuilder sbWord = new StringBuilder(100);
 			// The Voice string is passed to the voice-aware native entry point. The overload
 			// without Voice calls a different entry point.
-			TermCode rc = (TermCode)CTIPlayTTSwVoiceAndRecognizeWord(GrammerFile, chdev, ttsstr,
+			TermCode rc = CTIPlayTTSwVoiceAndRecognizeWord(GrammerFile, chdev, ttsstr,
 												 digmask, ClearDigitBuffer, EnableBargeIn, Timeout, error_file, sbWord, ref Score,
 												 Voice);
 
@@ -1271,7 +1271,7 @@ namespace CTI32NetLib
 			StringBuilder sbWord = new StringBuilder(100);
 			// This is the wide-character entry point. The summary limits the TTS string to 2000
 			// characters, but nothing here checks that length.
-			TermCode rc = (TermCode)CTIPlayTTSwVoiceAndRecognizeWordW(GrammerFile, chdev, ttsstr,
+			TermCode rc = CTIPlayTTSwVoiceAndRecognizeWordW(GrammerFile, chdev, ttsstr,
 												 digmask, ClearDigitBuffer, EnableBargeIn, Timeout, error_file, sbWord, ref Score,
 												 Voice);
 
@@ -1323,7 +1323,7 @@ namespace CTI32NetLib
 			StringBuilder sbWord = new StringBuilder(100);
 			// This overload calls the entry point without a voice argument, so the back end
 			// chooses the voice.
-			TermCode rc = (TermCode)CTIPlayTTSAndRecognizeWord(GrammerFile, chdev, ttsstr,
+			TermCode rc = CTIPlayTTSAndRecognizeWord(GrammerFile, chdev, ttsstr,
 												 digmask, ClearDigitBuffer, EnableBargeIn, Timeout, error_file, sbWord, ref Score);
 			if (rc == TermCode.TM_ERROR && throwExceptions == true)
 				throw new CTIException("PlayAndRecognizeWord");
@@ -1372,7 +1372,7 @@ namespace CTI32NetLib
 			}
 			StringBuilder sbWord = new StringBuilder(100);
 			// This is the wide-character call without a voice argument.
-			TermCode rc = (TermCode)CTIPlayTTSAndRecognizeWordW(GrammerFile, chdev, ttsstr,
+			TermCode rc = CTIPlayTTSAndRecognizeWordW(GrammerFile, chdev, ttsstr,
 												 digmask, ClearDigitBuffer, EnableBargeIn, Timeout, error_file, sbWord, ref Score);
 			if (rc == TermCode.TM_ERROR && throwExceptions == true)
 				throw new CTIException("PlayAndRecognizeWord");
@@ -1570,7 +1570,7 @@ namespace CTI32NetLib
 			// and TM_LCOFF checks below run only on the Dialogic path.
 			if (Library == CTI32NetLib.Library.HmpElements)
 				return PlayTTSW(chdev, TTSstr, TermDigits, ClearDigitBuffer, error_file);
-			TermCode rc = (TermCode)CTIPlayTTS(chdev, TTSstr, TermDigits, ClearDigitBuffer, error_file);
+			TermCode rc = CTIPlayTTS(chdev, TTSstr, TermDigits, ClearDigitBuffer, error_file);
 			if (rc == TermCode.TM_ERROR && throwExceptions == true)
 				throw new CTIException("PlayTTS");
 			if (rc == TermCode.TM_LCOFF && throwHangUp == true)

@@ -419,7 +419,7 @@ namespace CTI32NetLib
 			cti.TermCode ret = TermCode.TM_ERROR;
 			if(Library==Library.HmpElements)
 			{
-				ret = HmpInterface.GetDigits(chdev, MaxDigits, (decimal)MaxTime, (decimal)IDDTimeout, TermDigits, ref buffer, ClearDigitBuffer, InterDigitTimeoutStartsAfterFirstDigit);
+				ret = HmpInterface.GetDigits(chdev, MaxDigits, MaxTime, IDDTimeout, TermDigits, ref buffer, ClearDigitBuffer, InterDigitTimeoutStartsAfterFirstDigit);
 			}
 			else
 			{
