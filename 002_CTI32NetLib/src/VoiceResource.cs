@@ -623,9 +623,9 @@ namespace CTI32NetLib
                 // CR_ERROR.
                 switch (call_progress)
                 {
-                    case 0: mDspDialInvoke.CallProgress = CallProgress.DspCallProgressNone; break;
-                    case 1: mDspDialInvoke.CallProgress = CallProgress.DspCallProgressDXX; break;
-                    case 2: mDspDialInvoke.CallProgress = CallProgress.DspCallProgressRXX; break;
+                    case cti.CT_CPNONE: mDspDialInvoke.CallProgress = CallProgress.DspCallProgressNone; break;
+                    case cti.CT_CPDIAL: mDspDialInvoke.CallProgress = CallProgress.DspCallProgressDXX; break;
+                    case cti.CT_CPRXR: mDspDialInvoke.CallProgress = CallProgress.DspCallProgressRXX; break;
                     default: throw new ApplicationException("Invalid Call Progress Value");
                 }
                 mDspDialInvoke.MaximumTimeMs = Convert.ToInt32(maxtime * 1000);

@@ -326,7 +326,7 @@ namespace CTI32NetLib
                     throw new CTIException("IsStreamDone");
                 // A result of 8 is treated as a hangup. It raises HangupException under
                 // throwHangUp instead of being returned as a stream state.
-                if (retval == 8 && throwHangUp)
+                if (retval == (int)TermCode.TM_LCOFF && throwHangUp)
                     throw new HangupException("IsStreamDone");
                 return retval;
             }
