@@ -17,7 +17,7 @@ namespace CTI32NetLib
         private bool m_Stop = false;
         protected UdpClient m_UdpClient;
 
-        private object m_UpdClientSyncVar = new Object();
+        private object m_UdpClientSyncVar = new Object();
 
         public AsyncCallback m_AsyncCallback = new AsyncCallback(ReceiveCallback);
 
@@ -66,7 +66,7 @@ namespace CTI32NetLib
                 MessageInABottle mib = new MessageInABottle();
                 mib.UdpPort = this;
                 mib.IPEndPoint = new IPEndPoint(m_IPAddress, m_Port);
-                lock (m_UpdClientSyncVar)
+                lock (m_UdpClientSyncVar)
                 {
                     // EndReceive runs under the lock so it cannot race with the socket being
                     // replaced in the retry path below.
@@ -96,7 +96,7 @@ namespace CTI32NetLib
                         {
                             retries++;
 
-                            lock (m_UpdClientSyncVar)
+                            lock (m_UdpClientSyncVar)
                             {
                                 m_UdpClient.BeginReceive(new AsyncCallback(ReceiveCallback), this);
                             }
@@ -110,7 +110,7 @@ namespace CTI32NetLib
 
                             try
                             {
-                                lock (m_UpdClientSyncVar)
+                                lock (m_UdpClientSyncVar)
                                 {
                                     try
                                     {
