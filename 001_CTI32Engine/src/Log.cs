@@ -745,8 +745,7 @@ namespace CTI32Engine
                     {
                         if (gblStatusName[i] == name)
                         {
-                            string strReturn = gblStatusValue[i];
-                            return strReturn;
+                            return gblStatusValue[i];
                         }
                     }
                 }
