@@ -16,7 +16,7 @@ namespace TTSListener
 
         public override void PerformAction(object oCommand)
         {
-            string responeItem = "-1";
+            string responseItem = "-1";
             try
             {
                 bool success = false;
@@ -27,8 +27,8 @@ namespace TTSListener
                 if(split.Length<3)
                 {
                     //No command or lclid
-                    responeItem = "-1";
-                    byte[] byBad = Encoding.ASCII.GetBytes(responeItem);
+                    responseItem = "-1";
+                    byte[] byBad = Encoding.ASCII.GetBytes(responseItem);
                     UdpClient.Send(byBad, byBad.Length, Receiver);
                     return;
                 }
@@ -48,8 +48,8 @@ namespace TTSListener
                     Log.Write("Received kill command");
                     IsAlive = false;
                     //End the speak and return the result code of 0
-                    responeItem = lclid + "~0";
-                    byte[] byKill = Encoding.ASCII.GetBytes(responeItem);
+                    responseItem = lclid + "~0";
+                    byte[] byKill = Encoding.ASCII.GetBytes(responseItem);
                     UdpClient.Send(byKill, byKill.Length, Receiver);
                     try
                     {
@@ -124,18 +124,18 @@ namespace TTSListener
                 //Send back success or failure
                 if (success)
                 {
-                    responeItem = lclid + "~0";
+                    responseItem = lclid + "~0";
                 }
                 else
                 {
-                    responeItem = lclid + "~-1";
+                    responseItem = lclid + "~-1";
 
                 }
                 
                 //Send back the result code
-                byte[] byRet=   Encoding.ASCII.GetBytes(responeItem);
+                byte[] byRet=   Encoding.ASCII.GetBytes(responseItem);
 
-                Log.Write("Returning Response: {0}", responeItem);
+                Log.Write("Returning Response: {0}", responseItem);
 
                 UdpClient.Send(byRet, byRet.Length, Receiver);
             }

@@ -70,8 +70,7 @@ namespace TTSListener
 
                             try
                             {
-                                UdpClient UDPServer = new UdpClient(IPEndPoint);
-                                UdpClient = UDPServer;
+                                UdpClient = new UdpClient(IPEndPoint);
 
                                 uint IOC_IN = 0x80000000;
                                 uint IOC_VENDOR = 0x18000000;
@@ -117,8 +116,7 @@ namespace TTSListener
                     string request = null;
                     try
                     {
-                        Byte[] data;
-                        data = UdpClient.EndReceive(ar, ref IPEndPoint);
+                        Byte[] data = UdpClient.EndReceive(ar, ref IPEndPoint);
 
                         request = Encoding.ASCII.GetString(data, 0, data.Length);
                         // Only the requester named at start, which also gets the replies, is served.
