@@ -23,8 +23,8 @@ namespace CTI32NetLib
 
 
         /// <summary>
-        /// Start() refuses a second call while this flag is true, but nothing shown ever sets it,
-        /// so the guard never fires.
+        /// Start() sets this flag once it has connected, and refuses a second call while it is
+        /// true.
         /// </summary>
         private static bool _Started = false;
         /// <summary>
