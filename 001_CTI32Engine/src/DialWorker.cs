@@ -315,13 +315,13 @@ namespace CTI32Engine
 
 				// Analog and E1 R2 lines must be taken off-hook before dialing; other line types
 				// are left as they are.
-				if (m_ChannelData.lineType == (int)CtiLineTypes.Analog || m_ChannelData.lineType == (int)CtiLineTypes.T1) // Analog or E1 R2
+				if (m_ChannelData.lineType == (int)cti.LineType.ANALOG || m_ChannelData.lineType == (int)cti.LineType.T1) // Analog or E1 R2
 				{
 					CTI32NetLib.cti.SetHook(m_ChannelData.t1dev, CTI32NetLib.cti.HookState.OFFHOOK);
 				}
 
 				// Wait for wink				
-				if (m_ChannelData.lineType==(int)CtiLineTypes.T1)	// E1 R2
+				if (m_ChannelData.lineType==(int)cti.LineType.T1)	// E1 R2
 				{
 					// A wink timeout is logged but not treated as fatal, and dialing goes ahead.
 					retval = CTI32NetLib.cti.WaitForWink(m_ChannelData.t1dev, 3);
@@ -362,7 +362,7 @@ namespace CTI32Engine
 				CTI32NetLib.cti.ClearDigitBuffer(m_ChannelData.chdev);  
 
 				// ISDN dials on the line device; all other types dial on the voice channel device.
-				if (m_ChannelData.lineType == (int)CtiLineTypes.PRI)	// ISDN
+				if (m_ChannelData.lineType == (int)cti.LineType.PRI)	// ISDN
 				{
 					m_DialResult = cti.Dial(m_ChannelData.t1dev,m_RevisedPhoneNumber,(int)CTI32NetLib.cti.DialMode.SyncLineDev,NoAnsTimeout,m_CallerIdNumber);
 				}
