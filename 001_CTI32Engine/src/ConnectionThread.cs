@@ -69,7 +69,7 @@ namespace CTI32Engine
 							if (e.InnerException.GetType() == typeof(SocketException))
 							{
 								SocketException i = (SocketException)e.InnerException;
-								if (i.ErrorCode == 10060)	// connection timout
+								if (i.ErrorCode == (int)SocketError.TimedOut)
 								{
 									continue;
 								}
